@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace MITEVEX.Custom
+{
+	public interface ISelectableTreeViewViewModel_Multiple{
+		/// <summary>
+		/// Holds the selected nodes themselves, not their ids.
+		/// </summary>
+		List<ISelectedTreeView_Model> ElementsIdSelected {get;set;}
+	}
+}

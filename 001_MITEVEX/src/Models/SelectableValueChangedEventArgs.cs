@@ -1,0 +1,8 @@
+namespace MITEVEX.Models
+{
+    /// <summary>
+    /// Generic sender/args handler; T is the type of the selectable value.
+    /// </summary>
+    public delegate void SelectableValueChangedEventHandler<T>(object sender, SelectableValueChangedEventArgs<T> e);
+
+}
