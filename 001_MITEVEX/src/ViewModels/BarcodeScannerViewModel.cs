@@ -1,4 +1,4 @@
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

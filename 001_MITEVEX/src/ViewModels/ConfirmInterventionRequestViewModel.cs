@@ -1,4 +1,3 @@
-using MITEVEX.Valeurs;
 
 namespace MITEVEX.ViewModels
 {

@@ -1,7 +1,6 @@
 using MITEVEX.Models;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
-using MITEVEX.Services.Impl;
 using MITEVEX.TabPages;
 using MITEVEX.Views.Intervention.InventoryIntervention;
 using MITEVEX.Views.InterventionRequest;
@@ -153,7 +152,7 @@ namespace MITEVEX.ViewModels
         {
             try
             {
-                ScanPage page = new ScanPage(scanMethod);
+                Views.Scan.ScanPage page = new Views.Scan.ScanPage(scanMethod);
                 await _navigation.PushAsync(page);
             }
             catch (Exception ex)

@@ -1,5 +1,5 @@
 using MITEVEX.Events;
-using MITEVEX.Events.Delegates;
+using static MITEVEX.Events.Delegates;
 using MITEVEX.Helpers;
 using MITEVEX.Services;
 using MITEVEX.ViewModels.InterventionRequest;

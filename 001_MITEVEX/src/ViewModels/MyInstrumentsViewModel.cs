@@ -28,7 +28,6 @@ namespace MITEVEX.ViewModels
         IAppColorService _appColorService;
         INavigation _navigation;
         private OpenInstrumentHelper _openInstrumentHelper;
-        SearchFilter searchFilter;
         bool _isSearchFilterVisible;
         bool _isMyInstrumentsOrderedByVerificationDate;
         bool _isRefreshing;

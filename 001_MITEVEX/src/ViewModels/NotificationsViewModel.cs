@@ -6,10 +6,11 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using MITEVEX.Models;
 using System.Collections.Generic;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Views.Components;
 using System.Linq;
 using System.Text;
+using System.Windows.Input;
 using Rg.Plugins.Popup.Extensions;
 
 namespace MITEVEX.ViewModels
@@ -28,8 +29,20 @@ namespace MITEVEX.ViewModels
 
         private string _notificationsCountText;
         private ObservableCollection<CardItem> _notifications;
+        private bool _isRefreshing;
 
         public bool IsInitialized { get; set; }
+
+        public bool IsRefreshing
+        {
+            get => _isRefreshing;
+            set => SetValue(ref _isRefreshing, value);
+        }
+
+        /// <summary>
+        /// Reloads the cards from scratch, since LoadModifiedInstrumentsList only appends.
+        /// </summary>
+        public ICommand RefreshInstruments { get; set; }
 
         public string NotificationsCountText
         {
@@ -57,6 +70,13 @@ namespace MITEVEX.ViewModels
             {
                 NotificationsCountText = string.Format(AppResources.NOTIFICATION_NUMBER, Notifications.Count());
             };
+            RefreshInstruments = new Command(async () =>
+            {
+                IsRefreshing = true;
+                Notifications.Clear();
+                await LoadModifiedInstrumentsList();
+                IsRefreshing = false;
+            });
         }
 
         public async void ClearAllNotifications()

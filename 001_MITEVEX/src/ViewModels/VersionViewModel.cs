@@ -7,6 +7,9 @@ namespace MITEVEX.ViewModels
     public class VersionViewModel : BaseViewModel
     {
         public String Message { get; set; }
+        public String Title { get; set; } = AppResources.APP_VERSION_CHECKER_TITLE;
+        public String CancelLabel { get; set; } = AppResources.APP_VERSION_CHECKER_UPDATE;
+        public String ValidateLabel { get; set; } = AppResources.COMMON_CLOSE;
         public ICommand OnOpenDownload { get; private set; }
 
         public VersionViewModel(string newVersion)

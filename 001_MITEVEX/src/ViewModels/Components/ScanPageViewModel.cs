@@ -4,7 +4,7 @@ using System.Windows.Input;
 using MITEVEX.ViewModels.Components;
 using MITEVEX.Services;
 using MITEVEX.Models;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Exceptions;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;

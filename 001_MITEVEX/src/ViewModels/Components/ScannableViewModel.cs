@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Linq;
 using System.Threading.Tasks;
 using System;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
 using Xamarin.Forms;
 using MITEVEX.Exceptions;

@@ -1,15 +1,9 @@
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using MITEVEX.Services.Interfaces;
 using System.Linq.Expressions;
 using MITEVEX.Services;
 using MITEVEX.Models;
-using MITEVEX.Translations;
 using MITEVEX.Helpers;
-using MITEVEX.Services.Filtering.FiltreCriterias;
-using MITEVEX.Helpers.Filtering.FiltreCriterias;
-using MITEVEX.Interfaces;
-using MITEVEX.Statics;
 
 namespace MITEVEX.ViewModels.Filtering
 {

@@ -1,7 +1,7 @@
 using MITEVEX.Exceptions;
 using MITEVEX.Helpers;
 using MITEVEX.Models;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
 using MITEVEX.ViewModels.Components;
 using MITEVEX.Views.Components;

@@ -6,7 +6,6 @@ using MITEVEX.Models;
 using MITEVEX.Models.InterventionRequest;
 using MITEVEX.Services;
 using MITEVEX.ViewModels.Settings;
-using MITEVEX.Views.Components;
 using Xamarin.Forms;
 
 namespace MITEVEX.ViewModels.InterventionRequest

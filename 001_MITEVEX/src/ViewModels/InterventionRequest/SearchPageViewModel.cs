@@ -1,11 +1,10 @@
 using MITEVEX.Exceptions;
 using MITEVEX.Helpers;
 using MITEVEX.Models;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
 using MITEVEX.ViewModels.Filtering;
 using MITEVEX.Views.InterventionRequest;
-using MITEVEX.Views.Search;
 using Autofac;
 using Plugin.Iconize;
 using Rg.Plugins.Popup.Extensions;

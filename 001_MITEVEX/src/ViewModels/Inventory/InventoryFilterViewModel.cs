@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MITEVEX.Resx;
 using MITEVEX.ViewModels.Filtering;
 using MITEVEX.Views.Intervention.InventoryIntervention;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using System;
 using MITEVEX.Models;
-using MITEVEX.Resx;
 using MITEVEX.Services;
 using MITEVEX.Views.Components;
 using Newtonsoft.Json;
@@ -277,7 +276,7 @@ namespace MITEVEX.ViewModels.Inventory
 
             confirmationPopup.OnValidate += async () =>
             {
-                await CheckAndHandleBarcode(marquage,Method: Scan.ScanMethod.QUICKSCAN);
+                await CheckAndHandleBarcode(marquage, Scan.ScanMethod.QUICKSCAN, ScanService.BarcodeTypeToSearch.Marquage);
             };
             
             await _navigation.PushPopupAsync(confirmationPopup); 

@@ -86,9 +86,9 @@ namespace MITEVEX.Views.Main
                         using (var scope = AppContainer.Container.BeginLifetimeScope()) {
                             var authService = scope.Resolve<IAuthenticationService>();
                             await authService.LogoutUser();
-                            // The login page is built only after LogoutUser completes, with
-                            // automatic login turned off.
-                            Application.Current.MainPage = new LoginPage(loadAutoLogin: false);
+                            // The login page is built only after LogoutUser completes, as the
+                            // full-screen (not modal) login.
+                            Application.Current.MainPage = new LoginPage(isModal: false);
                         };
                     }
                 });

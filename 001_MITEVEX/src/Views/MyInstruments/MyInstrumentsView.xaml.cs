@@ -1,14 +1,8 @@
 using MITEVEX.Helpers;
-using MITEVEX.Helpers.CustomPicker;
 using MITEVEX.Models;
-using MITEVEX.Parameters.Image;
-using MITEVEX.Parameters.Instrument;
 using MITEVEX.Renderers;
 using MITEVEX.Services;
 using MITEVEX.ViewModels;
-using MITEVEX.Views.Errors;
-using MITEVEX.Views.Filtrages;
-using MITEVEX.Views.Instruments;
 using MITEVEX.Views.Synchronizations;
 using Acr.UserDialogs;
 using Autofac;

@@ -1,9 +1,9 @@
 using System;
 using MITEVEX.Models;
-using MITEVEX.Models.Scan;
-using MITEVEX.Resx;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
 using MITEVEX.ViewModels;
+using MITEVEX.ViewModels.Components;
 using MITEVEX.Views.Components;
 using Autofac;
 using Rg.Plugins.Popup.Extensions;

@@ -2,7 +2,6 @@ using MITEVEX.Exceptions;
 using MITEVEX.Models;
 using MITEVEX.Models.InterventionRequest;
 using MITEVEX.Services;
-using MITEVEX.Services.Storage.Repositories.Collections;
 using MITEVEX.ViewModels.InterventionRequest;
 using MITEVEX.Views.Components;
 using MITEVEX.Views.Scan;
@@ -140,7 +139,7 @@ namespace MITEVEX.Views.SearchEngine {
 
             try {
                 
-                CheckableCardItem selectedCardInstrument = (CheckableCardItem)e.SelectedItem;
+                Models.CheckableCardItem selectedCardInstrument = (Models.CheckableCardItem)e.SelectedItem;
                 // A null item comes from clearing SelectedItem below; both that and an instrument
                 // without access rights leave the selection unchanged.
                 if (selectedCardInstrument == null || !await ViewModel.GetAccessLevelRight((Instrument)selectedCardInstrument.Model)) {
