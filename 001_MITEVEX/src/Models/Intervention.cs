@@ -1,4 +1,3 @@
-using MITEVEX.Models.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

@@ -5,4 +5,5 @@ namespace MITEVEX.Models
     /// </summary>
     public delegate void NewInstrumentAddedChangedEventHandler<T>(object sender, NewInstrumentAddedChangedEventArgs<T> e);
 
+    public class NewInstrumentAddedChangedEventArgs<T> : System.EventArgs { }
 }

@@ -5,4 +5,5 @@ namespace MITEVEX.Models
     /// </summary>
     public delegate void SelectableValueChangedEventHandler<T>(object sender, SelectableValueChangedEventArgs<T> e);
 
+    public class SelectableValueChangedEventArgs<T> : System.EventArgs { }
 }
