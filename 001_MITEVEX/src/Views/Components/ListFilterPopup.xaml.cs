@@ -7,7 +7,6 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Iconize;
-using MITEVEX.Models.DAO;
 using Autofac;
 using Rg.Plugins.Popup.Pages;
 
@@ -35,7 +34,7 @@ namespace MITEVEX.Views.Components
                                                                                  new NamedParameter("criterias", criterias));
         }
 
-        public void Validate_Clicked()
+        public void Validate_Clicked(object sender = null, EventArgs e = null)
         {
             // Subscribers get the view model's current lists; with no subscriber the popup still
             // closes.
@@ -43,7 +42,7 @@ namespace MITEVEX.Views.Components
             Cancel_Clicked();
         }
 
-        public void Cancel_Clicked()
+        public void Cancel_Clicked(object sender = null, EventArgs e = null)
         {
             Navigation.PopAllPopupAsync();
         }

@@ -1,4 +1,4 @@
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using System;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Extensions;
@@ -24,40 +24,11 @@ namespace MITEVEX.Views.Components
     /// action button for camera, Bluetooth and keyboard scanning and a toast for the last scanned
     /// item.
     /// </summary>
-    public abstract class ScannablePage : ContentPage
+    public abstract class ScannablePage : ActionButtonPage
     {
         #region props
 
-        #region BindingProperties
-
-        /// <summary>
-        /// The layout is built only when this property changes, so a derived page has to set
-        /// MainContent once for anything, including the buttons and toast, to appear.
-        /// </summary>
-        public static BindableProperty MainContentProperty = BindableProperty.Create(
-            propertyName: "MainContent",
-            returnType: typeof(ContentView),
-            declaringType: typeof(ScannablePage),
-            defaultValue: null,
-            defaultBindingMode: BindingMode.OneWay,
-            propertyChanged: (bindable, oldValue, newValue) =>
-            {
-                (bindable as ScannablePage).MainContent = (ContentView)newValue;
-            });
-
-        #endregion
-
         #region fields
-
-        // Constant for the floating buttons width
-        private const int _widthFloatingElements = 70;
-        private const int _paddingToBorderFloatingElements = 20;
-
-        /// <summary>
-        /// Height of the floating button column. The layout reads it lazily, so a subclass can
-        /// raise it in its constructor before MainContent is set.
-        /// </summary>
-        protected int _height = 280;
 
         // Floating
         protected ExpandableActionButtonImage _expandableActionButton;
@@ -70,30 +41,13 @@ namespace MITEVEX.Views.Components
 
         #endregion
 
-        #region Main Content
-
-        public ContentView MainContent
-        {
-            get
-            {
-                return (ContentView)GetValue(MainContentProperty);
-            }
-            set
-            {
-                SetValue(MainContentProperty, value);
-            }
-        }
-        #endregion
-
         #endregion
 
         #region constructor
 
         protected ScannablePage() : base()
         {
-            Content = new RelativeLayout();
-            (Content as RelativeLayout).HorizontalOptions = LayoutOptions.FillAndExpand;
-            (Content as RelativeLayout).VerticalOptions = LayoutOptions.FillAndExpand;
+            _height = 280;
 
             // Speedscan : chosen instrument
             _scanToast = new ScanToast()
@@ -140,17 +94,15 @@ namespace MITEVEX.Views.Components
                     }
                 }
             };
+            // The base page places this column where its action button would be.
+            _floatingButton = _expandableActionButton;
 
-            // MainContent, the button and the toast are all added here instead of in the
-            // constructor. Setting MainContent a second time adds them again.
+            // The base page adds MainContent and the button column when MainContent is set; the
+            // toast is added here, above them. Setting MainContent a second time adds it again.
             PropertyChanged += delegate (object sender, PropertyChangedEventArgs e)
             {
                 if (e.PropertyName == MainContentProperty.PropertyName)
                 {
-                    (Content as RelativeLayout).Children.Add(MainContent, null, null, Constraint.RelativeToParent((parent) => { return parent.Width * 1; }), Constraint.RelativeToParent((parent) => { return parent.Height * 1; }));
-                    (Content as RelativeLayout).Children.Add(_expandableActionButton, () => new Rectangle(Content.Width - _widthFloatingElements - _paddingToBorderFloatingElements,
-                                                             Content.Height - _height - _paddingToBorderFloatingElements,
-                                                             _widthFloatingElements, _height));
                     // The toast's width leaves room for the floating column (Width - 110 by
                     // default), so the two do not overlap.
                     int toastHeight = 60;

@@ -1,5 +1,5 @@
 using MITEVEX.Extentions.FloatingActionButton;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
 using System;
 using System.Windows.Input;

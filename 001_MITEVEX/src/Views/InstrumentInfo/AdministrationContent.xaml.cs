@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MITEVEX.ViewModels.InstrumentInfo;
-using MITEVEX.ViewModels.Instruments;
 using MITEVEX.ViewModels;
 using MITEVEX.Models;
 

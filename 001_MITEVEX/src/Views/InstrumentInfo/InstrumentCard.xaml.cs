@@ -164,7 +164,7 @@ namespace MITEVEX.Views.InstrumentInfo
             }
         }
 
-        public async void OnClickModifyData()
+        public async void OnClickModifyData(object sender, EventArgs e)
         {
             await ViewModel.EditData("", "");
         }

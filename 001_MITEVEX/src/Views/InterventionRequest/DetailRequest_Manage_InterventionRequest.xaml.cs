@@ -2,7 +2,7 @@ using MITEVEX.Exceptions;
 using MITEVEX.Helpers;
 using MITEVEX.Models.InterventionRequest;
 using MITEVEX.Services;
-using MITEVEX.Services.ScanService;
+using static MITEVEX.Services.ScanService;
 using MITEVEX.Views.Main;
 using Autofac;
 using Rg.Plugins.Popup.Extensions;
@@ -81,7 +81,7 @@ namespace MITEVEX.Views.InterventionRequest
             await Navigation.PopPopupAsync(false);
         }
 
-        protected async Task OnInstrumentClicked(object sender, SelectedItemChangedEventArgs e)
+        protected async void OnInstrumentClicked(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {

@@ -13,7 +13,6 @@ using MITEVEX.ViewModels.InterventionRequest;
 using Acr.UserDialogs;
 using System.Threading.Tasks;
 using MITEVEX.Events;
-using MITEVEX.Repositories;
 using Autofac;
 
 namespace MITEVEX.Views.InterventionRequest
@@ -138,7 +137,7 @@ namespace MITEVEX.Views.InterventionRequest
             }
         }
 
-        public async void OnClickedInterventionRequestManagePage()
+        public async void OnClickedInterventionRequestManagePage(object sender, EventArgs e)
         {
             await Navigation.PushAsync(new Manage_InterventionRequest());
         }
@@ -186,7 +185,7 @@ namespace MITEVEX.Views.InterventionRequest
             IsFABEnable(false);
         }
 
-        protected async Task OnInstrumentSelected(object sender, SelectedItemChangedEventArgs e)
+        protected async void OnInstrumentSelected(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {

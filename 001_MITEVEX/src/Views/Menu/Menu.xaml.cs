@@ -12,8 +12,6 @@ using MITEVEX.Exceptions;
 using MITEVEX.Views.Profile;
 using Autofac;
 using MITEVEX.Helpers;
-using MITEVEX.Config;
-using MITEVEX.Views.Base;
 
 namespace MITEVEX.Views.Menu
 {

@@ -100,20 +100,20 @@ namespace MITEVEX.Views.ScanHistory
 
         }
 
-        protected async Task OnBarcodeClicked(object sender, SelectedItemChangedEventArgs e)
+        protected async void OnBarcodeClicked(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {
                 var selectedScan = e.SelectedItem as ThreeLinesWithLeftIconCardItemModel;
                 ((ListView)sender).SelectedItem = null;
 
-                if (selectedScan == null || !((Scan)selectedScan.Model).IsInPerimeter)
+                if (selectedScan == null || !((Models.Scan)selectedScan.Model).IsInPerimeter)
                     return;
 
                 using (var scope = AppContainer.Container.BeginLifetimeScope())
                 {
 
-                    Instrument instrument = await scope.Resolve<IInstrumentService>().GetInstrumentByMarquage(((Scan)selectedScan.Model).Marquage, ScanService.BarcodeTypeToSearch.Marquage, true);
+                    Instrument instrument = await scope.Resolve<IInstrumentService>().GetInstrumentByMarquage(((Models.Scan)selectedScan.Model).Marquage, ScanService.BarcodeTypeToSearch.Marquage, true);
 
                     // Only the first tap takes the lock, which keeps a double tap from pushing the
                     // instrument page twice.

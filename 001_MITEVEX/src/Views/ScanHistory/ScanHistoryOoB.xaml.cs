@@ -9,7 +9,6 @@ using AsNum.XFControls;
 using Acr.UserDialogs;
 using MITEVEX.Services;
 using MITEVEX.Helpers;
-using MITEVEX.Iterfaces;
 using Plugin.Connectivity;
 using Autofac;
 

@@ -128,7 +128,7 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
             }
         }
 
-        protected async Task OnInstrumentClicked(object sender, SelectedItemChangedEventArgs e)
+        protected async void OnInstrumentClicked(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {

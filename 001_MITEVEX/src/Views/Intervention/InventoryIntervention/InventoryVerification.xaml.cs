@@ -5,7 +5,6 @@ using MITEVEX.Views.Components;
 using MITEVEX.Services;
 using System;
 using Newtonsoft.Json;
-using MITEVEX.Validators;
 using Acr.UserDialogs;
 using MITEVEX.Exceptions;
 using Xamarin.Forms;
@@ -55,7 +54,7 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
         /// <summary>
         /// On ouvre la fiche de l'instrument cliqué
         /// </summary>
-        protected async System.Threading.Tasks.Task OnInstrumentClicked(object sender, SelectedItemChangedEventArgs e)
+        protected async void OnInstrumentClicked(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {

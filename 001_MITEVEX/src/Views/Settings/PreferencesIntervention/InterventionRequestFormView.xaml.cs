@@ -6,17 +6,12 @@ using System;
 using System.Timers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MITEVEX.Commons;
 using MITEVEX.Exceptions;
 using Plugin.Connectivity;
 using Acr.UserDialogs;
 using MITEVEX.Models;
-using MITEVEX.Controllers;
 using MITEVEX.ViewModels;
 using MITEVEX.ViewModels.Settings;
-using MITEVEX.Services.RestServices;
-using MITEVEX.Services.RestServices.Interfaces;
-using MITEVEX.Services.Log;
 
 namespace MITEVEX.Views.Settings.PreferencesIntervention
 {

@@ -6,7 +6,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
-using MITEVEX.Extensions;
 
 namespace MITEVEX.Views.Settings.PreferencesIntervention {
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,0 +1,124 @@
+using System.Windows.Input;
+using Plugin.Iconize;
+using Xamarin.Forms;
+
+namespace MITEVEX.Views.Components
+{
+    /// <summary>
+    /// Coloured tile of the home page: a glyph above an upper-case label. A tap runs ButtonCommand
+    /// only while IsClickable is true.
+    /// </summary>
+    public class CustomButton : Frame
+    {
+        private readonly IconLabel _icon;
+        private readonly Label _label;
+        private int _buttonHeight;
+        private int _buttonWidth;
+        private int _buttonIconSize;
+        private int _buttonMargin;
+
+        public CustomButton()
+        {
+            _icon = new IconLabel
+            {
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            _label = new Label
+            {
+                FontSize = 14,
+                TextColor = Color.White,
+                HorizontalTextAlignment = TextAlignment.Center,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.End
+            };
+            Content = new StackLayout
+            {
+                Spacing = 0,
+                Children = { _icon, _label }
+            };
+            Padding = new Thickness(5, 10);
+            HasShadow = true;
+            IsClickable = true;
+            ButtonIconSize = 40;
+
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += (s, e) =>
+            {
+                if (IsClickable && ButtonCommand != null && ButtonCommand.CanExecute(null))
+                {
+                    ButtonCommand.Execute(null);
+                }
+            };
+            GestureRecognizers.Add(tapGestureRecognizer);
+        }
+
+        public Color BackgroundButtonColor
+        {
+            get { return BackgroundColor; }
+            set { BackgroundColor = value; }
+        }
+
+        public Color ButtonIconColor
+        {
+            get { return _icon.TextColor; }
+            set { _icon.TextColor = value; }
+        }
+
+        public ICommand ButtonCommand { get; set; }
+
+        public bool IsClickable { get; set; }
+
+        public string ButtonIcon
+        {
+            get { return _icon.Text; }
+            set { _icon.Text = value; }
+        }
+
+        public string ButtonLabel
+        {
+            get { return _label.Text; }
+            set { _label.Text = value; }
+        }
+
+        public int ButtonHeight
+        {
+            get { return _buttonHeight; }
+            set
+            {
+                _buttonHeight = value;
+                HeightRequest = value;
+            }
+        }
+
+        public int ButtonWidth
+        {
+            get { return _buttonWidth; }
+            set
+            {
+                _buttonWidth = value;
+                WidthRequest = value;
+            }
+        }
+
+        public int ButtonIconSize
+        {
+            get { return _buttonIconSize; }
+            set
+            {
+                _buttonIconSize = value;
+                _icon.FontSize = value;
+            }
+        }
+
+        public int ButtonMargin
+        {
+            get { return _buttonMargin; }
+            set
+            {
+                _buttonMargin = value;
+                _icon.Margin = value;
+            }
+        }
+    }
+}
