@@ -19,6 +19,7 @@ namespace MITEVEX.Extentions.FloatingActionButton
             _buttonsLayout = new StackLayout
             {
                 IsVisible = false,
+                Spacing = 10,
                 VerticalOptions = LayoutOptions.EndAndExpand
             };
             _mainButton = new ActionButton
@@ -31,6 +32,7 @@ namespace MITEVEX.Extentions.FloatingActionButton
             };
             _layout = new StackLayout
             {
+                Spacing = 10,
                 VerticalOptions = LayoutOptions.End,
                 Children = { _buttonsLayout, _mainButton }
             };
@@ -47,10 +49,13 @@ namespace MITEVEX.Extentions.FloatingActionButton
             };
         }
 
+        /// <summary>
+        /// Padding around the main button.
+        /// </summary>
         public double ButtonPadding
         {
-            get { return _buttonsLayout.Spacing; }
-            set { _buttonsLayout.Spacing = _layout.Spacing = value; }
+            get { return _mainButton.Padding.Left; }
+            set { _mainButton.Padding = value; }
         }
 
         public Color ButtonColor
