@@ -1,0 +1,150 @@
+// Stand-in for Mono.Android (Android.OS.Looper): the app's main loop, run by the host on its main thread.
+// Besides Post it keeps what the host needs to tell when the app is idle: the time of the last message
+// run and the async void operations still open (counted by the loop's SynchronizationContext).
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace Android.OS
+{
+    public sealed class Looper
+    {
+        readonly BlockingCollection<(Action Action, bool Tick)> _queue = new BlockingCollection<(Action, bool)>();
+        int _busy;
+        int _openOperations;
+        long _lastWork = System.Environment.TickCount64;
+
+        Looper()
+        {
+            Thread = Thread.CurrentThread;
+        }
+
+        public static Looper MainLooper { get; private set; }
+
+        public Thread Thread { get; }
+
+        /// <summary>Raised on the loop for an exception that no caller caught (on Android the app would stop).</summary>
+        public event Action<Exception> UncaughtException;
+
+        /// <summary>Makes the calling thread the main loop's thread.</summary>
+        public static void PrepareMainLooper()
+        {
+            MainLooper = new Looper();
+            SynchronizationContext.SetSynchronizationContext(new LooperContext(MainLooper));
+        }
+
+        public bool IsCurrentThread
+        {
+            get { return Thread.CurrentThread == Thread; }
+        }
+
+        public void Post(Action action)
+        {
+            Interlocked.Increment(ref _busy);
+            _queue.Add((action, false));
+        }
+
+        /// <summary>Posts an animation frame: it does not count as work when telling whether the app is idle.</summary>
+        public void PostTick(Action action)
+        {
+            _queue.TryAdd((action, true));
+        }
+
+        /// <summary>True when no message waits or runs, none ran for the given time, and no async void operation is open (unless openAllowed).</summary>
+        public bool IsIdle(int quietMilliseconds, bool openAllowed)
+        {
+            return Volatile.Read(ref _busy) == 0
+                && System.Environment.TickCount64 - Interlocked.Read(ref _lastWork) >= quietMilliseconds
+                && (openAllowed || Volatile.Read(ref _openOperations) == 0);
+        }
+
+        /// <summary>Runs the messages until Quit.</summary>
+        public static void Loop()
+        {
+            Looper looper = MainLooper;
+            foreach (var message in looper._queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    message.Action();
+                }
+                catch (Exception e)
+                {
+                    if (looper.UncaughtException == null)
+                    {
+                        throw;
+                    }
+                    looper.UncaughtException(e);
+                }
+                finally
+                {
+                    if (!message.Tick)
+                    {
+                        Interlocked.Exchange(ref looper._lastWork, System.Environment.TickCount64);
+                        Interlocked.Decrement(ref looper._busy);
+                    }
+                }
+            }
+        }
+
+        public void Quit()
+        {
+            _queue.CompleteAdding();
+        }
+
+        sealed class LooperContext : SynchronizationContext
+        {
+            readonly Looper _looper;
+
+            public LooperContext(Looper looper)
+            {
+                _looper = looper;
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _looper.Post(() => d(state));
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (_looper.IsCurrentThread)
+                {
+                    d(state);
+                    return;
+                }
+                using (var done = new ManualResetEventSlim())
+                {
+                    _looper.Post(() =>
+                    {
+                        try
+                        {
+                            d(state);
+                        }
+                        finally
+                        {
+                            done.Set();
+                        }
+                    });
+                    done.Wait();
+                }
+            }
+
+            public override void OperationStarted()
+            {
+                Interlocked.Increment(ref _looper._openOperations);
+            }
+
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref _looper._openOperations);
+                Interlocked.Exchange(ref _looper._lastWork, System.Environment.TickCount64);
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+        }
+    }
+}

@@ -1,0 +1,203 @@
+// Stand-in for Xamarin.Forms.Platform.Android (Forms.Init, Forms.Context): only the members this app calls.
+// Init sets headless platform services on the main loop (Android.OS.Looper) that the host runs.
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static global::Android.Content.Context Context { get; private set; }
+
+        public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
+        {
+            Context = activity;
+            Device.SetIdiom(TargetIdiom.Phone);
+            Device.Info = new PhoneInfo(activity.Resources.DisplayMetrics);
+            Device.PlatformServices = new PlatformServices();
+            DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+        }
+
+        sealed class PhoneInfo : DeviceInfo
+        {
+            readonly global::Android.Util.DisplayMetrics _metrics;
+
+            public PhoneInfo(global::Android.Util.DisplayMetrics metrics)
+            {
+                _metrics = metrics;
+                CurrentOrientation = DeviceOrientation.Portrait;
+            }
+
+            public override Size PixelScreenSize
+            {
+                get { return new Size(_metrics.WidthPixels, _metrics.HeightPixels); }
+            }
+
+            public override Size ScaledScreenSize
+            {
+                get { return new Size(_metrics.WidthPixels / _metrics.Density, _metrics.HeightPixels / _metrics.Density); }
+            }
+
+            public override double ScalingFactor
+            {
+                get { return _metrics.Density; }
+            }
+        }
+
+        sealed class SystemResourcesProvider : ISystemResourcesProvider
+        {
+            public IResourceDictionary GetSystemResources()
+            {
+                return new ResourceDictionary();
+            }
+        }
+
+        sealed class PlatformServices : IPlatformServices
+        {
+            static readonly HttpClient Http = new HttpClient();
+
+            static global::Android.OS.Looper Loop
+            {
+                get { return global::Android.OS.Looper.MainLooper; }
+            }
+
+            public bool IsInvokeRequired
+            {
+                get { return !Loop.IsCurrentThread; }
+            }
+
+            public string RuntimePlatform
+            {
+                get { return Device.Android; }
+            }
+
+            public OSAppTheme RequestedTheme
+            {
+                get { return OSAppTheme.Light; }
+            }
+
+            public void BeginInvokeOnMainThread(Action action)
+            {
+                Loop.Post(action);
+            }
+
+            public Ticker CreateTicker()
+            {
+                return new FrameTicker();
+            }
+
+            public Assembly[] GetAssemblies()
+            {
+                return AppDomain.CurrentDomain.GetAssemblies();
+            }
+
+            public string GetHash(string input)
+            {
+                return GetMD5Hash(input);
+            }
+
+            public string GetMD5Hash(string input)
+            {
+                return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
+            }
+
+            /// <summary>Android's text sizes, in sp.</summary>
+            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+            {
+                switch (size)
+                {
+                    case NamedSize.Micro:
+                        return 10;
+                    case NamedSize.Small:
+                        return 14;
+                    case NamedSize.Medium:
+                        return 17;
+                    case NamedSize.Large:
+                        return 22;
+                    case NamedSize.Body:
+                        return 16;
+                    case NamedSize.Caption:
+                        return 12;
+                    case NamedSize.Header:
+                        return 96;
+                    case NamedSize.Title:
+                        return 24;
+                    case NamedSize.Subtitle:
+                        return 16;
+                    default:
+                        return 14;
+                }
+            }
+
+            public Color GetNamedColor(string name)
+            {
+                return Color.Default;
+            }
+
+            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+            {
+                return Http.GetStreamAsync(uri, cancellationToken);
+            }
+
+            public IIsolatedStorageFile GetUserStoreForApplication()
+            {
+                throw new NotSupportedException("No isolated storage on this platform");
+            }
+
+            /// <summary>The phone's browser: the host shows the address it would open.</summary>
+            public void OpenUriAction(Uri uri)
+            {
+                Forms.Context.StartActivity(new global::Android.Content.Intent(global::Android.Content.Intent.ActionView).SetDataAndType(global::Android.Net.Uri.Parse(uri.ToString()), null));
+            }
+
+            public void StartTimer(TimeSpan interval, Func<bool> callback)
+            {
+                Timer timer = null;
+                timer = new Timer(_ => Loop.Post(() =>
+                {
+                    if (!callback())
+                    {
+                        timer.Dispose();
+                    }
+                }), null, interval, interval);
+            }
+
+            public void QuitApplication()
+            {
+                Loop.Quit();
+            }
+
+            /// <summary>No native view measures here: a line of text, about half an em per character.</summary>
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
+            {
+                string text = (view as Label)?.Text ?? (view as Button)?.Text ?? (view as Entry)?.Text ?? string.Empty;
+                var size = new Size(Math.Min(widthConstraint, text.Length * 7 + 16), 40);
+                return new SizeRequest(size, size);
+            }
+        }
+
+        /// <summary>Animation frames every 16 ms, run on the main loop.</summary>
+        sealed class FrameTicker : Ticker
+        {
+            Timer _timer;
+
+            protected override void EnableTimer()
+            {
+                _timer = new Timer(_ => global::Android.OS.Looper.MainLooper.PostTick(() => SendSignals()), null, 16, 16);
+            }
+
+            protected override void DisableTimer()
+            {
+                _timer?.Dispose();
+                _timer = null;
+            }
+        }
+    }
+}
