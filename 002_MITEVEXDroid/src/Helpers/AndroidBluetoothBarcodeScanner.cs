@@ -29,9 +29,9 @@ namespace MITEVEX.Droid.Helpers
         {
             try
             {
-                if (BluetoothConnectionState == BluetoothConnectionState.Disconnected)
+                if (BluetoothConnectionState == BluetoothConnectionState.Closed)
                 {
-                    ChangeBluetoothConnectionState(BluetoothConnectionState.Connecting);
+                    ChangeBluetoothConnectionState(BluetoothConnectionState.Searching);
 
                     if (_bluetoothAdapter != null)
                     {
@@ -39,7 +39,7 @@ namespace MITEVEX.Droid.Helpers
                         {
                             await ConnectAsync();
                             // update BluetoothConnectionState
-                            ChangeBluetoothConnectionState(BluetoothConnectionState.Connected);
+                            ChangeBluetoothConnectionState(BluetoothConnectionState.Opened);
 
                             // start listening for barcode scan
                             listeningToBluetoothDevice = true;
@@ -64,14 +64,14 @@ namespace MITEVEX.Droid.Helpers
             }
             catch (Exception e)
             {
-                ChangeBluetoothConnectionState(BluetoothConnectionState.Disconnected);
+                ChangeBluetoothConnectionState(BluetoothConnectionState.Closed);
                 throw e;
             }
         }
 
         public override void Disconnect()
         {
-            if (BluetoothConnectionState == BluetoothConnectionState.Connected)
+            if (BluetoothConnectionState == BluetoothConnectionState.Opened)
             {
                 if (_connectedBtDevice != null && btSocket != null)
                 {
@@ -108,7 +108,7 @@ namespace MITEVEX.Droid.Helpers
                     btSocket = null;
                 }
                 
-                ChangeBluetoothConnectionState(BluetoothConnectionState.Disconnected);
+                ChangeBluetoothConnectionState(BluetoothConnectionState.Closed);
             }
         }
 
