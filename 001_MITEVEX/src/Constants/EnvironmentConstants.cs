@@ -23,6 +23,11 @@ namespace MITEVEX.Constants
         {
             get
             {
+                // MITEVEX_SERVER_URL, when set, names the server instead of the environment.
+                if (System.Environment.GetEnvironmentVariable("MITEVEX_SERVER_URL") is string serverUrl && serverUrl != "")
+                {
+                    return serverUrl;
+                }
                 // The comparisons are ordinal and case-sensitive. A null AppResources.ENVIRONMENT
                 // throws a NullReferenceException here.
                 if (AppResources.ENVIRONMENT.Equals(DEV1))

@@ -1,5 +1,5 @@
 using System;
- namespace MITEVEX.Exceptions { public class CustomException : Exception { public readonly string FormattedMessage; protected readonly string UserMessageKey = "UserMessage";
+ namespace MITEVEX.Exceptions { public class CustomException : Exception { public readonly string FormattedMessage; public const string UserMessageKey = "UserMessage";
  /// <summary>
  /// FormattedMessage holds the user-facing text, while message stays the internal description
  /// passed to Exception.

@@ -76,12 +76,12 @@ namespace MITEVEX.Helpers
 		/// Wraps the joined terms in parentheses so an OR inside one term cannot bind to its
 		/// neighbours.
 		/// </summary>
-		public static string And(string[] expressions)
+		public static string And(params string[] expressions)
 		{
 			return " ( " + string.Join(" AND ", expressions) + " )";
 		}
 
-		public static string Or(string[] expressions)
+		public static string Or(params string[] expressions)
 		{
 			return " ( " + string.Join(" OR ", expressions) + " )";
 		}

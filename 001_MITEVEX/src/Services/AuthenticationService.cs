@@ -11,7 +11,6 @@ using MITEVEX.Helpers;
 using Xamarin.Forms;
 using System.Security.Cryptography;
 using Plugin.DeviceInfo.Abstractions;
-using MITEVEX.Services.Interfaces;
 using MITEVEX.Helpers.Interfaces;
 
 namespace MITEVEX.Services

@@ -18,12 +18,12 @@ namespace MITEVEX.Services
         /// Offset and limit page the result; every criterion in the list narrows the query.
         /// </summary>
         Task<Collection<Instrument>> GetInstrumentsAsync(int offset, int limit, User user, List<IFilteringCriteria> filteringCriterias, bool isMyInstrumentsOrderedByVerificationDate);
-        Task<int> GetInstrumentsCountAsync(User user, List<IFilteringCriteria> filteringCriterias, bool searchBySection);
+        Task<int> GetInstrumentsCountAsync(User user, List<IFilteringCriteria> filteringCriterias, bool searchBySection = false);
         Task<int> CanUserAccessInstrument(Instrument instrument, User user);
         /// <summary>
         /// By default all barcode types are searched and a message is shown when nothing matches.
         /// </summary>
-        Task<Instrument> GetInstrumentByMarquage(string marquage, ScanService.BarcodeTypeToSearch barcodeType = ScanService.BarcodeTypeToSearch.All, bool displayMessage = true);
+        Task<Instrument> GetInstrumentByMarquage(string marquage, ScanService.BarcodeTypeToSearch barcodeType = ScanService.BarcodeTypeToSearch.All, bool displayMessage = true, bool byPassConnectivity = false);
         Task<List<Instrument>> GetInstrumentsByMarquageIdCrisOld(string marquage, bool displayMessage = true);
         Task<Instrument> GetInstrumentByBarcodeFromServer(string barcode, ScanService.BarcodeTypeToSearch barcodeType = ScanService.BarcodeTypeToSearch.All);
         Task<bool> IsInUserPerimeter(User user, string marquage);

@@ -10,7 +10,7 @@ namespace MITEVEX.Services
     /// <summary>
     /// Gestionnaire des images
     /// </summary>
-    public class ImageService : IImageService
+    public class ImageService
     {
         public static String GetInstrumentImagePath(String constructeur, String referenceConstructeur)
         {

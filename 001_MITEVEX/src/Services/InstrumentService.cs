@@ -123,7 +123,8 @@ namespace MITEVEX.Services
         public async Task<Instrument> GetInstrumentByMarquage(
             string marquage, 
             ScanService.BarcodeTypeToSearch barcodeType = ScanService.BarcodeTypeToSearch.All, 
-            bool displayMessage = true)
+            bool displayMessage = true,
+            bool byPassConnectivity = false)
         {
             Instrument instrument = await _database.GetInstrumentByMarquageOrAncienMarquageOrIdCrisAsync(marquage, barcodeType);
 

@@ -1,7 +1,6 @@
 using MITEVEX.Helpers.Interfaces;
 using MITEVEX.Models.InterventionRequest;
 using MITEVEX.Models.Settings;
-using MITEVEX.Services.Interfaces;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;

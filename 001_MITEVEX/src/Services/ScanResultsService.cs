@@ -1,6 +1,6 @@
 using System;
 using MITEVEX.Models;
-using MITEVEX.Models.Scan;
+using static MITEVEX.Models.Scan;
 
 namespace MITEVEX.Services
 {

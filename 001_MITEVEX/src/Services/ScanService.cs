@@ -6,9 +6,6 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
-using MITEVEX.Models.ViewModels;
-using MITEVEX.Models.Utils;
-using MITEVEX.Services.Interfaces;
 using MITEVEX.Views.Scan;
 using MITEVEX.Helpers;
 
@@ -291,7 +288,9 @@ namespace MITEVEX.Services
             Marquage,
             IdCris,
             OldMarquage,
-            All
+            All,
+            Any,
+            Model
         }
 
         public static async Task ConnectQuickscanBluetooth()

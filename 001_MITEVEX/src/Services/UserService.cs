@@ -8,7 +8,6 @@ using MITEVEX.Models;
 using MITEVEX.Helpers.Interfaces;
 using MITEVEX.Helpers;
 using MITEVEX.Exceptions;
-using MITEVEX.Helpers.Exceptions;
 
 namespace MITEVEX.Services
 {
@@ -27,7 +26,7 @@ namespace MITEVEX.Services
         /// <summary>
         /// Returns every saved user from the local database; no network call is made.
         /// </summary>
-        public async Task<List<User>> FillTgiConnectionList()
+        public async Task<List<User>> FillLordatixConnectionList()
         {
                 var res = await _database.FindAllUsers();
                 return res;   

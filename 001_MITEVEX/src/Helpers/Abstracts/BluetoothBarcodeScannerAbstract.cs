@@ -11,10 +11,8 @@ namespace MITEVEX.Helpers.Abstracts
     /// </summary>
     public abstract class BluetoothBarcodeScannerAbstract
     {
-        public delegate void OnBarcodeScannedEventHandler(string barcode, Scan.ScanMethod method, ScanService.BarcodeTypeToSearch barcodeType);
         public event OnBarcodeScannedEventHandler OnBarcodeScanned;
 
-        public delegate void OnBluetoothConnectionStateChangedEventHandler(BluetoothConnectionState state);
         public event OnBluetoothConnectionStateChangedEventHandler OnBluetoothConnectionStateChanged;
 
         public BluetoothConnectionState BluetoothConnectionState { get; private set; }

@@ -1,0 +1,1 @@
+namespace MITEVEX.Exceptions { public class DesactivatedAccountException : CustomException { public DesactivatedAccountException (string message, string formattedMessage) : base (message, formattedMessage) { } } }

@@ -1,0 +1,1 @@
+namespace MITEVEX.Exceptions { public class InstrumentNotFoundException : CustomException { public InstrumentNotFoundException (string message, string formattedMessage) : base (message, formattedMessage) { } } }

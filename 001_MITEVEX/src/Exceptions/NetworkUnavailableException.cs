@@ -1,0 +1,1 @@
+namespace MITEVEX.Exceptions { public class NetworkUnavailableException : CustomException { public NetworkUnavailableException (string message, string formattedMessage) : base (message, formattedMessage) { } } }
