@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 using SQLiteNetExtensions.Attributes;
@@ -59,23 +61,20 @@ namespace MITEVEX.Models
         }
 
         /// <summary>
-        /// The geographical unit is a wildcard or one section: TOUTE_ENTITE reaches every
-        /// instrument, TOUT_SITE those of the entity named by the organizational unit,
-        /// TOUTE_SECTION those of the site named by the organizational unit, any other value the
-        /// instruments of that section.
+        /// The geographical unit is a wildcard (TOUTE_ENTITE, TOUT_SITE, TOUTE_SECTION: no limit on
+        /// place) or names the instrument's entity, site or section, whatever the case.
         /// </summary>
         public bool Reaches(Instrument instrument)
         {
             switch (GeographicalUnit)
             {
                 case GeographicalAccessLevel.ALL_ENTITIES:
-                    return true;
                 case GeographicalAccessLevel.ALL_SITES:
-                    return instrument.Entite == OrganizationalUnit;
                 case GeographicalAccessLevel.ALL_SECTIONS:
-                    return instrument.Site == OrganizationalUnit;
+                    return true;
                 default:
-                    return instrument.Section == GeographicalUnit;
+                    return new[] { instrument.Entite, instrument.Site, instrument.Section }
+                        .Any(place => place != null && string.Equals(place, GeographicalUnit, StringComparison.OrdinalIgnoreCase));
             }
         }
     }
