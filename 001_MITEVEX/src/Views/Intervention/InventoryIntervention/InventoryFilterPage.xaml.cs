@@ -75,7 +75,7 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
             {
                 IsBusy = true;
                 UserDialogs.Instance.Loading(AppResources.LOADING_MESSAGE_LOADING);
-                await ViewModel.LoadInstruments(fromReadingLocation : false);
+                await ViewModel.LoadInstruments(reset : false);
             }
             catch (Exception e)
             {
