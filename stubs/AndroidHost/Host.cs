@@ -19,7 +19,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace AndroidHost
 {
-    public class Host
+    public class Host : IDisposable
     {
         /// <summary>How long the loop must have nothing to do before the screen is read.</summary>
         const int QuietMilliseconds = 300;
@@ -29,6 +29,7 @@ namespace AndroidHost
         readonly Func<Activity> _createMainActivity;
         readonly ConcurrentQueue<string> _messages = new ConcurrentQueue<string>();
         readonly List<Exception> _crashes = new List<Exception>();
+        readonly Dictionary<string, string> _environment = new Dictionary<string, string>();
         Thread _thread;
         IDisposable _server;
         Activity _activity;
@@ -66,15 +67,15 @@ namespace AndroidHost
             if (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("MITEVEX_SERVER_URL")))
             {
                 _server = MITEVEX.Server.ServerHost.Start().GetAwaiter().GetResult();
-                System.Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", MITEVEX.Server.ServerHost.DefaultUrl);
+                SetEnvironment("MITEVEX_SERVER_URL", MITEVEX.Server.ServerHost.DefaultUrl);
             }
             // On a phone the app's home is its own folder: MyDocuments (SaveFile) is a folder in it.
             string data = Context.DataFolder();
-            System.Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", data);
-            System.Environment.SetEnvironmentVariable("HOME", data);
+            SetEnvironment("MITEVEX_DATA_DIR", data);
+            SetEnvironment("HOME", data);
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Documents"));
-            Snackbar.Shown += snackbar => _messages.Enqueue(snackbar.Text);
-            Toast.Shown += toast => _messages.Enqueue(toast.Text);
+            Snackbar.Shown += OnSnackbar;
+            Toast.Shown += OnToast;
             Context.ActivityStarted += OnActivityStarted;
 
             using (var ready = new ManualResetEventSlim())
@@ -103,13 +104,43 @@ namespace AndroidHost
             return Show();
         }
 
-        /// <summary>Ends the app and the server.</summary>
-        public void Stop()
+        /// <summary>Ends the app and the server, and gives back the environment as it was.</summary>
+        public void Dispose()
         {
+            Snackbar.Shown -= OnSnackbar;
+            Toast.Shown -= OnToast;
             Context.ActivityStarted -= OnActivityStarted;
-            Looper.MainLooper?.Quit();
-            _thread?.Join(5000);
+            if (_thread != null)
+            {
+                Run(() =>
+                {
+                    MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                    MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+                });
+                Looper.MainLooper.Quit();
+                _thread.Join(5000);
+            }
             _server?.Dispose();
+            foreach (var variable in _environment)
+            {
+                System.Environment.SetEnvironmentVariable(variable.Key, variable.Value);
+            }
+        }
+
+        void SetEnvironment(string name, string value)
+        {
+            _environment[name] = System.Environment.GetEnvironmentVariable(name);
+            System.Environment.SetEnvironmentVariable(name, value);
+        }
+
+        void OnSnackbar(Snackbar snackbar)
+        {
+            _messages.Enqueue(snackbar.Text);
+        }
+
+        void OnToast(Toast toast)
+        {
+            _messages.Enqueue(toast.Text);
         }
 
         /// <summary>The screen as the user sees it now, elements numbered.</summary>
