@@ -34,18 +34,18 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (e.PropertyName == nameof(Application.MainPage))
                 {
-                    _platform.Clear();
+                    _platform.ClearModals();
                 }
             };
             application.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))
                 {
-                    _platform.Show(application.MainPage);
+                    _platform.RequestSync();
                 }
             };
             application.SendStart();
-            _platform.Show(application.MainPage);
+            _platform.RequestSync();
         }
 
         /// <summary>The pages are shown (drawn as text by the host), so each gets the platform it needs, e.g. to show an alert.</summary>
@@ -69,6 +69,9 @@ namespace Xamarin.Forms.Platform.Android
         {
             readonly Application _application;
             readonly List<Page> _modals = new List<Page>();
+            readonly HashSet<Page> _watched = new HashSet<Page>();
+            List<Page> _shown = new List<Page>();
+            bool _syncPosted;
 
             public Platform(Application application)
             {
@@ -90,20 +93,68 @@ namespace Xamarin.Forms.Platform.Android
                 get { return _modals.LastOrDefault() ?? _application.MainPage; }
             }
 
-            /// <summary>Takes the shown pages off the screen, before the main page is replaced.</summary>
-            public void Clear()
+            /// <summary>The main page is replaced: its modal pages go with it.</summary>
+            public void ClearModals()
             {
-                Page top = Top;
                 _modals.Clear();
-                top?.SendDisappearing();
             }
 
-            public void Show(Page page)
+            /// <summary>
+            /// After a change of page, tells the pages that left the screen and those that came on it
+            /// (as their renderers would), on the next turn of the main loop.
+            /// </summary>
+            public void RequestSync()
             {
-                if (page != null)
+                if (!_syncPosted)
+                {
+                    _syncPosted = true;
+                    global::Android.OS.Looper.MainLooper.Post(Sync);
+                }
+            }
+
+            void Sync()
+            {
+                _syncPosted = false;
+                var visible = new List<Page>();
+                CollectVisible(Top, visible);
+                foreach (Page page in _shown.Where(p => !visible.Contains(p)).Reverse())
+                {
+                    page.SendDisappearing();
+                }
+                foreach (Page page in visible)
                 {
                     EnablePlatform(page);
                     page.SendAppearing();
+                }
+                _shown = visible;
+            }
+
+            /// <summary>A page on screen, and the pages it shows: flyout and detail, or the current page.</summary>
+            void CollectVisible(Page page, List<Page> visible)
+            {
+                if (page == null)
+                {
+                    return;
+                }
+                visible.Add(page);
+                if (_watched.Add(page))
+                {
+                    page.PropertyChanged += (sender, e) =>
+                    {
+                        if (e.PropertyName == "CurrentPage" || e.PropertyName == "Detail" || e.PropertyName == "Master")
+                        {
+                            RequestSync();
+                        }
+                    };
+                }
+                if (page is MasterDetailPage masterDetail)
+                {
+                    CollectVisible(masterDetail.Master, visible);
+                    CollectVisible(masterDetail.Detail, visible);
+                }
+                else if (page is IPageContainer<Page> container)
+                {
+                    CollectVisible(container.CurrentPage, visible);
                 }
             }
 
@@ -128,12 +179,9 @@ namespace Xamarin.Forms.Platform.Android
 
             public Task PushModalAsync(Page modal, bool animated)
             {
-                Page previous = Top;
                 modal.Parent = _application;
                 _modals.Add(modal);
-                EnablePlatform(modal);
-                previous?.SendDisappearing();
-                modal.SendAppearing();
+                RequestSync();
                 return Task.CompletedTask;
             }
 
@@ -146,9 +194,8 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Page modal = _modals.Last();
                 _modals.Remove(modal);
-                modal.SendDisappearing();
                 modal.Parent = null;
-                Top?.SendAppearing();
+                RequestSync();
                 return Task.FromResult(modal);
             }
 
