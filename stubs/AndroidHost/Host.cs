@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -30,6 +31,8 @@ namespace AndroidHost
         readonly ConcurrentQueue<string> _messages = new ConcurrentQueue<string>();
         readonly List<Exception> _crashes = new List<Exception>();
         readonly Dictionary<string, string> _environment = new Dictionary<string, string>();
+        readonly CultureInfo _culture = CultureInfo.DefaultThreadCurrentCulture;
+        readonly CultureInfo _uiCulture = CultureInfo.DefaultThreadCurrentUICulture;
         Thread _thread;
         IDisposable _server;
         Activity _activity;
@@ -74,6 +77,8 @@ namespace AndroidHost
             SetEnvironment("MITEVEX_DATA_DIR", data);
             SetEnvironment("HOME", data);
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Documents"));
+            // A French phone.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("fr-FR");
             Snackbar.Shown += OnSnackbar;
             Toast.Shown += OnToast;
             Context.ActivityStarted += OnActivityStarted;
@@ -121,6 +126,8 @@ namespace AndroidHost
                 _thread.Join(5000);
             }
             _server?.Dispose();
+            CultureInfo.DefaultThreadCurrentCulture = _culture;
+            CultureInfo.DefaultThreadCurrentUICulture = _uiCulture;
             foreach (var variable in _environment)
             {
                 System.Environment.SetEnvironmentVariable(variable.Key, variable.Value);

@@ -68,7 +68,6 @@ namespace Android.Content
 
         public Intent(Context packageContext, Type type)
         {
-            Context = packageContext;
             Component = type;
         }
 
@@ -78,7 +77,6 @@ namespace Android.Content
         }
 
         public string Action { get; }
-        public Context Context { get; }
         public Type Component { get; }
         public Net.Uri Data { get; private set; }
         public string MimeType { get; private set; }
