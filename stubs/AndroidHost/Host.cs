@@ -239,11 +239,20 @@ namespace AndroidHost
         /// <summary>The Bluetooth reader reads CODE and sends it to the phone.</summary>
         public string Scan(string code)
         {
-            if (!BluetoothAdapter.DefaultAdapter.BondedDevices.First().Emit(code))
+            long sent = System.Environment.TickCount64;
+            if (BluetoothAdapter.DefaultAdapter.BondedDevices.First().Emit(code))
+            {
+                // The app reads the code on a thread of its own: wait until the main loop hears of it.
+                var waited = System.Diagnostics.Stopwatch.StartNew();
+                while (Looper.MainLooper.LastWork <= sent && waited.ElapsedMilliseconds < 3000)
+                {
+                    Thread.Sleep(20);
+                }
+            }
+            else
             {
                 _messages.Enqueue("(le lecteur Bluetooth n'est pas connecté)");
             }
-            WaitIdle();
             return Show();
         }
 

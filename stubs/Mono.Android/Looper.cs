@@ -58,6 +58,12 @@ namespace Android.OS
                 && (openAllowed || Volatile.Read(ref _openOperations) == 0);
         }
 
+        /// <summary>When the last message (other than an animation frame) ended, in Environment.TickCount64.</summary>
+        public long LastWork
+        {
+            get { return Interlocked.Read(ref _lastWork); }
+        }
+
         /// <summary>Runs the messages until Quit.</summary>
         public static void Loop()
         {
