@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,7 +20,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace AndroidHost
 {
-    public class Host
+    public class Host : IDisposable
     {
         /// <summary>How long the loop must have nothing to do before the screen is read.</summary>
         const int QuietMilliseconds = 300;
@@ -29,6 +30,9 @@ namespace AndroidHost
         readonly Func<Activity> _createMainActivity;
         readonly ConcurrentQueue<string> _messages = new ConcurrentQueue<string>();
         readonly List<Exception> _crashes = new List<Exception>();
+        readonly Dictionary<string, string> _environment = new Dictionary<string, string>();
+        readonly CultureInfo _culture = CultureInfo.DefaultThreadCurrentCulture;
+        readonly CultureInfo _uiCulture = CultureInfo.DefaultThreadCurrentUICulture;
         Thread _thread;
         IDisposable _server;
         Activity _activity;
@@ -66,15 +70,17 @@ namespace AndroidHost
             if (string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("MITEVEX_SERVER_URL")))
             {
                 _server = MITEVEX.Server.ServerHost.Start().GetAwaiter().GetResult();
-                System.Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", MITEVEX.Server.ServerHost.DefaultUrl);
+                SetEnvironment("MITEVEX_SERVER_URL", MITEVEX.Server.ServerHost.DefaultUrl);
             }
             // On a phone the app's home is its own folder: MyDocuments (SaveFile) is a folder in it.
             string data = Context.DataFolder();
-            System.Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", data);
-            System.Environment.SetEnvironmentVariable("HOME", data);
+            SetEnvironment("MITEVEX_DATA_DIR", data);
+            SetEnvironment("HOME", data);
             System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Documents"));
-            Snackbar.Shown += snackbar => _messages.Enqueue(snackbar.Text);
-            Toast.Shown += toast => _messages.Enqueue(toast.Text);
+            // A French phone.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("fr-FR");
+            Snackbar.Shown += OnSnackbar;
+            Toast.Shown += OnToast;
             Context.ActivityStarted += OnActivityStarted;
 
             using (var ready = new ManualResetEventSlim())
@@ -103,13 +109,45 @@ namespace AndroidHost
             return Show();
         }
 
-        /// <summary>Ends the app and the server.</summary>
-        public void Stop()
+        /// <summary>Ends the app and the server, and gives back the environment as it was.</summary>
+        public void Dispose()
         {
+            Snackbar.Shown -= OnSnackbar;
+            Toast.Shown -= OnToast;
             Context.ActivityStarted -= OnActivityStarted;
-            Looper.MainLooper?.Quit();
-            _thread?.Join(5000);
+            if (_thread != null)
+            {
+                Run(() =>
+                {
+                    MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                    MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+                });
+                Looper.MainLooper.Quit();
+                _thread.Join(5000);
+            }
             _server?.Dispose();
+            CultureInfo.DefaultThreadCurrentCulture = _culture;
+            CultureInfo.DefaultThreadCurrentUICulture = _uiCulture;
+            foreach (var variable in _environment)
+            {
+                System.Environment.SetEnvironmentVariable(variable.Key, variable.Value);
+            }
+        }
+
+        void SetEnvironment(string name, string value)
+        {
+            _environment[name] = System.Environment.GetEnvironmentVariable(name);
+            System.Environment.SetEnvironmentVariable(name, value);
+        }
+
+        void OnSnackbar(Snackbar snackbar)
+        {
+            _messages.Enqueue(snackbar.Text);
+        }
+
+        void OnToast(Toast toast)
+        {
+            _messages.Enqueue(toast.Text);
         }
 
         /// <summary>The screen as the user sees it now, elements numbered.</summary>
@@ -201,11 +239,20 @@ namespace AndroidHost
         /// <summary>The Bluetooth reader reads CODE and sends it to the phone.</summary>
         public string Scan(string code)
         {
-            if (!BluetoothAdapter.DefaultAdapter.BondedDevices.First().Emit(code))
+            long sent = System.Environment.TickCount64;
+            if (BluetoothAdapter.DefaultAdapter.BondedDevices.First().Emit(code))
+            {
+                // The app reads the code on a thread of its own: wait until the main loop hears of it.
+                var waited = System.Diagnostics.Stopwatch.StartNew();
+                while (Looper.MainLooper.LastWork <= sent && waited.ElapsedMilliseconds < 3000)
+                {
+                    Thread.Sleep(20);
+                }
+            }
+            else
             {
                 _messages.Enqueue("(le lecteur Bluetooth n'est pas connecté)");
             }
-            WaitIdle();
             return Show();
         }
 
