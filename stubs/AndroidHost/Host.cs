@@ -268,15 +268,25 @@ namespace AndroidHost
             return Act(() => Application.Current.SendResume());
         }
 
-        /// <summary>Waits until the main loop has had nothing to do for a moment and no async work is open (or the user must answer).</summary>
+        /// <summary>
+        /// Waits until the main loop has had nothing to do for a moment and no async work is open, or
+        /// the app waits for the user: an alert (at once) or a popup (after a longer quiet, as a popup
+        /// may also show work in progress). Work still open after 5 s of quiet is taken as waiting too.
+        /// </summary>
         public void WaitIdle()
         {
             var waited = System.Diagnostics.Stopwatch.StartNew();
             while (waited.ElapsedMilliseconds < MaxWaitMilliseconds)
             {
                 Thread.Sleep(20);
-                bool userMustAnswer = Alert != null || ActionSheet != null || PopupNavigation.PopupStack.Count > 0;
-                if (Looper.MainLooper.IsIdle(QuietMilliseconds, userMustAnswer))
+                Looper loop = Looper.MainLooper;
+                long quiet = System.Environment.TickCount64 - loop.LastWork;
+                if (!loop.IsEmpty || quiet < QuietMilliseconds)
+                {
+                    continue;
+                }
+                if (loop.OpenOperations == 0 || Alert != null || ActionSheet != null
+                    || (PopupNavigation.PopupStack.Count > 0 && quiet >= 1500) || quiet >= 5000)
                 {
                     return;
                 }

@@ -25,6 +25,8 @@ namespace AndroidHost
         readonly Host _host;
         readonly List<Item> _elements = new List<Item>();
         readonly StringBuilder _text = new StringBuilder();
+        /// <summary>The AutomationId of the element being read: "tap" finds an element by it too.</summary>
+        string _automationId;
 
         public Screen(Host host)
         {
@@ -47,7 +49,7 @@ namespace AndroidHost
                 }
                 return _elements[number - 1];
             }
-            return _elements.FirstOrDefault(e => string.Equals(e.Text, target, StringComparison.CurrentCultureIgnoreCase))
+            return _elements.FirstOrDefault(e => string.Equals(e.Text, target, StringComparison.CurrentCultureIgnoreCase) || e.AutomationId == target)
                 ?? _elements.FirstOrDefault(e => e.Text.IndexOf(target, StringComparison.CurrentCultureIgnoreCase) >= 0)
                 ?? throw new ArgumentException("pas d'élément « " + target + " »");
         }
@@ -132,13 +134,28 @@ namespace AndroidHost
                     if (visible)
                     {
                         string icon = (item.IconImageSource as FileImageSource)?.File;
-                        Add(FirstText(item.Text, icon, item.AutomationId), "Barre", () => ((IMenuItemController)item).Activate(), enabled: item.IsEnabled);
+                        Add(FirstText(item.Text, icon, item.AutomationId), "Barre", () => ((IMenuItemController)item).Activate(), enabled: item.IsEnabled, automationId: item.AutomationId);
                     }
                 }
             }
         }
 
         void ReadView(Element element, int depth)
+        {
+            // An element without an AutomationId answers to its holder's (a button inside a control).
+            string holderId = _automationId;
+            _automationId = element.AutomationId ?? holderId;
+            try
+            {
+                ReadElement(element, depth);
+            }
+            finally
+            {
+                _automationId = holderId;
+            }
+        }
+
+        void ReadElement(Element element, int depth)
         {
             if (element is VisualElement visual && !visual.IsVisible)
             {
@@ -189,8 +206,13 @@ namespace AndroidHost
             }
             if (tappable)
             {
+                // A card or row touched as one: its texts are shown on its line, its own buttons below.
                 Add(FirstText(element.AutomationId, Texts(element)), "Zone", Tapper((View)element), depth);
-                depth++;
+                foreach (Element child in ((IElementController)element).LogicalChildren)
+                {
+                    ReadInteractive(child, depth + 1);
+                }
+                return;
             }
             foreach (Element child in ((IElementController)element).LogicalChildren)
             {
@@ -381,9 +403,9 @@ namespace AndroidHost
             return texts.FirstOrDefault(t => !string.IsNullOrEmpty(t)) ?? "?";
         }
 
-        void Add(string text, string kind, Action tap, int depth = 0, bool enabled = true, Action<string> typed = null, Action<string> picked = null)
+        void Add(string text, string kind, Action tap, int depth = 0, bool enabled = true, Action<string> typed = null, Action<string> picked = null, string automationId = null)
         {
-            var element = new Item(_elements.Count + 1, text ?? string.Empty, tap, enabled, typed, picked);
+            var element = new Item(_elements.Count + 1, text ?? string.Empty, tap, enabled, typed, picked) { AutomationId = automationId ?? _automationId };
             _elements.Add(element);
             _text.AppendLine(new string(' ', depth * 2) + "[" + element.Number + "] " + (kind != null ? kind + " " : string.Empty) + element.Text + (enabled ? string.Empty : " (inactif)"));
         }
@@ -406,6 +428,7 @@ namespace AndroidHost
 
             public int Number { get; }
             public string Text { get; }
+            public string AutomationId { get; set; }
             public bool Enabled { get; }
 
             public void Tap()

@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android (Android.OS.Looper): the app's main loop, run by the host on its main thread.
-// Besides Post it keeps what the host needs to tell when the app is idle: the time of the last message
-// run and the async void operations still open (counted by the loop's SynchronizationContext).
+// Besides Post it keeps what the host needs to tell when the app is idle: whether messages wait, the time
+// of the last message run and the async void operations still open (counted by the loop's
+// SynchronizationContext).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -50,12 +51,16 @@ namespace Android.OS
             _queue.TryAdd((action, true));
         }
 
-        /// <summary>True when no message waits or runs, none ran for the given time, and no async void operation is open (unless openAllowed).</summary>
-        public bool IsIdle(int quietMilliseconds, bool openAllowed)
+        /// <summary>True when no message waits or runs.</summary>
+        public bool IsEmpty
         {
-            return Volatile.Read(ref _busy) == 0
-                && System.Environment.TickCount64 - Interlocked.Read(ref _lastWork) >= quietMilliseconds
-                && (openAllowed || Volatile.Read(ref _openOperations) == 0);
+            get { return Volatile.Read(ref _busy) == 0; }
+        }
+
+        /// <summary>The async void operations started on the loop and not yet finished.</summary>
+        public int OpenOperations
+        {
+            get { return Volatile.Read(ref _openOperations); }
         }
 
         /// <summary>When the last message (other than an animation frame) ended, in Environment.TickCount64.</summary>
