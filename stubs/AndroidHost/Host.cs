@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -117,10 +118,16 @@ namespace AndroidHost
             Context.ActivityStarted -= OnActivityStarted;
             if (_thread != null)
             {
+                // The app's process ends with the phone: its popups, its loading indicator and every
+                // message subscription go with it.
                 Run(() =>
                 {
-                    MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-                    MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+                    while (PopupNavigation.PopupStack.Count > 0)
+                    {
+                        PopupNavigation.PopAsync(false);
+                    }
+                    Acr.UserDialogs.UserDialogs.Instance.Loading().Hide();
+                    typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 });
                 Looper.MainLooper.Quit();
                 _thread.Join(5000);

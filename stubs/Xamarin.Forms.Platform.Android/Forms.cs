@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Forms.Platform.Android (Forms.Init, Forms.Context): only the members this app calls.
 // Init sets headless platform services on the main loop (Android.OS.Looper) that the host runs.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq.Expressions;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -22,6 +24,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(TargetIdiom.Phone);
             Device.Info = new PhoneInfo(activity.Resources.DisplayMetrics);
             Device.PlatformServices = new PlatformServices();
+            ExpressionSearch.Default = new ObjectsInExpression();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
         }
 
@@ -48,6 +51,81 @@ namespace Xamarin.Forms
             public override double ScalingFactor
             {
                 get { return _metrics.Density; }
+            }
+        }
+
+        /// <summary>The objects a layout constraint reads (RelativeLayout): the values its closure captures.</summary>
+        sealed class ObjectsInExpression : ExpressionVisitor, IExpressionSearch
+        {
+            readonly List<object> _found = new List<object>();
+
+            public List<T> FindObjects<T>(Expression expression) where T : class
+            {
+                _found.Clear();
+                Visit(expression);
+                var objects = new List<T>();
+                foreach (object found in _found)
+                {
+                    if (found is T item && !objects.Contains(item))
+                    {
+                        objects.Add(item);
+                    }
+                }
+                return objects;
+            }
+
+            protected override Expression VisitMember(MemberExpression node)
+            {
+                if (node.Expression is ConstantExpression closure)
+                {
+                    var field = node.Member as FieldInfo;
+                    var property = node.Member as PropertyInfo;
+                    _found.Add(field != null ? field.GetValue(closure.Value) : property?.GetValue(closure.Value));
+                }
+                return base.VisitMember(node);
+            }
+        }
+
+        /// <summary>The app's own storage (image cache...): a folder in its data folder.</summary>
+        sealed class AppStorage : IIsolatedStorageFile
+        {
+            readonly string _root = Path.Combine(global::Android.Content.Context.DataFolder(), "isolated");
+
+            string Full(string path)
+            {
+                return Path.Combine(_root, path);
+            }
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Full(path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Full(path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+                return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
             }
         }
 
@@ -148,7 +226,7 @@ namespace Xamarin.Forms
 
             public IIsolatedStorageFile GetUserStoreForApplication()
             {
-                throw new NotSupportedException("No isolated storage on this platform");
+                return new AppStorage();
             }
 
             /// <summary>The phone's browser: the host shows the address it would open.</summary>

@@ -6,9 +6,12 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MITEVEX.Tests")]
 
 namespace MITEVEX.Server
 {
@@ -34,8 +37,9 @@ namespace MITEVEX.Server
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args ?? new string[0], ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls(url ?? builder.Configuration["urls"] ?? DefaultUrl);
-            var app = builder.Build();
             var store = new Store(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"), editSeed);
+            builder.Services.AddSingleton(store);
+            var app = builder.Build();
 
             app.Use(async (ctx, next) =>
             {

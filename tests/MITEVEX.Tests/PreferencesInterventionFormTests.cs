@@ -1,10 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using AndroidHost;
 using Autofac;
-using MITEVEX.Droid;
 using MITEVEX.Exceptions;
 using MITEVEX.ViewModels.Settings;
 using Xamarin.Forms;
@@ -21,68 +18,54 @@ namespace MITEVEX.Tests
         [Fact]
         public void RequiredFieldChecksRefuseAnEmptyTypeOrProviderAndAcceptACompleteForm()
         {
-            string data = Path.Combine(Path.GetTempPath(), "mitevex-form-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", data);
-            try
+            using (var phone = new Phone())
             {
-                using (var host = new Host(() => new MainActivity()))
+                var host = phone.Host;
+                phone.LogIn();
+
+                var done = new TaskCompletionSource<string[]>();
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    host.Start();
-                    host.Back();
-                    host.Type(1, "jdupont");
-                    host.Type(2, "dupont123");
-                    host.Tap("md-done");
-
-                    var done = new TaskCompletionSource<string[]>();
-                    Device.BeginInvokeOnMainThread(async () =>
+                    try
                     {
-                        try
-                        {
-                            var form = AppContainer.Container.Resolve<PreferencesInterventionViewModel>(
-                                new NamedParameter("navigation", Application.Current.MainPage.Navigation));
-                            await form.InitializeTypesList();
-                            await form.InitializeFormData();
-                            await form.UpdateSenderAttributes(form.SelectedSender.LastName, form.SelectedSender.FirstName);
+                        var form = AppContainer.Container.Resolve<PreferencesInterventionViewModel>(
+                            new NamedParameter("navigation", Application.Current.MainPage.Navigation));
+                        await form.InitializeTypesList();
+                        await form.InitializeFormData();
+                        await form.UpdateSenderAttributes(form.SelectedSender.LastName, form.SelectedSender.FirstName);
 
-                            form.SelectedType = form.TypesList.First();
-                            form.ServiceLocationSelected = form.ServiceLocalisations.First();
-                            form.ProvidersTypeSelected = form.ProvidersTypes.First(t => !t.IsInternal());
-                            form.Provider = form.ExternalProviders.First();
-                            await form.SetProviderDetails();
-                            form.PreferencesInterventionRequest.SupplierEmail = "contact@acme.fr";
-                            form.SelectedCarrierMode = form.CarrierModes.First(m => m.Id != "other");
+                        form.SelectedType = form.TypesList.First();
+                        form.ServiceLocationSelected = form.ServiceLocalisations.First();
+                        form.ProvidersTypeSelected = form.ProvidersTypes.First(t => !t.IsInternal());
+                        form.Provider = form.ExternalProviders.First();
+                        await form.SetProviderDetails();
+                        form.PreferencesInterventionRequest.SupplierEmail = "contact@acme.fr";
+                        form.SelectedCarrierMode = form.CarrierModes.First(m => m.Id != "other");
 
-                            var results = new string[3];
-                            results[0] = form.CheckRequiredPrestationFields() ? "accepted" : "refused";
+                        var results = new string[3];
+                        results[0] = form.CheckRequiredPrestationFields() ? "accepted" : "refused";
 
-                            var type = form.SelectedType;
-                            form.SelectedType = null;
-                            results[1] = Assert.Throws<CustomException>(() => form.CheckRequiredPrestationFields()).FormattedMessage;
-                            form.SelectedType = type;
+                        var type = form.SelectedType;
+                        form.SelectedType = null;
+                        results[1] = Assert.Throws<CustomException>(() => form.CheckRequiredPrestationFields()).FormattedMessage;
+                        form.SelectedType = type;
 
-                            form.Provider = null;
-                            results[2] = Assert.Throws<CustomException>(() => form.CheckRequiredPrestationFields()).FormattedMessage;
-                            done.SetResult(results);
-                        }
-                        catch (Exception e)
-                        {
-                            done.SetException(e);
-                        }
-                    });
-                    host.WaitIdle();
+                        form.Provider = null;
+                        results[2] = Assert.Throws<CustomException>(() => form.CheckRequiredPrestationFields()).FormattedMessage;
+                        done.SetResult(results);
+                    }
+                    catch (Exception e)
+                    {
+                        done.SetException(e);
+                    }
+                });
+                host.WaitIdle();
 
-                    Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the form was not checked");
-                    Assert.Equal("accepted", done.Task.Result[0]);
-                    Assert.Equal(string.Format(AppResources.FORM_INPUT_ERROR_EMPTY, "Type d'intervention"), done.Task.Result[1]);
-                    Assert.Equal(string.Format(AppResources.FORM_INPUT_ERROR_EMPTY, "Prestataire"), done.Task.Result[2]);
-                    Assert.Empty(host.Crashes);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", null);
-                SQLite.SQLiteAsyncConnection.ResetPool();
-                Directory.Delete(data, true);
+                Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the form was not checked");
+                Assert.Equal("accepted", done.Task.Result[0]);
+                Assert.Equal(string.Format(AppResources.FORM_INPUT_ERROR_EMPTY, "Type d'intervention"), done.Task.Result[1]);
+                Assert.Equal(string.Format(AppResources.FORM_INPUT_ERROR_EMPTY, "Prestataire"), done.Task.Result[2]);
+                Assert.Empty(host.Crashes);
             }
         }
     }

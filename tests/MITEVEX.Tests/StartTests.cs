@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using AndroidHost;
-using MITEVEX.Droid;
 using Xunit;
 
 namespace MITEVEX.Tests
@@ -11,29 +7,15 @@ namespace MITEVEX.Tests
         [Fact]
         public void MainActivityStartsTheAppOnTheLoginPage()
         {
-            string data = Path.Combine(Path.GetTempPath(), "mitevex-start-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", data);
-            try
+            using (var phone = new Phone())
             {
-                using (var host = new Host(() => new MainActivity()))
-                {
-                    host.Start();
-                    // the news popup shown over the login page closes with the back button
-                    string screen = host.Back();
+                // the news popup shown over the login page closes with the back button
+                string screen = phone.Host.Back();
 
-                    Assert.StartsWith("== " + AppResources.PAGE_NAME_LOGIN + " ==", screen);
-                    Assert.Contains("Champ " + AppResources.INSTRUMENT_USER + " : ", screen);
-                    Assert.Contains("Champ " + AppResources.PASSWORD + " : ", screen);
-                    Assert.Empty(host.Crashes);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", null);
-                if (Directory.Exists(data))
-                {
-                    Directory.Delete(data, true);
-                }
+                Assert.StartsWith("== " + AppResources.PAGE_NAME_LOGIN + " ==", screen);
+                Assert.Contains("Champ " + AppResources.INSTRUMENT_USER + " : ", screen);
+                Assert.Contains("Champ " + AppResources.PASSWORD + " : ", screen);
+                Assert.Empty(phone.Host.Crashes);
             }
         }
     }

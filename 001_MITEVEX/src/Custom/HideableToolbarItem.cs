@@ -16,7 +16,8 @@ namespace MITEVEX.Custom
             defaultValue: true,
             propertyChanged: (bindable, oldValue, newValue) =>
             {
-                (bindable as HideableToolbarItem).UpdateToolbar();
+                // Deferred: the page may be going through its toolbar items when the value changes.
+                Device.BeginInvokeOnMainThread((bindable as HideableToolbarItem).UpdateToolbar);
             });
 
         public int Position { get; set; }
