@@ -19,13 +19,17 @@ namespace MITEVEX.Tests
     /// </summary>
     public sealed class Phone : IDisposable
     {
+        /// <summary>The server's address: MITEVEX_SERVER_URL when the run sets it, else the default one.</summary>
+        static readonly string Given = Environment.GetEnvironmentVariable("MITEVEX_SERVER_URL");
+        static readonly string Url = Given ?? ServerHost.DefaultUrl;
+
         WebApplication _server;
 
         public Phone(Action<JObject> editSeed = null)
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "mitevex-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", DataFolder);
-            Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", ServerHost.DefaultUrl);
+            Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", Url);
             StartServer(editSeed);
             Host = new Host(() => new MainActivity());
             FirstScreen = Host.Start();
@@ -48,7 +52,7 @@ namespace MITEVEX.Tests
         public void StartServer(Action<JObject> editSeed = null)
         {
             StopServer();
-            _server = ServerHost.Start(editSeed: editSeed).GetAwaiter().GetResult();
+            _server = ServerHost.Start(Url, editSeed: editSeed).GetAwaiter().GetResult();
         }
 
         public void StopServer()
@@ -82,7 +86,7 @@ namespace MITEVEX.Tests
             typeof(ConnectivityChecker).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             SQLite.SQLiteAsyncConnection.ResetPool();
             Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", null);
-            Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", null);
+            Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", Given);
             Directory.Delete(DataFolder, true);
         }
     }
