@@ -56,6 +56,9 @@ namespace AndroidHost
         /// <summary>The open choice list (DisplayActionSheet), if any.</summary>
         internal ActionSheetArguments ActionSheet { get; private set; }
 
+        /// <summary>The date picker whose dialog is open (a date picker given the focus opens one), if any.</summary>
+        internal DatePicker DateDialog { get; set; }
+
         internal FormsAppCompatActivity Activity
         {
             get { return _activity as FormsAppCompatActivity; }
@@ -106,6 +109,14 @@ namespace AndroidHost
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => ActionSheet = args);
                 _activity = _createMainActivity();
                 _activity.PerformCreate(null);
+                Application.Current.DescendantAdded += (sender, e) =>
+                {
+                    if (e.Element is DatePicker picker)
+                    {
+                        picker.FocusChangeRequested -= OnDatePickerFocus;
+                        picker.FocusChangeRequested += OnDatePickerFocus;
+                    }
+                };
             });
             return Show();
         }
@@ -155,6 +166,15 @@ namespace AndroidHost
         void OnToast(Toast toast)
         {
             _messages.Enqueue(toast.Text);
+        }
+
+        void OnDatePickerFocus(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus)
+            {
+                DateDialog = (DatePicker)sender;
+                e.Result = true;
+            }
         }
 
         /// <summary>The screen as the user sees it now, elements numbered.</summary>
@@ -225,6 +245,10 @@ namespace AndroidHost
                 {
                     Answer(null);
                 }
+                else if (DateDialog != null)
+                {
+                    DateDialog = null;
+                }
                 else if (!PopupNavigation.SendBackButtonPressed())
                 {
                     _activity.OnBackPressed();
@@ -292,7 +316,7 @@ namespace AndroidHost
                 {
                     continue;
                 }
-                if (loop.OpenOperations == 0 || Alert != null || ActionSheet != null
+                if (loop.OpenOperations == 0 || Alert != null || ActionSheet != null || DateDialog != null
                     || (PopupNavigation.PopupStack.Count > 0 && quiet >= 1500) || quiet >= 5000)
                 {
                     return;

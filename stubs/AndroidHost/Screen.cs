@@ -70,6 +70,7 @@ namespace AndroidHost
                 _text.AppendLine("(chargement : " + dialogs.LoadingTitle + ")");
             }
             ReadQuestion();
+            ReadDateDialog();
             string messages = _host.TakeMessages();
             if (messages.Length > 0)
             {
@@ -304,6 +305,21 @@ namespace AndroidHost
                 {
                     _text.AppendLine("[no] " + sheet.Cancel);
                 }
+            }
+        }
+
+        /// <summary>The open date dialog: its date is chosen with pick, which closes it (back cancels it).</summary>
+        void ReadDateDialog()
+        {
+            DatePicker picker = _host.DateDialog;
+            if (picker != null)
+            {
+                _text.AppendLine("-- Date --");
+                Add(picker.Date.ToString("d", CultureInfo.CurrentCulture), "Date", null, picked: item =>
+                {
+                    picker.Date = DateTime.Parse(item, CultureInfo.CurrentCulture);
+                    _host.DateDialog = null;
+                });
             }
         }
 
