@@ -38,8 +38,8 @@ namespace MITEVEX.Helpers.Abstracts
         protected void NotifyBarcodeScanned(string barcode)
         {
             // A scan is dropped when App.QuickscanLocker.doLock() returns false. This gate stops
-            // new scans while the lock is held.
-            if (App.QuickscanLocker.doLock())
+            // new scans while the lock is held; with no scan page listening, the lock is not taken.
+            if (OnBarcodeScanned != null && App.QuickscanLocker.doLock())
             {
                 // Reader scans are always reported as QUICKSCAN with the All barcode type.
                 OnBarcodeScanned?.Invoke(barcode, Scan.ScanMethod.QUICKSCAN, ScanService.BarcodeTypeToSearch.All);
