@@ -14,9 +14,9 @@ namespace MITEVEX.Tests
         /// Logs in and returns Home: on a busy machine the login's synchronisation popup may still
         /// be on screen when the host hands back.
         /// </summary>
-        internal static string LogInToHome(this Phone phone)
+        internal static string LogInToHome(this Phone phone, string login = "jdupont", string password = "dupont123")
         {
-            string screen = phone.LogIn();
+            string screen = phone.LogIn(login, password);
             for (int i = 0; i < 300 && !screen.StartsWith("== " + AppResources.PAGE_HOME + " =="); i++)
             {
                 Thread.Sleep(100);
@@ -115,6 +115,21 @@ namespace MITEVEX.Tests
             Assert.Equal(new[] { "M0001:OK", "XYZ-404:NOT_FOUND", "m0001:OK" },
                 ServerScans(phone).Select(s => (string)s["scannedBarcode"] + ":" + (string)s["analysis"]));
             Assert.Equal(new[] { Scan.ScanAnalysis.OK, Scan.ScanAnalysis.NOT_FOUND, Scan.ScanAnalysis.OK }, LocalScans(phone).Select(s => s.Analysis));
+            Assert.Empty(phone.Host.Crashes);
+        }
+
+        [Fact]
+        public void AUserWithBaseRightsIsToldHeMayNotChangeTheScannedInstrument()
+        {
+            using var phone = new Phone();
+            phone.LogInToHome("mmartin", "martin123");
+            phone.Host.Tap("md-keyboard");
+
+            string screen = TypeCodes(phone, "M0001");
+
+            Assert.Contains("> " + AppResources.INSTRUMENT_UPDATE_UNAUTHORIZED, screen);
+            Assert.DoesNotContain("md-check-circle", screen);
+            Assert.Equal("mmartin", (string)Assert.Single(ServerScans(phone))["userLogin"]);
             Assert.Empty(phone.Host.Crashes);
         }
 
