@@ -278,7 +278,8 @@ namespace AndroidHost
         /// <summary>
         /// Waits until the main loop has had nothing to do for a moment and no async work is open, or
         /// the app waits for the user: an alert (at once) or a popup (after a longer quiet, as a popup
-        /// may also show work in progress). Work still open after 5 s of quiet is taken as waiting too.
+        /// may also show work in progress; one with a running activity indicator is waited for).
+        /// Work still open after 5 s of quiet is taken as waiting too.
         /// </summary>
         public void WaitIdle()
         {
@@ -288,7 +289,7 @@ namespace AndroidHost
                 Thread.Sleep(20);
                 Looper loop = Looper.MainLooper;
                 long quiet = System.Environment.TickCount64 - loop.LastWork;
-                if (!loop.IsEmpty || quiet < QuietMilliseconds)
+                if (!loop.IsEmpty || quiet < QuietMilliseconds || PopupShowsProgress())
                 {
                     continue;
                 }
@@ -298,6 +299,30 @@ namespace AndroidHost
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// The popup on top shows a running activity indicator: work in progress on another thread
+        /// (the synchronisation), not a wait for the user.
+        /// </summary>
+        static bool PopupShowsProgress()
+        {
+            try
+            {
+                return PopupNavigation.PopupStack.Count > 0 && Running(PopupNavigation.PopupStack.Last());
+            }
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
+            {
+                // the popups changed on the main loop meanwhile
+                return true;
+            }
+        }
+
+        static bool Running(Element element)
+        {
+            return element is ActivityIndicator indicator
+                ? indicator.IsRunning && indicator.IsVisible
+                : !(element is VisualElement visual && !visual.IsVisible) && ((IElementController)element).LogicalChildren.Any(Running);
         }
 
         internal void Message(string text)
