@@ -1456,9 +1456,9 @@ namespace MITEVEX.Helpers
         /// <returns></returns>
         public async Task DeleteOldScans(int maxDays, string userLogin)
         {
-            // Date holds ticks, so the cutoff is in ticks too. With maxDays 30, every scan of this
-            // user older than 30 days from now is removed.
-            long oldestDate = DateTime.Now.AddDays(-1 * maxDays).Ticks;
+            // Date holds the date as text (storeDateTimeAsTicks is off), so the cutoff is a date too.
+            // With maxDays 30, every scan of this user older than 30 days from now is removed.
+            DateTime oldestDate = DateTime.Now.AddDays(-1 * maxDays);
             var SQL = new SqlQueryBuilder("DELETE FROM Scan");
             SQL.AddWhere(SqlExpressionCompiler.LowerThan("Date"), oldestDate);
             SQL.AddWhere(SqlExpressionCompiler.Equal("UserLogin"), userLogin);

@@ -268,7 +268,7 @@ namespace MITEVEX.Services
             //Delete all but the 1000 last
             List<Scan> allScans = (await GetAllScans(DateTime.MinValue, false)).Skip(1000).ToList();
             if (allScans.Any())
-                await _database.DeleteScans(allScans); 
+                await _database.DeleteScans(allScans.Select(s => s.Id).ToList()); 
         }
 
         private Scan.ScanPage _getPageNameFromViewModel(string callerName)
