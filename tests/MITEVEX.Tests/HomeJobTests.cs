@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using MITEVEX.Helpers;
 using Plugin.Connectivity;
@@ -71,8 +72,9 @@ namespace MITEVEX.Tests
                 Assert.Contains((string)user[key], lines);
             }
             var role = user["roles"][0];
-            Assert.Contains(string.Join(Environment.NewLine, AppResources.LABEL_USER_COMPLEMENTARY_ROLES, "‣",
-                role["value"], role["organizationalUnit"], role["geographicalUnit"], role["financialUnit"]) + Environment.NewLine, string.Join(Environment.NewLine, lines) + Environment.NewLine);
+            int roles = Array.IndexOf(lines, AppResources.LABEL_USER_COMPLEMENTARY_ROLES);
+            Assert.Equal(new[] { "‣", (string)role["value"], (string)role["organizationalUnit"], (string)role["geographicalUnit"], (string)role["financialUnit"] },
+                lines.Skip(roles + 1).Take(5));
             Assert.Empty(phone.Host.Crashes);
         }
 

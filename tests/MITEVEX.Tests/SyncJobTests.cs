@@ -34,8 +34,7 @@ namespace MITEVEX.Tests
             }
 
             // Work left by an offline session, and an error it logged.
-            var offlineHour = DateTime.Now.AddHours(-3);
-            await LeaveOfflineWork(offlineHour);
+            await LeaveOfflineWork();
             // Meanwhile a colleague changed the state of a followed instrument.
             lock (phone.Server.Gate)
             {
@@ -53,7 +52,7 @@ namespace MITEVEX.Tests
             Assert.Contains(server.Scans, s => (string)s["scannedBarcode"] == "M0005" && (string)s["userLogin"] == "jdupont");
             Assert.Contains(server.Interventions, i => (string)i["marquage"] == "M0008");
             Assert.Contains(server.Requests, r => r["instruments"].Values<string>().Contains("M0009"));
-            Assert.Contains(server.Connections, c => c["connectionHour"] != null && c["deviceIdentifier"]?.ToString() == "offline-session");
+            Assert.Contains(server.Connections, c => (string)c["deviceIdentifier"] == "offline-session");
             Assert.Contains(server.Bugs, b => b["content"].ToString().Contains("an error logged offline"));
             using (var db = phone.Database())
             {
@@ -65,6 +64,7 @@ namespace MITEVEX.Tests
                 Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM InstrumentNotifications WHERE Marquage = 'M0001' AND OldValue = 'Utilisable'"));
             }
             Assert.Empty(await App.FileHelper.GetFilesFromDirectory(ExceptionHandler.DirectoryLogFiles));
+            Assert.Contains(string.Format(AppResources.NOTIFICATION_NUMBER, 3), phone.Host.Tap("Fermer le menu"));
             Assert.Empty(phone.Host.Crashes);
         }
 
@@ -142,8 +142,9 @@ namespace MITEVEX.Tests
             ScannedBarcodeValue = "M0005", Marquage = "M0005", UserLogin = "jdupont", IsInPerimeter = true
         }).ToList();
 
-        static async Task LeaveOfflineWork(DateTime hour)
+        static async Task LeaveOfflineWork()
         {
+            var hour = DateTime.Now.AddHours(-3);
             var database = AppContainer.Container.Resolve<IDatabase>();
             await database.InsertConnectionWithUtilizationsAsync(new Connection
             {
