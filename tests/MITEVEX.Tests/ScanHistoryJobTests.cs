@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -32,7 +31,7 @@ namespace MITEVEX.Tests
                     ["method"] = "MANUAL", ["page"] = "SCAN_PAGE", ["isInPerimeter"] = true
                 }, single: false);
             }
-            phone.LogInToHome();
+            phone.LogIn();
             phone.Host.Tap("md-keyboard");
             phone.Host.Type(2, "M0001");
             phone.Host.Tap("md-add");
@@ -40,21 +39,7 @@ namespace MITEVEX.Tests
             phone.Host.Tap(AppResources.VALIDATE);
             phone.Host.Tap("☰ Menu");
             phone.Host.Tap(AppResources.PAGE_HOME);
-            return Loaded(phone, phone.Host.Tap(AppResources.PAGE_NAME_HISTORIC));
-        }
-
-        /// <summary>
-        /// The screen once the list is loaded: the pages load it off the main loop, under the loading
-        /// indicator, which the host does not wait for.
-        /// </summary>
-        static string Loaded(Phone phone, string screen)
-        {
-            for (int i = 0; i < 100 && screen.Contains("(chargement : "); i++)
-            {
-                Thread.Sleep(100);
-                screen = phone.Host.Screen();
-            }
-            return screen;
+            return phone.Settled(phone.Host.Tap(AppResources.PAGE_NAME_HISTORIC), AppResources.PAGE_NAME_ALL_SCANS);
         }
 
         /// <summary>The history rows shown, each as "marquage analysis".</summary>
@@ -111,7 +96,7 @@ namespace MITEVEX.Tests
 
             string screen = phone.Host.Tap(AppResources.OPEN_DATEPICKER);
             int dialog = int.Parse(Regex.Match(screen, @"-- Date --\s*\[(\d+)\] Date").Groups[1].Value);
-            screen = Loaded(phone, phone.Host.Pick(dialog, Yesterday.ToString("d", new CultureInfo("fr-FR"))));
+            screen = phone.Settled(phone.Host.Pick(dialog, Yesterday.ToString("d", new CultureInfo("fr-FR"))), AppResources.PAGE_NAME_ALL_SCANS);
 
             Assert.Contains(AppResources.LABEL_SELECTED_DATE, screen);
             Assert.Contains(Yesterday.ToString("dd/MM/yyyy"), screen);
@@ -120,7 +105,7 @@ namespace MITEVEX.Tests
             Assert.Equal("scans_" + Yesterday.ToString("ddMMyyyy") + " 000000.csv", name);
             Assert.Equal(new[] { "M0002" }, lines.Skip(1).Select(l => l.Split(';')[0]));
 
-            screen = Loaded(phone, phone.Host.Tap("md-highlight-off"));
+            screen = phone.Settled(phone.Host.Tap("md-highlight-off"), AppResources.PAGE_NAME_ALL_SCANS);
 
             Assert.DoesNotContain(AppResources.LABEL_SELECTED_DATE, screen);
             Assert.Equal(3, Rows(screen).Length);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using MITEVEX.Models;
 using Newtonsoft.Json.Linq;
@@ -11,18 +12,19 @@ namespace MITEVEX.Tests
     static class ScanSteps
     {
         /// <summary>
-        /// Logs in and returns Home: on a busy machine the login's synchronisation popup may still
-        /// be on screen when the host hands back.
+        /// The page once the work it shows under the loading indicator is done (it runs off the main
+        /// loop, which the host may take as done on a busy machine), with the messages shown meanwhile.
         /// </summary>
-        internal static string LogInToHome(this Phone phone, string login = "jdupont", string password = "dupont123")
+        internal static string Settled(this Phone phone, string screen, string page)
         {
-            string screen = phone.LogIn(login, password);
-            for (int i = 0; i < 300 && !screen.StartsWith("== " + AppResources.PAGE_HOME + " =="); i++)
+            var messages = new StringBuilder();
+            for (int i = 0; i < 300 && screen.StartsWith("== " + page + " ==") && screen.Contains("(chargement : "); i++)
             {
+                messages.Append(string.Concat(screen.Split('\n').Where(line => line.StartsWith("> ")).Select(line => line + "\n")));
                 Thread.Sleep(100);
                 screen = phone.Host.Screen();
             }
-            return screen;
+            return screen + messages;
         }
     }
 
@@ -67,7 +69,7 @@ namespace MITEVEX.Tests
                 phone.Host.Tap("md-add");
             }
             phone.Host.Type(2, codes[codes.Length - 1]);
-            return phone.Host.Tap(AppResources.VALIDATE);
+            return phone.Settled(phone.Host.Tap(AppResources.VALIDATE), AppResources.PAGE_NAME_SCAN);
         }
 
         /// <summary>On the scan page: opens the scan buttons and the keyboard popup.</summary>
@@ -81,7 +83,7 @@ namespace MITEVEX.Tests
         public void AKeyboardScanFromHomeShowsTheInstrumentAndReachesTheServer()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
             phone.Host.Tap("md-keyboard");
 
             string screen = TypeCodes(phone, "M0001");
@@ -102,13 +104,15 @@ namespace MITEVEX.Tests
         public void AnUnknownCodeAndAnInstrumentScannedTwiceAreReportedAndAddNoCard()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
             phone.Host.Tap("md-keyboard");
 
             string screen = TypeCodes(phone, "M0001", "XYZ-404", "m0001");
 
             Assert.Contains("> " + string.Format(AppResources.INSTRUMENT_UNKNOWN, "XYZ-404"), screen);
             Assert.Contains("> " + string.Format(AppResources.SCANNED_BARCODE_FAILURE_DUPLICATE, "m0001"), screen);
+            // Each code's result is shown with that code's instruments, not the next code's.
+            Assert.DoesNotContain("> " + string.Format(AppResources.SCANNED_BARCODE_SUCCESS, "M0001"), screen);
             Assert.Contains(string.Format(AppResources.INSTRUMENTS, 1), screen);
             Assert.Single(screen.Split('\n'), line => line.Contains("| M0001 |") && line.Contains("Ligne"));
             // Every scan is recorded, the unknown code as not found.
@@ -122,7 +126,7 @@ namespace MITEVEX.Tests
         public void AUserWithBaseRightsIsToldHeMayNotChangeTheScannedInstrument()
         {
             using var phone = new Phone();
-            phone.LogInToHome("mmartin", "martin123");
+            phone.LogIn("mmartin", "martin123");
             phone.Host.Tap("md-keyboard");
 
             string screen = TypeCodes(phone, "M0001");
@@ -137,7 +141,7 @@ namespace MITEVEX.Tests
         public void ACodeSharedByTwoInstrumentsOffersAChoiceAndAddsTheOneChosen()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
             phone.Host.Tap("md-keyboard");
 
             // M0008's old marquage and M0009's CRIS id.
@@ -162,7 +166,7 @@ namespace MITEVEX.Tests
         public void AnInstrumentOutOfThePerimeterIsNotAddedOnlineNorOffline()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
             phone.Host.Tap("md-keyboard");
 
             // M0007 (site PARIS) is not among jdupont's instruments on the phone: online the
@@ -197,7 +201,7 @@ namespace MITEVEX.Tests
         public void TheCameraScanStopsAtTheRefusedLicence()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
 
             string screen = phone.Host.Tap("md-photo-camera");
 
@@ -213,7 +217,7 @@ namespace MITEVEX.Tests
         public void TheBluetoothReaderChosenInThePopupConnectsScansAndIsDisconnectedAtLogout()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
 
             string screen = phone.Host.Tap("douchette_white.png");
             Assert.Contains(AppResources.LABEL_CHOOSE_BARCODE_SCANNER, screen);
@@ -237,7 +241,7 @@ namespace MITEVEX.Tests
         public void AReaderScanWhereNoScanPageListensLeavesTheReaderWorkingOnTheNextScanPage()
         {
             using var phone = new Phone();
-            phone.LogInToHome();
+            phone.LogIn();
             phone.Host.Tap("douchette_white.png");
             phone.Host.Tap("Lecteur Bluetooth");
             try

@@ -231,9 +231,10 @@ namespace MITEVEX.ViewModels.Components
             else
                 Device.BeginInvokeOnMainThread(() => { _scanService.DisplayScanMessage(logMessage, scanMethod, inventoryStatus); });
             
-            // Releases the manual-entry lock so another manual code can be submitted.
+            // Releases the manual-entry lock so another manual code can be submitted, once this
+            // scan's message is shown (it reads the scan service's last results).
             if (scanMethod.Equals(ScanMethod.MANUAL))
-                App.ManualScanLocker.Release();
+                Device.BeginInvokeOnMainThread(() => App.ManualScanLocker.Release());
 
             // Always reached, so the Bluetooth scanner is unlocked after each concluded scan; an
             // exception earlier leaves it locked.
