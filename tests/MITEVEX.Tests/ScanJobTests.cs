@@ -38,7 +38,6 @@ namespace MITEVEX.Tests
         class ScanRow
         {
             public string Marquage { get; set; }
-            public string ScannedBarcodeValue { get; set; }
             public Scan.ScanMethod Method { get; set; }
             public Scan.ScanAnalysis Analysis { get; set; }
             public bool IsInPerimeter { get; set; }
@@ -222,19 +221,27 @@ namespace MITEVEX.Tests
             string screen = phone.Host.Tap("douchette_white.png");
             Assert.Contains(AppResources.LABEL_CHOOSE_BARCODE_SCANNER, screen);
             screen = phone.Host.Tap("Lecteur Bluetooth");
-            Assert.Contains("> " + AppResources.BLUETOOTH_DEVICE_CONNECTED, screen);
+            try
+            {
+                Assert.Contains("> " + AppResources.BLUETOOTH_DEVICE_CONNECTED, screen);
 
-            screen = phone.Host.Scan("M0001");
-            Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
-            Assert.Equal("QUICKSCAN", (string)Assert.Single(ServerScans(phone))["method"]);
+                screen = phone.Host.Scan("M0001");
+                Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
+                Assert.Equal("QUICKSCAN", (string)Assert.Single(ServerScans(phone))["method"]);
 
-            phone.Host.Tap("☰ Menu");
-            phone.Host.Tap("md-power-settings-new");
-            screen = phone.Host.Answer(true);
-            Assert.StartsWith("== " + AppResources.PAGE_NAME_LOGIN + " ==", screen);
-            Assert.False(App.IsQuickscanConnected);
-            Assert.Contains("(le lecteur Bluetooth n'est pas connecté)", phone.Host.Scan("M0002"));
-            Assert.Empty(phone.Host.Crashes);
+                phone.Host.Tap("☰ Menu");
+                phone.Host.Tap("md-power-settings-new");
+                screen = phone.Host.Answer(true);
+                Assert.StartsWith("== " + AppResources.PAGE_NAME_LOGIN + " ==", screen);
+                Assert.False(App.IsQuickscanConnected);
+                Assert.Contains("(le lecteur Bluetooth n'est pas connecté)", phone.Host.Scan("M0002"));
+                Assert.Empty(phone.Host.Crashes);
+            }
+            finally
+            {
+                App.BluetoothBarcodeScanner.Disconnect();
+                App.IsQuickscanConnected = false;
+            }
         }
 
         [Fact]
