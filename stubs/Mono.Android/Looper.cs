@@ -42,13 +42,29 @@ namespace Android.OS
         public void Post(Action action)
         {
             Interlocked.Increment(ref _busy);
-            _queue.Add((action, false));
+            if (!Offer((action, false)))
+            {
+                Interlocked.Decrement(ref _busy);
+            }
         }
 
         /// <summary>Posts an animation frame: it does not count as work when telling whether the app is idle.</summary>
         public void PostTick(Action action)
         {
-            _queue.TryAdd((action, true));
+            Offer((action, true));
+        }
+
+        /// <summary>After Quit the app's process is gone: what its pending work still posts is dropped.</summary>
+        bool Offer((Action Action, bool Tick) message)
+        {
+            try
+            {
+                return _queue.TryAdd(message);
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         /// <summary>True when no message waits or runs.</summary>
