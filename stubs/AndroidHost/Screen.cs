@@ -27,11 +27,14 @@ namespace AndroidHost
         readonly StringBuilder _text = new StringBuilder();
         /// <summary>The AutomationId of the element being read: "tap" finds an element by it too.</summary>
         string _automationId;
+        /// <summary>The list rows shown: each appears on the phone's screen (ListView.ItemAppearing) once it is read.</summary>
+        readonly List<Action> _appearing = new List<Action>();
 
         public Screen(Host host)
         {
             _host = host;
             Read();
+            _appearing.ForEach(appear => appear());
         }
 
         public string Text
@@ -168,6 +171,8 @@ namespace AndroidHost
                     string text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
                     if (!string.IsNullOrEmpty(text) || tappable)
                     {
+                        // Italics tell the user something (e.g. a change not yet sent): shown as a word.
+                        text = label.FontAttributes.HasFlag(FontAttributes.Italic) ? text + " (italique)" : text;
                         Add(text ?? label.AutomationId, tappable ? "Lien" : null, tappable ? Tapper(label) : null, depth);
                     }
                     return;
@@ -182,6 +187,9 @@ namespace AndroidHost
                     return;
                 case SearchBar search:
                     AddField(search, search.Placeholder, search.Text, depth);
+                    return;
+                case RadioButton radio:
+                    Add((radio.IsChecked ? "(•) " : "( ) ") + radio.Content, "Radio", () => radio.IsChecked = true, depth, radio.IsEnabled);
                     return;
                 case Switch toggle:
                     Add((toggle.IsToggled ? "[x]" : "[ ]") + " " + toggle.AutomationId, "Interrupteur", () => toggle.IsToggled = !toggle.IsToggled, depth, toggle.IsEnabled);
@@ -256,6 +264,7 @@ namespace AndroidHost
 
         void ReadCell(ListView list, Cell cell, Action tap, int depth)
         {
+            _appearing.Add(() => list.SendCellAppearing(cell));
             Add(Texts(cell), "Ligne", tap, depth, cell.IsEnabled);
             if (cell is ViewCell viewCell && viewCell.View != null)
             {
