@@ -111,11 +111,6 @@ namespace MITEVEX.Services
                     await SynchronizeElement(async () => await this.SynchronizeErrorLogs());
                 }
 
-                if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_favorite))
-                {
-                    await SynchronizeElement(async () => await this.SynchronizeFavorites());
-                }
-
                 if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_notification))
                 {
                     await SynchronizeElement(async () => await this.SynchronizeNotifications(userLogin));
@@ -124,6 +119,11 @@ namespace MITEVEX.Services
                 if (stepConfiguration.HasFlag(SynchronizationStep.Step__instruments))
                 {
                     await SynchronizeElement(async () => await this.SynchronizeInstruments());
+                }
+
+                if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_favorite))
+                {
+                    await SynchronizeElement(async () => await this.SynchronizeFavorites());
                 }
 
                 this.OnSynchronizationEnd?.Invoke(SynchronisationStatus.Succeed);
