@@ -159,7 +159,7 @@ namespace MITEVEX.Views.InstrumentInfo
             {
                 // Only the administration tab turns on ModifyData, which is what the edit toolbar
                 // item's visibility is bound to.
-                ViewModel.ModifyData = true;
+                ViewModel.ModifyData = ViewModel.IsUserAuthorized;
                 this.TabContent.Children.Add(new AdministrationContent());
             }
         }
