@@ -1,0 +1,353 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using MITEVEX.ViewModels;
+using Plugin.Connectivity;
+using Xunit;
+
+namespace MITEVEX.Tests
+{
+    /// <summary>
+    /// The instrument jobs, run through the host as a user does: My instruments (J11), the
+    /// instrument card (J13), changing location and user (J14) and following an instrument (J15).
+    /// jdupont's perimeter is LYON: eleven seed instruments (M0007 is in PARIS), M0001 and M0002 followed.
+    /// </summary>
+    public class InstrumentJobTests
+    {
+        internal static readonly string MyInstruments = AppResources.PAGE_NAME_INSTRUMENTS.ToUpper();
+        const string Followed = FavoritableListViewModel.FavoriteIconKey;
+        const string NotFollowed = FavoritableListViewModel.NotFavoriteIconKey;
+
+        [Fact]
+        public void MyInstrumentsShowsTheUsersInstrumentsTenAtATimeAndTheFollowedOnesOnly()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+
+                string screen = host.Tap(MyInstruments);
+                Assert.StartsWith("== " + AppResources.PAGE_NAME_INSTRUMENTS + " ==", screen);
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 11), screen);
+                Assert.Equal(10, Rows(screen).Length);
+                Assert.DoesNotContain("M0007", screen);
+                Assert.EndsWith("| " + Followed, Row(screen, "M0001"));
+                Assert.EndsWith("| " + NotFollowed, Row(screen, "M0003"));
+
+                // the last row has come into view: the next page follows it
+                host.WaitIdle();
+                screen = host.Screen();
+                Assert.Equal(11, Rows(screen).Length);
+                Assert.Contains("M0012", Rows(screen).Last());
+
+                host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
+                host.Tap("Instruments suivis (OFF)");
+                screen = host.Tap("Valider les filtres");
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 2), screen);
+                Assert.Equal(new[] { "M0001", "M0002" }, Rows(screen).Select(Marquage));
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void InstrumentCardShowsItsThreeTabsAndAChangeNotYetSentInItalics()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                host.Tap(MyInstruments);
+
+                string screen = host.Tap("M0001");
+                Assert.StartsWith("== " + AppResources.PAGE_NAME_INSTRUMENT_CARD + " ==", screen);
+                Assert.Contains("] FL87-1001", screen);
+                Assert.Contains("] A-0001", screen);
+                screen = host.Tap(AppResources.LABEL_INSTRUMENT_METROLOGIE);
+                Assert.Contains("] Conforme", screen);
+                Assert.Contains("] 01/06/2030", screen);
+                screen = host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
+                Assert.Contains("] B12" + Environment.NewLine, screen);
+                Assert.Contains("] DUPONT Jean" + Environment.NewLine, screen);
+
+                using (new AirplaneMode())
+                {
+                    Modify(host, "DUPONT Jean", "B99");
+                    host.Back();
+                    host.Tap("M0001");
+                    screen = host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
+                }
+                Assert.Contains("] B99 (italique)", screen);
+                Assert.Contains("] DUPONT Jean" + Environment.NewLine, screen);
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void ChangingLocationAndUserOnlineChangesTheServersInstrument()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                host.Tap(MyInstruments);
+                host.Tap("M0001");
+                host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
+
+                string screen = Modify(host, "MARTIN Marie", "B99");
+
+                Assert.Contains("> " + AppResources.UPDATE_SUCCEED, screen);
+                Assert.Contains("] B99" + Environment.NewLine, screen);
+                Assert.Contains("] MARTIN Marie" + Environment.NewLine, screen);
+                var instrument = phone.Server.ByMarquage("M0001");
+                Assert.Equal("B99", (string)instrument["localisation"]);
+                Assert.Equal("MARTIN Marie", (string)instrument["utilisateur"]);
+                using (var database = phone.Database())
+                {
+                    Assert.Equal("B99", database.ExecuteScalar<string>("SELECT Localisation FROM Instrument WHERE Marquage = 'M0001'"));
+                    Assert.Equal(0, database.ExecuteScalar<int>("SELECT COUNT(*) FROM InstrumentsUpdate"));
+                }
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void ChangingLocationAndUserOfflineIsStoredAndPushedAtTheNextSync()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                host.Tap(MyInstruments);
+                host.Tap("M0001");
+                host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
+
+                using (var airplane = new AirplaneMode())
+                {
+                    string screen = Modify(host, "MARTIN Marie", "B99");
+                    Assert.Contains("> " + AppResources.LOCAL_DATABASE_MODIFICATION, screen);
+                    Assert.Contains("] B99 (italique)", screen);
+                    airplane.Off();
+                }
+                Assert.Equal("B12", (string)phone.Server.ByMarquage("M0001")["localisation"]);
+                using (var database = phone.Database())
+                {
+                    Assert.Equal(1, database.ExecuteScalar<int>("SELECT COUNT(*) FROM InstrumentsUpdate"));
+                }
+
+                string synced = Synchronize(host);
+
+                Assert.Contains("] B99" + Environment.NewLine, synced);
+                var instrument = phone.Server.ByMarquage("M0001");
+                Assert.Equal("B99", (string)instrument["localisation"]);
+                Assert.Equal("MARTIN Marie", (string)instrument["utilisateur"]);
+                using (var database = phone.Database())
+                {
+                    Assert.Equal(0, database.ExecuteScalar<int>("SELECT COUNT(*) FROM InstrumentsUpdate"));
+                    Assert.Equal("B99", database.ExecuteScalar<string>("SELECT Localisation FROM Instrument WHERE Marquage = 'M0001'"));
+                }
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void AUserWithBaseRightsIsToldAndCannotChangeAnInstrument()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone, "mmartin", "martin123");
+                host.Tap(MyInstruments);
+
+                string screen = host.Tap("M0005");
+                Assert.Contains("> " + AppResources.INSTRUMENT_UPDATE_UNAUTHORIZED, screen);
+                screen = host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
+
+                Assert.Contains("] C07", screen);
+                Assert.DoesNotContain("Barre " + AppResources.LABEL_INSTRUMENT_MODIFY, screen);
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void FollowingAnInstrumentOnlineChangesTheServersFavourites()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                string screen = host.Tap(MyInstruments);
+
+                screen = host.Tap(Bell(screen, "M0003"));
+
+                Assert.EndsWith("| " + Followed, Row(screen, "M0003"));
+                Assert.Equal(new[] { "M0001", "M0002", "M0003" }, phone.Server.Favorites("jdupont").OrderBy(m => m));
+                Assert.Equal(new[] { "M0001", "M0002", "M0003" }, LocalFavourites(phone));
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void FollowingAndUnfollowingOfflineAreReconciledAtTheNextSync()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                string screen = host.Tap(MyInstruments);
+
+                using (var airplane = new AirplaneMode())
+                {
+                    screen = host.Tap(Bell(screen, "M0003"));
+                    screen = host.Tap(Bell(screen, "M0001"));
+                    airplane.Off();
+                }
+                Assert.EndsWith("| " + NotFollowed, Row(screen, "M0001"));
+                Assert.Equal(new[] { "M0001", "M0002" }, phone.Server.Favorites("jdupont").OrderBy(m => m));
+
+                Synchronize(host);
+
+                Assert.Equal(new[] { "M0002", "M0003" }, phone.Server.Favorites("jdupont").OrderBy(m => m));
+                Assert.Equal(new[] { "M0002", "M0003" }, LocalFavourites(phone));
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void UnfollowingOnTheCardShowsOnTheListAndReachesTheServer()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                host.Tap(MyInstruments);
+                string screen = host.Tap("M0001");
+                Assert.Contains("Lien " + Followed + Environment.NewLine, screen);
+
+                screen = host.Tap(Followed);
+                Assert.Contains("Lien " + NotFollowed + Environment.NewLine, screen);
+                screen = host.Back();
+
+                Assert.EndsWith("| " + NotFollowed, Row(screen, "M0001"));
+                Assert.Equal(new[] { "M0002" }, phone.Server.Favorites("jdupont"));
+                Assert.Equal(new[] { "M0002" }, LocalFavourites(phone));
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        /// <summary>On the card's Administration tab: Modify, then the new user and location, validated.</summary>
+        static string Modify(AndroidHost.Host host, string user, string localisation)
+        {
+            host.Tap(AppResources.LABEL_INSTRUMENT_MODIFY);
+            host.Type(3, user);
+            host.Type(5, localisation);
+            return host.Tap(AppResources.VALIDATE);
+        }
+
+        /// <summary>Phone.LogIn, and the screen once the login's synchronisation has ended.</summary>
+        internal static string LogIn(Phone phone, string login = "jdupont", string password = "dupont123")
+        {
+            return Synchronized(phone.Host, phone.LogIn(login, password));
+        }
+
+        /// <summary>The menu's Sync item, then the menu closed: the screen shown once the synchronisation has ended.</summary>
+        static string Synchronize(AndroidHost.Host host)
+        {
+            host.Tap("Menu");
+            Synchronized(host, host.Tap(AppResources.MENU_ITEM_SYNC));
+            return host.Tap("Fermer le menu");
+        }
+
+        /// <summary>The host stops waiting while a popup shows work in progress: waits on until the synchronisation popup has closed.</summary>
+        static string Synchronized(AndroidHost.Host host, string screen)
+        {
+            var waited = Stopwatch.StartNew();
+            while (screen.StartsWith("== SynchronizationPopupPage ==") && waited.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                host.WaitIdle();
+                screen = host.Screen();
+            }
+            return screen;
+        }
+
+        /// <summary>The list rows shown (the instruments' lines).</summary>
+        internal static string[] Rows(string screen)
+        {
+            return Lines(screen).Where(l => Regex.IsMatch(l, @"^\[\d+\] Ligne .*\| M\d{4} \|")).ToArray();
+        }
+
+        internal static string Row(string screen, string marquage)
+        {
+            return Rows(screen).Single(l => l.Contains("| " + marquage + " |"));
+        }
+
+        internal static string Marquage(string row)
+        {
+            return Regex.Match(row, @"\| (M\d{4}) \|").Groups[1].Value;
+        }
+
+        /// <summary>The number of the bell shown under the instrument's row.</summary>
+        static string Bell(string screen, string marquage)
+        {
+            return Below(screen, "| " + marquage + " |", "] Lien md-notifications");
+        }
+
+        /// <summary>The number of the first element whose line holds element, below the first line that holds anchor.</summary>
+        internal static string Below(string screen, string anchor, string element)
+        {
+            string[] lines = Lines(screen);
+            int row = Array.FindIndex(lines, l => l.Contains(anchor));
+            string found = lines.Skip(row + 1).First(l => l.Contains(element));
+            return Regex.Match(found, @"\[(\d+)\]").Groups[1].Value;
+        }
+
+        static string[] Lines(string screen)
+        {
+            return screen.Split(new[] { Environment.NewLine }, StringSplitOptions.None).Select(l => l.Trim()).ToArray();
+        }
+
+        static string[] LocalFavourites(Phone phone)
+        {
+            using (var database = phone.Database())
+            {
+                return database.QueryScalars<string>("SELECT InstrumentId FROM InstrumentUser WHERE Favorite = 1 ORDER BY InstrumentId").ToArray();
+            }
+        }
+
+        /// <summary>The phone's airplane mode, on for the block's time (Off ends it sooner).</summary>
+        sealed class AirplaneMode : IDisposable
+        {
+            readonly Stopwatch _since = Stopwatch.StartNew();
+
+            public AirplaneMode()
+            {
+                Network.AirplaneMode = true;
+            }
+
+            static ConnectivityImplementation Network
+            {
+                get { return (ConnectivityImplementation)CrossConnectivity.Current; }
+            }
+
+            /// <summary>
+            /// Back on the network: the app sees its server again once its last reachability check
+            /// (made before the airplane mode) is older than the 5 s it keeps a status.
+            /// </summary>
+            public void Off()
+            {
+                Network.AirplaneMode = false;
+                long left = 5100 - _since.ElapsedMilliseconds;
+                if (left > 0)
+                {
+                    Thread.Sleep((int)left);
+                }
+            }
+
+            public void Dispose()
+            {
+                Network.AirplaneMode = false;
+            }
+        }
+    }
+}
