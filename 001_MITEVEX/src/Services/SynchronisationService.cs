@@ -121,6 +121,7 @@ namespace MITEVEX.Services
                     await SynchronizeElement(async () => await this.SynchronizeInstruments());
                 }
 
+                // After the instruments: the favourites pulled on a first run mark their links.
                 if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_favorite))
                 {
                     await SynchronizeElement(async () => await this.SynchronizeFavorites());
