@@ -6,7 +6,7 @@ namespace MITEVEX.Tests
 {
     /// <summary>
     /// Filtering My instruments (J12) through the host: the search page's criteria, their values,
-    /// validation and reset. jdupont's eleven instruments are the seed's LYON ones.
+    /// validation and reset. jdupont's nine instruments are the seed's LYON ones.
     /// </summary>
     public class FilteringJobTests
     {
@@ -16,7 +16,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
                 host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
                 host.Tap("md-add");
@@ -28,14 +28,14 @@ namespace MITEVEX.Tests
                 host.Tap(AppResources.VALIDATE);
 
                 screen = host.Tap("Valider les filtres");
-                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 4), screen);
-                Assert.Equal(new[] { "M0004", "M0006", "M0010", "M0012" }, Rows(screen).Select(Marquage));
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 3), screen);
+                Assert.Equal(new[] { "M0004", "M0006", "M0010" }, Rows(screen).Select(Marquage));
 
                 host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
                 host.Tap(AppResources.LABEL_EMPTY_FIELDS);
                 host.Tap(AppResources.VALIDATE);
                 screen = host.Tap("Valider les filtres");
-                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 11), screen);
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 9), screen);
                 Assert.Empty(host.Crashes);
             }
         }
@@ -46,7 +46,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
                 string screen = host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
                 host.Tap(Below(screen, "] Marquage", "] Zone"));
@@ -57,8 +57,8 @@ namespace MITEVEX.Tests
                 host.Type(2, "m001");
                 host.Tap(AppResources.VALIDATE);
                 screen = host.Tap("Valider les filtres");
-                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 3), screen);
-                Assert.Equal(new[] { "M0010", "M0011", "M0012" }, Rows(screen).Select(Marquage));
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 1), screen);
+                Assert.Equal(new[] { "M0010" }, Rows(screen).Select(Marquage));
                 Assert.Empty(host.Crashes);
             }
         }
@@ -69,7 +69,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
                 host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
                 host.Tap("md-add");
@@ -82,7 +82,7 @@ namespace MITEVEX.Tests
 
                 screen = host.Tap("Valider les filtres");
                 // M0002 is dormant, M0001 due in 2030, M0004 and M0010 not planned
-                Assert.Equal(new[] { "M0003", "M0008", "M0009", "M0011", "M0012" }, Rows(screen).Select(Marquage));
+                Assert.Equal(new[] { "M0003", "M0008", "M0009" }, Rows(screen).Select(Marquage));
                 Assert.Empty(host.Crashes);
             }
         }

@@ -1,9 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using MITEVEX.ViewModels;
+using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
 using Xunit;
 
@@ -12,7 +11,7 @@ namespace MITEVEX.Tests
     /// <summary>
     /// The instrument jobs, run through the host as a user does: My instruments (J11), the
     /// instrument card (J13), changing location and user (J14) and following an instrument (J15).
-    /// jdupont's perimeter is LYON: eleven seed instruments (M0007 is in PARIS), M0001 and M0002 followed.
+    /// jdupont's perimeter is LYON: nine seed instruments (M0007 is in PARIS), M0001 and M0002 followed.
     /// </summary>
     public class InstrumentJobTests
     {
@@ -23,10 +22,22 @@ namespace MITEVEX.Tests
         [Fact]
         public void MyInstrumentsShowsTheUsersInstrumentsTenAtATimeAndTheFollowedOnesOnly()
         {
-            using (var phone = new Phone())
+            // two more LYON instruments than the seed's nine: more than a page of ten
+            using (var phone = new Phone(seed =>
+            {
+                var instruments = (JArray)seed["instruments"];
+                var model = instruments.Children<JObject>().Single(i => (string)i["marquage"] == "M0008");
+                foreach (string marquage in new[] { "M0011", "M0012" })
+                {
+                    var instrument = (JObject)model.DeepClone();
+                    instrument["id"] = instruments.Count + 1;
+                    instrument["marquage"] = marquage;
+                    instruments.Add(instrument);
+                }
+            }))
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
 
                 string screen = host.Tap(MyInstruments);
                 Assert.StartsWith("== " + AppResources.PAGE_NAME_INSTRUMENTS + " ==", screen);
@@ -57,7 +68,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
 
                 string screen = host.Tap("M0001");
@@ -90,7 +101,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
                 host.Tap("M0001");
                 host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
@@ -118,7 +129,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
                 host.Tap("M0001");
                 host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
@@ -157,7 +168,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone, "mmartin", "martin123");
+                phone.LogIn("mmartin", "martin123");
                 host.Tap(MyInstruments);
 
                 string screen = host.Tap("M0005");
@@ -176,7 +187,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 string screen = host.Tap(MyInstruments);
 
                 screen = host.Tap(Bell(screen, "M0003"));
@@ -194,7 +205,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 string screen = host.Tap(MyInstruments);
 
                 using (var airplane = new AirplaneMode())
@@ -220,7 +231,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
+                phone.LogIn();
                 host.Tap(MyInstruments);
                 string screen = host.Tap("M0001");
                 Assert.Contains("Lien " + Followed + Environment.NewLine, screen);
@@ -245,30 +256,12 @@ namespace MITEVEX.Tests
             return host.Tap(AppResources.VALIDATE);
         }
 
-        /// <summary>Phone.LogIn, and the screen once the login's synchronisation has ended.</summary>
-        internal static string LogIn(Phone phone, string login = "jdupont", string password = "dupont123")
-        {
-            return Synchronized(phone.Host, phone.LogIn(login, password));
-        }
-
         /// <summary>The menu's Sync item, then the menu closed: the screen shown once the synchronisation has ended.</summary>
         static string Synchronize(AndroidHost.Host host)
         {
             host.Tap("Menu");
-            Synchronized(host, host.Tap(AppResources.MENU_ITEM_SYNC));
+            host.Tap(AppResources.MENU_ITEM_SYNC);
             return host.Tap("Fermer le menu");
-        }
-
-        /// <summary>The host stops waiting while a popup shows work in progress: waits on until the synchronisation popup has closed.</summary>
-        static string Synchronized(AndroidHost.Host host, string screen)
-        {
-            var waited = Stopwatch.StartNew();
-            while (screen.StartsWith("== SynchronizationPopupPage ==") && waited.Elapsed < TimeSpan.FromSeconds(60))
-            {
-                host.WaitIdle();
-                screen = host.Screen();
-            }
-            return screen;
         }
 
         /// <summary>The list rows shown (the instruments' lines).</summary>
@@ -318,8 +311,6 @@ namespace MITEVEX.Tests
         /// <summary>The phone's airplane mode, on for the block's time (Off ends it sooner).</summary>
         sealed class AirplaneMode : IDisposable
         {
-            readonly Stopwatch _since = Stopwatch.StartNew();
-
             public AirplaneMode()
             {
                 Network.AirplaneMode = true;
@@ -330,18 +321,11 @@ namespace MITEVEX.Tests
                 get { return (ConnectivityImplementation)CrossConnectivity.Current; }
             }
 
-            /// <summary>
-            /// Back on the network: the app sees its server again once its last reachability check
-            /// (made before the airplane mode) is older than the 5 s it keeps a status.
-            /// </summary>
+            /// <summary>Back on the network, as long after the app's last look at its server as it keeps a status.</summary>
             public void Off()
             {
                 Network.AirplaneMode = false;
-                long left = 5100 - _since.ElapsedMilliseconds;
-                if (left > 0)
-                {
-                    Thread.Sleep((int)left);
-                }
+                HomeJobTests.ForgetLastServerCheck();
             }
 
             public void Dispose()
