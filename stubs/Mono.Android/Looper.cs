@@ -39,16 +39,32 @@ namespace Android.OS
             get { return Thread.CurrentThread == Thread; }
         }
 
+        /// <summary>Queues the action; once the loop has quit it is dropped, as on Android.</summary>
         public void Post(Action action)
         {
             Interlocked.Increment(ref _busy);
-            _queue.Add((action, false));
+            if (!Add(action, false))
+            {
+                Interlocked.Decrement(ref _busy);
+            }
+        }
+
+        bool Add(Action action, bool tick)
+        {
+            try
+            {
+                return _queue.TryAdd((action, tick));
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         /// <summary>Posts an animation frame: it does not count as work when telling whether the app is idle.</summary>
         public void PostTick(Action action)
         {
-            _queue.TryAdd((action, true));
+            Add(action, true);
         }
 
         /// <summary>True when no message waits or runs.</summary>

@@ -84,6 +84,8 @@ namespace MITEVEX.Tests
             LoggedUser.IsLogged = false;
             LoggedUser.IsLoggedOnline = false;
             typeof(ConnectivityChecker).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            MITEVEX.Views.Menu.Menu.VIEW_MODEL = new MITEVEX.ViewModels.MenuViewModel();
+            ((Plugin.Connectivity.ConnectivityImplementation)Plugin.Connectivity.CrossConnectivity.Current).AirplaneMode = false;
             SQLite.SQLiteAsyncConnection.ResetPool();
             Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", null);
             Environment.SetEnvironmentVariable("MITEVEX_SERVER_URL", Given);
