@@ -38,7 +38,7 @@ namespace MITEVEX.Tests
                 Assert.Contains("Champ " + AppResources.PASSWORD + " : " + Environment.NewLine, screen);
 
                 phone.Host.Type(2, "dupont123");
-                screen = AfterSync(phone, phone.Host.Tap("md-done"));
+                screen = phone.Host.Tap("md-done");
 
                 // A current version goes straight on: no version popup, the sync ends on Home.
                 Assert.StartsWith(HomePage, screen);
@@ -62,7 +62,7 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone())
             {
-                AfterSync(phone, phone.LogIn());
+                phone.LogIn();
                 LogOut(phone);
 
                 string screen = phone.Host.Type(1, "j");
@@ -90,7 +90,7 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone())
             {
-                AfterSync(phone, phone.LogIn());
+                phone.LogIn();
                 LogOut(phone);
                 phone.StopServer();
                 ForgetNetworkStatus();
@@ -107,7 +107,7 @@ namespace MITEVEX.Tests
                 Assert.Contains(AppResources.LOGIN_FAILURE_WRONG_CREDENTIALS, screen);
 
                 TypePassword(phone, "dupont123");
-                screen = AfterSync(phone, phone.Host.Tap("md-done"));
+                screen = phone.Host.Tap("md-done");
 
                 Assert.StartsWith(HomePage, screen);
                 Assert.False(LoggedUser.IsLoggedOnline);
@@ -162,13 +162,13 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone(seed => seed["version"] = new JObject { ["minimum"] = "2.0.0", ["latest"] = "2.1.0" }))
             {
-                string screen = AfterSync(phone, phone.LogIn());
+                string screen = phone.LogIn();
 
                 Assert.Contains(AppResources.APP_VERSION_CHECKER_TITLE, screen);
                 Assert.Contains(string.Format(AppResources.APP_VERSION_CHECKER_COMMON_MESSAGE, "2.1.0"), screen);
                 Assert.Contains(AppResources.APP_VERSION_CHECKER_UPDATE, screen);
 
-                screen = AfterSync(phone, phone.Host.Tap(AppResources.COMMON_CLOSE));
+                screen = phone.Host.Tap(AppResources.COMMON_CLOSE);
                 Assert.StartsWith(HomePage, screen);
                 Assert.Empty(phone.Host.Crashes);
             }
@@ -179,7 +179,7 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone())
             {
-                AfterSync(phone, phone.LogIn());
+                phone.LogIn();
 
                 // Back on Home asks too; "no" stays.
                 string screen = phone.Host.Back();
@@ -209,7 +209,7 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone())
             {
-                AfterSync(phone, phone.LogIn());
+                phone.LogIn();
 
                 phone.Host.Sleep();
                 lock (phone.Server.Gate)
@@ -240,7 +240,7 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone(seed => seed["settings"]["accessTokenSeconds"] = 1))
             {
-                AfterSync(phone, phone.LogIn());
+                phone.LogIn();
                 Thread.Sleep(1100);
 
                 string screen = SendFeedback(phone, "Le refroidisseur fuit.");
@@ -261,7 +261,7 @@ namespace MITEVEX.Tests
         {
             using (var phone = new Phone(seed => seed["settings"]["accessTokenSeconds"] = 1))
             {
-                AfterSync(phone, phone.LogIn());
+                phone.LogIn();
                 // A server started afresh knows no session.
                 phone.StartServer();
                 Thread.Sleep(1100);
@@ -273,7 +273,7 @@ namespace MITEVEX.Tests
                 Assert.StartsWith(LoginPage, screen);
                 Assert.Contains("Champ " + AppResources.INSTRUMENT_USER + " : jdupont (inactif)", screen);
                 phone.Host.Type(2, "dupont123");
-                screen = AfterSync(phone, phone.Host.Tap("md-done"));
+                screen = phone.Host.Tap("md-done");
 
                 // The modal closes on the page the user was on.
                 Assert.StartsWith("== " + AppResources.PAGE_NAME_FEEDBACK + " ==", screen);
@@ -283,22 +283,6 @@ namespace MITEVEX.Tests
                 }
                 Assert.Empty(phone.Host.Crashes);
             }
-        }
-
-        /// <summary>
-        /// The screen once the synchronisation popup on it, if any, has closed: the host may take
-        /// a slow sync for a popup waiting for the user.
-        /// </summary>
-        static string AfterSync(Phone phone, string screen)
-        {
-            var waited = Stopwatch.StartNew();
-            while (screen.StartsWith("== SynchronizationPopupPage ==") && waited.ElapsedMilliseconds < 60000)
-            {
-                Thread.Sleep(100);
-                phone.Host.WaitIdle();
-                screen = phone.Host.Screen();
-            }
-            return screen;
         }
 
         /// <summary>The menu's power icon, then "yes".</summary>
