@@ -127,6 +127,12 @@ namespace AndroidHost
                         PopupNavigation.PopAsync(false);
                     }
                     Acr.UserDialogs.UserDialogs.Instance.Loading().Hide();
+                    // Its link to the Bluetooth reader closes with it, and the thread listening to it ends.
+                    if (MITEVEX.App.IsQuickscanConnected)
+                    {
+                        MITEVEX.App.BluetoothBarcodeScanner.Disconnect();
+                        MITEVEX.App.IsQuickscanConnected = false;
+                    }
                     typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
                 });
                 Looper.MainLooper.Quit();

@@ -289,6 +289,7 @@ namespace MITEVEX.Services
                 // The list is replaced with the marquages of the pushed interventions, so the
                 // fetch below refreshes those instruments when the server reports them as updated.
                 _allMarquagesInDatabase = interventions.Select(i => i.Marquage).ToList();
+                _missingInstruments = new List<string>();
                 await this._fetchInstruments();
             }
         }
