@@ -1,0 +1,75 @@
+using System.Linq;
+using MITEVEX.ViewModels;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace MITEVEX.Tests
+{
+    /// <summary>The feedback page (menu): the user's earlier feedbacks loaded, a new one sent.</summary>
+    public class FeedbackJobTests
+    {
+        [Fact]
+        public void EarlierFeedbacksAreLoadedAndANewOneIsSentButNotAnEmptyOne()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                InventoryJobTests.Synchronised(host, phone.LogIn());
+                lock (phone.Server.Gate)
+                {
+                    phone.Server.Feedbacks.Add(new JObject { ["id"] = 1, ["message"] = "Le filtre par site est pratique", ["date"] = "2024-04-02T10:00:00.000Z", ["_login"] = "jdupont" });
+                }
+                host.Tap("Menu");
+                string screen = host.Tap(AppResources.PAGE_NAME_FEEDBACK);
+                Assert.Contains(AppResources.FEEDBACK_FORM_HEADER, screen);
+                Assert.Equal(new[] { "Le filtre par site est pratique" }, Messages());
+
+                screen = host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
+                Assert.Contains(AppResources.EMPTY_FEEDBACK, screen);
+                Assert.Single(phone.Server.Feedbacks);
+
+                host.Type(3, "  Le scan est lent le matin ");
+                screen = host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
+
+                Assert.Contains(AppResources.FEEDBACK_SUCCESS, screen);
+                Assert.Contains("Champ " + AppResources.FEEDBACK_PLACEHOLDER + " : \n", screen.Replace("\r", ""));
+                Assert.Equal("Le scan est lent le matin", (string)phone.Server.Feedbacks.Last()["message"]);
+                Assert.Equal(new[] { "Le scan est lent le matin", "Le filtre par site est pratique" }, Messages());
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void OfflineNothingIsLoadedAndSendingIsRefused()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                InventoryJobTests.Synchronised(host, phone.LogIn());
+                host.Tap("Menu");
+
+                string screen;
+                using (InventoryJobTests.Offline())
+                {
+                    host.Tap(AppResources.PAGE_NAME_FEEDBACK);
+                    host.Type(3, "Le scan est lent le matin");
+                    screen = host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
+                }
+
+                Assert.Contains(AppResources.CONNECT_TO_NETWORK, screen);
+                Assert.Contains("Le scan est lent le matin", screen);
+                Assert.Empty(phone.Server.Feedbacks);
+                Assert.Empty(Messages());
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        /// <summary>The messages of the feedbacks the page holds, newest first.</summary>
+        static string[] Messages()
+        {
+            var page = ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
+            return ((FeedbackViewModel)page.BindingContext).Feedbacks.Select(f => f.Message).ToArray();
+        }
+    }
+}
