@@ -15,7 +15,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                InventoryJobTests.Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 lock (phone.Server.Gate)
                 {
                     phone.Server.Feedbacks.Add(new JObject { ["id"] = 1, ["message"] = "Le filtre par site est pratique", ["date"] = "2024-04-02T10:00:00.000Z", ["_login"] = "jdupont" });
@@ -46,7 +46,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                InventoryJobTests.Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 host.Tap("Menu");
 
                 string screen;

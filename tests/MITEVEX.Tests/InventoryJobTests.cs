@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Plugin.Connectivity;
 using Xunit;
 
@@ -19,7 +18,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 host.Tap(AppResources.PAGE_NAME_INVENTORY_INTERVENTION);
 
                 // The population: the instruments of make FACOM (M0008 and M0009).
@@ -51,7 +50,7 @@ namespace MITEVEX.Tests
                 Assert.Contains("M0001 | " + AppResources.INVENTORY_STATE_UNEXPECTED, screen);
 
                 host.Tap("Valider");
-                screen = Synchronised(host, host.Tap("ConfirmInventoryPopup_Validate"));
+                screen = host.Tap("ConfirmInventoryPopup_Validate");
 
                 Assert.Contains(AppResources.SYNCHRONIZATION_MESSAGE_STEP_SYNC_INTERVENTIONS, screen);
                 var sent = phone.Server.Interventions;
@@ -76,7 +75,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 host.Tap(AppResources.PAGE_NAME_INVENTORY_INTERVENTION);
                 StartVerification(host);
                 Scan(host, "M0005", 1);
@@ -100,7 +99,7 @@ namespace MITEVEX.Tests
                 }
 
                 host.Tap("Menu");
-                screen = Synchronised(host, host.Tap(AppResources.MENU_ITEM_SYNC));
+                screen = host.Tap(AppResources.MENU_ITEM_SYNC);
 
                 Assert.Contains(AppResources.SYNCHRONIZATION_MESSAGE_STEP_SYNC_INTERVENTIONS, screen);
                 Assert.Equal("M0005", (string)phone.Server.Interventions.Single()["marquage"]);
@@ -120,7 +119,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 host.Tap(AppResources.PAGE_NAME_INVENTORY_INTERVENTION);
                 StartVerification(host);
                 Scan(host, "M0002", 1);
@@ -180,42 +179,14 @@ namespace MITEVEX.Tests
             throw new Xunit.Sdk.XunitException("no « " + text + " » below « " + label + " »:\n" + screen);
         }
 
-        /// <summary>The screens read until the synchronisation popup shown on the first one has closed.</summary>
-        internal static string Synchronised(AndroidHost.Host host, string screen)
+        /// <summary>The Bluetooth reader reads code, which makes found instruments found.</summary>
+        static void Scan(AndroidHost.Host host, string code, int found)
         {
-            return Until(host, screen, s => !s.StartsWith("== SynchronizationPopupPage =="), "the synchronisation did not end");
+            string screen = host.Scan(code);
+            Assert.True(Regex.IsMatch(screen, @"\] " + found + @"\s+\[\d+\] / "), code + " was not found:\n" + screen);
         }
 
-        /// <summary>
-        /// The Bluetooth reader reads code; the screens read until the count of instruments found
-        /// shows found (the app may take the code a moment after the host hears of it).
-        /// </summary>
-        static string Scan(AndroidHost.Host host, string code, int found)
-        {
-            var count = new Regex(@"\] " + found + @"\s+\[\d+\] / ");
-            return Until(host, host.Scan(code), s => count.IsMatch(s), code + " was not found");
-        }
-
-        /// <summary>
-        /// The given screen, then the screens read until one shows what done looks for (the host
-        /// reads the screen once the app has been quiet for a while, which slow work can be): the
-        /// messages shown on the way are kept.
-        /// </summary>
-        internal static string Until(AndroidHost.Host host, string screen, Func<string, bool> done, string failure)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            string last = screen;
-            while (!done(last) && clock.Elapsed < TimeSpan.FromSeconds(60))
-            {
-                Thread.Sleep(200);
-                last = host.Screen();
-                screen += last;
-            }
-            Assert.True(done(last), failure + ":\n" + last);
-            return screen;
-        }
-
-        /// <summary>The phone in airplane mode until disposed; back online, the app sees the server again at its next check.</summary>
+        /// <summary>The phone in airplane mode until disposed; back online, the app checks the server again when it next needs it.</summary>
         internal static IDisposable Offline()
         {
             var network = (ConnectivityImplementation)CrossConnectivity.Current;
@@ -223,8 +194,7 @@ namespace MITEVEX.Tests
             return new Back(() =>
             {
                 network.AirplaneMode = false;
-                // The app keeps the server's status for 5 s after it last reached it.
-                Thread.Sleep(5100);
+                HomeJobTests.ForgetLastServerCheck();
             });
         }
 

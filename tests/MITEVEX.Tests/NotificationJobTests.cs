@@ -16,7 +16,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                InventoryJobTests.Synchronised(host, phone.LogIn());
+                phone.LogIn();
 
                 string screen = host.Tap(string.Format(AppResources.NOTIFICATION_NUMBER, 2));
                 Assert.Contains(string.Format(AppResources.NOTIFICATION_NUMBER, 2), screen);
@@ -45,7 +45,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                InventoryJobTests.Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 host.Tap(string.Format(AppResources.NOTIFICATION_NUMBER, 2));
 
                 string screen;
@@ -72,7 +72,7 @@ namespace MITEVEX.Tests
                     });
                 }
                 host.Tap("Menu");
-                InventoryJobTests.Synchronised(host, host.Tap(AppResources.MENU_ITEM_SYNC));
+                host.Tap(AppResources.MENU_ITEM_SYNC);
 
                 Assert.Equal(new[] { 3 }, Mine(phone));
                 Assert.Equal(new[] { "M0005" }, Local(phone));

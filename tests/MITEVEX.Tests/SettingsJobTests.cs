@@ -16,7 +16,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                InventoryJobTests.Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 host.Tap("Menu");
                 host.Tap(AppResources.PAGE_NAME_SETTINGS);
                 string screen = host.Tap(AppResources.PREFERENCES_VERSION_TITLE);
@@ -77,7 +77,7 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                InventoryJobTests.Synchronised(host, phone.LogIn());
+                phone.LogIn();
                 lock (phone.Server.Gate)
                 {
                     phone.Server.Preferences.Add(new JObject { ["saveName"] = "Atelier Lyon", ["userLogin"] = "jdupont", ["interventionTypeID"] = 1, ["_login"] = "jdupont" });
