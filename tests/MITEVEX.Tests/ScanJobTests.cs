@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading;
+using Acr.UserDialogs;
 using MITEVEX.Models;
 using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
@@ -14,17 +14,20 @@ namespace MITEVEX.Tests
         /// <summary>
         /// The page once the work it shows under the loading indicator is done (it runs off the main
         /// loop, which the host may take as done on a busy machine), with the messages shown meanwhile.
+        /// The screen is not read while it loads: a list row read then would appear, and load more.
         /// </summary>
         internal static string Settled(this Phone phone, string screen, string page)
         {
-            var messages = new StringBuilder();
-            for (int i = 0; i < 300 && screen.StartsWith("== " + page + " ==") && screen.Contains("(chargement : "); i++)
+            if (!screen.StartsWith("== " + page + " ==") || !screen.Contains("(chargement : "))
             {
-                messages.Append(string.Concat(screen.Split('\n').Where(line => line.StartsWith("> ")).Select(line => line + "\n")));
-                Thread.Sleep(100);
-                screen = phone.Host.Screen();
+                return screen;
             }
-            return screen + messages;
+            var dialogs = (UserDialogsImpl)UserDialogs.Instance;
+            for (int i = 0; i < 300 && dialogs.IsLoading; i++)
+            {
+                Thread.Sleep(100);
+            }
+            return phone.Host.Screen() + string.Concat(screen.Split('\n').Where(line => line.StartsWith("> ")).Select(line => line + "\n"));
         }
     }
 
@@ -177,17 +180,10 @@ namespace MITEVEX.Tests
             ScanRow online = Assert.Single(LocalScans(phone));
             Assert.Equal((Scan.ScanAnalysis.OUT_OF_BOUND, false), (online.Analysis, online.IsInPerimeter));
 
-            var network = (ConnectivityImplementation)CrossConnectivity.Current;
-            network.AirplaneMode = true;
-            try
-            {
-                OpenKeyboard(phone);
-                screen = TypeCodes(phone, "M0007");
-            }
-            finally
-            {
-                network.AirplaneMode = false;
-            }
+            ((ConnectivityImplementation)CrossConnectivity.Current).AirplaneMode = true;
+            OpenKeyboard(phone);
+            screen = TypeCodes(phone, "M0007");
+
             Assert.Contains("> " + string.Format(AppResources.INSTRUMENT_OUT_OF_BOUNDS_OFFLINE, "M0007"), screen);
             Assert.Contains(string.Format(AppResources.INSTRUMENTS, 0), screen);
             // Kept on the phone, unjudged, for the next synchronisation.
@@ -221,27 +217,19 @@ namespace MITEVEX.Tests
             string screen = phone.Host.Tap("douchette_white.png");
             Assert.Contains(AppResources.LABEL_CHOOSE_BARCODE_SCANNER, screen);
             screen = phone.Host.Tap("Lecteur Bluetooth");
-            try
-            {
-                Assert.Contains("> " + AppResources.BLUETOOTH_DEVICE_CONNECTED, screen);
+            Assert.Contains("> " + AppResources.BLUETOOTH_DEVICE_CONNECTED, screen);
 
-                screen = phone.Host.Scan("M0001");
-                Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
-                Assert.Equal("QUICKSCAN", (string)Assert.Single(ServerScans(phone))["method"]);
+            screen = phone.Host.Scan("M0001");
+            Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
+            Assert.Equal("QUICKSCAN", (string)Assert.Single(ServerScans(phone))["method"]);
 
-                phone.Host.Tap("☰ Menu");
-                phone.Host.Tap("md-power-settings-new");
-                screen = phone.Host.Answer(true);
-                Assert.StartsWith("== " + AppResources.PAGE_NAME_LOGIN + " ==", screen);
-                Assert.False(App.IsQuickscanConnected);
-                Assert.Contains("(le lecteur Bluetooth n'est pas connecté)", phone.Host.Scan("M0002"));
-                Assert.Empty(phone.Host.Crashes);
-            }
-            finally
-            {
-                App.BluetoothBarcodeScanner.Disconnect();
-                App.IsQuickscanConnected = false;
-            }
+            phone.Host.Tap("☰ Menu");
+            phone.Host.Tap("md-power-settings-new");
+            screen = phone.Host.Answer(true);
+            Assert.StartsWith("== " + AppResources.PAGE_NAME_LOGIN + " ==", screen);
+            Assert.False(App.IsQuickscanConnected);
+            Assert.Contains("(le lecteur Bluetooth n'est pas connecté)", phone.Host.Scan("M0002"));
+            Assert.Empty(phone.Host.Crashes);
         }
 
         [Fact]
@@ -251,25 +239,17 @@ namespace MITEVEX.Tests
             phone.LogIn();
             phone.Host.Tap("douchette_white.png");
             phone.Host.Tap("Lecteur Bluetooth");
-            try
-            {
-                phone.Host.Tap("☰ Menu");
-                phone.Host.Tap(AppResources.PAGE_HOME);
-                phone.Host.Scan("M0002");
-                // Already connected: the scan page opens at once.
-                phone.Host.Tap("douchette_white.png");
+            phone.Host.Tap("☰ Menu");
+            phone.Host.Tap(AppResources.PAGE_HOME);
+            phone.Host.Scan("M0002");
+            // Already connected: the scan page opens at once.
+            phone.Host.Tap("douchette_white.png");
 
-                string screen = phone.Host.Scan("M0001");
+            string screen = phone.Host.Scan("M0001");
 
-                Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
-                Assert.Equal(new[] { "M0001" }, ServerScans(phone).Select(s => (string)s["scannedBarcode"]));
-                Assert.Empty(phone.Host.Crashes);
-            }
-            finally
-            {
-                App.BluetoothBarcodeScanner.Disconnect();
-                App.IsQuickscanConnected = false;
-            }
+            Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
+            Assert.Equal(new[] { "M0001" }, ServerScans(phone).Select(s => (string)s["scannedBarcode"]));
+            Assert.Empty(phone.Host.Crashes);
         }
     }
 }
