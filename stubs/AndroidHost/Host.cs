@@ -56,6 +56,9 @@ namespace AndroidHost
         /// <summary>The open choice list (DisplayActionSheet), if any.</summary>
         internal ActionSheetArguments ActionSheet { get; private set; }
 
+        /// <summary>The open date dialog of a DatePicker asked for the focus, if any.</summary>
+        internal DatePicker DateDialog { get; private set; }
+
         internal FormsAppCompatActivity Activity
         {
             get { return _activity as FormsAppCompatActivity; }
@@ -225,6 +228,10 @@ namespace AndroidHost
                 {
                     Answer(null);
                 }
+                else if (DateDialog != null)
+                {
+                    CloseDateDialog();
+                }
                 else if (!PopupNavigation.SendBackButtonPressed())
                 {
                     _activity.OnBackPressed();
@@ -323,6 +330,20 @@ namespace AndroidHost
             {
                 _messages.Enqueue("(aucune question ouverte)");
             }
+        }
+
+        internal void OnDateFocusRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus)
+            {
+                DateDialog = (DatePicker)sender;
+                e.Result = true;
+            }
+        }
+
+        internal void CloseDateDialog()
+        {
+            DateDialog = null;
         }
 
         internal void Choose(string button)

@@ -157,6 +157,12 @@ namespace AndroidHost
 
         void ReadElement(Element element, int depth)
         {
+            if (element is DatePicker shownOrNot)
+            {
+                // On Android a DatePicker asked for the focus opens its date dialog, shown or not.
+                shownOrNot.FocusChangeRequested -= _host.OnDateFocusRequested;
+                shownOrNot.FocusChangeRequested += _host.OnDateFocusRequested;
+            }
             if (element is VisualElement visual && !visual.IsVisible)
             {
                 return;
@@ -304,6 +310,17 @@ namespace AndroidHost
                 {
                     _text.AppendLine("[no] " + sheet.Cancel);
                 }
+            }
+            if (_host.DateDialog != null)
+            {
+                DatePicker date = _host.DateDialog;
+                _text.AppendLine("-- Calendrier --");
+                Add(date.Date.ToString("dd/MM/yyyy", CultureInfo.CurrentCulture), "Date", null, enabled: true,
+                    picked: item =>
+                    {
+                        _host.CloseDateDialog();
+                        date.Date = DateTime.Parse(item, CultureInfo.CurrentCulture);
+                    });
             }
         }
 
