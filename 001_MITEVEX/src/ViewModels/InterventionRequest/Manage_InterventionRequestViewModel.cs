@@ -113,6 +113,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
                 DateFilter = DateTime.MinValue;
                 IsDateSelected = false;
                 FilteredListRequests.Clear();
+                RequestsViewElements.Clear();
                 RefreshViewElements();
             });
         }
@@ -320,6 +321,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
 
                 HistoryInterventionRequest model = viewElement.Model as HistoryInterventionRequest;
                 string pdfData = await _interventionRequestService.UpdateExpeditionDateToTodayAndGetPDF(model.Id);
+                await Initialize();
                 ConfirmationPopup popup = new ConfirmationPopup(AppResources.UPDATE_SUCCEED,
                     AppResources.INTERVENTION_REQUEST_UPDATE_EXPEDITION_SUCCEED_MESSAGE, "", "");
                 popup.OnValidate += async () => { await DownloadPdf(pdfData); };

@@ -61,7 +61,7 @@ namespace MITEVEX.Views.InterventionRequest
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            // Unlocking here re-enables card taps after a popup closes and the page reappears.
+            // Unlocking here re-enables card taps when the page reappears.
             this.locker.unlock();
 
             AppSetup.SetTheme(Services.AppColorService.Get("orangeThemeColor"), Services.AppColorService.Get("orangeDarkColor"));
@@ -97,8 +97,8 @@ namespace MITEVEX.Views.InterventionRequest
 
         private async void InterventionRequestList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            // The locker lets only one details popup open per appearance; OnAppearing unlocks it
-            // again when the page returns.
+            // The locker lets only one details popup open at a time; it is unlocked when the popup
+            // closes, as the page under a popup does not appear again.
             if (this.locker.doLock())
             {
                 if (e.SelectedItem == null)
@@ -108,6 +108,7 @@ namespace MITEVEX.Views.InterventionRequest
 
                 var view = new DetailRequest_Manage_InterventionRequest((e.SelectedItem as Views.Components.FourLinesWithActionsCardItemModel).Model as Models.InterventionRequest.HistoryInterventionRequest);
 
+                view.Disappearing += (s, a) => this.locker.unlock();
                 await this.Navigation.PushPopupAsync(view);
             }
         }
