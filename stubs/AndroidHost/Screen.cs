@@ -27,6 +27,8 @@ namespace AndroidHost
         readonly StringBuilder _text = new StringBuilder();
         /// <summary>The AutomationId of the element being read: "tap" finds an element by it too.</summary>
         string _automationId;
+        /// <summary>Whether the element being read or a view holding it is disabled: on Android it takes no touch, nor do the views inside it.</summary>
+        bool _disabled;
 
         public Screen(Host host)
         {
@@ -144,7 +146,9 @@ namespace AndroidHost
         {
             // An element without an AutomationId answers to its holder's (a button inside a control).
             string holderId = _automationId;
+            bool holderDisabled = _disabled;
             _automationId = element.AutomationId ?? holderId;
+            _disabled = holderDisabled || (element is VisualElement view && !view.IsEnabled);
             try
             {
                 ReadElement(element, depth);
@@ -152,6 +156,7 @@ namespace AndroidHost
             finally
             {
                 _automationId = holderId;
+                _disabled = holderDisabled;
             }
         }
 
@@ -422,6 +427,7 @@ namespace AndroidHost
 
         void Add(string text, string kind, Action tap, int depth = 0, bool enabled = true, Action<string> typed = null, Action<string> picked = null, string automationId = null)
         {
+            enabled = enabled && !_disabled;
             var element = new Item(_elements.Count + 1, text ?? string.Empty, tap, enabled, typed, picked) { AutomationId = automationId ?? _automationId };
             _elements.Add(element);
             _text.AppendLine(new string(' ', depth * 2) + "[" + element.Number + "] " + (kind != null ? kind + " " : string.Empty) + element.Text + (enabled ? string.Empty : " (inactif)"));
