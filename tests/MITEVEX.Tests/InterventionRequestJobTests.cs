@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
+using Plugin.Connectivity;
 using Xunit;
 
 namespace MITEVEX.Tests
@@ -118,6 +119,33 @@ namespace MITEVEX.Tests
         }
 
         [Fact]
+        public void OfflineTheBasketSaysSoAndKeepsItsScanButtonsNextStepAndHistoryShut()
+        {
+            using (var phone = new Phone())
+            {
+                var host = phone.Host;
+                LogIn(phone);
+                var network = (ConnectivityImplementation)CrossConnectivity.Current;
+                network.AirplaneMode = true;
+                try
+                {
+                    string screen = host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
+
+                    Assert.StartsWith("== " + AppResources.PAGE_NAME_INTERVENTION_BASKET + " ==", screen);
+                    Assert.Contains(AppResources.CONNECT_TO_NETWORK_INTERVENTION_REQUEST, screen);
+                    Assert.DoesNotContain(AppResources.MANAGE_INTERVENTION_REQUEST_TITLE, screen);
+                    Assert.Contains("Bouton md-add (inactif)", screen);
+                    Assert.Contains("Zone ButtonNextPage (inactif)", screen);
+                    Assert.Empty(host.Crashes);
+                }
+                finally
+                {
+                    network.AirplaneMode = false;
+                }
+            }
+        }
+
+        [Fact]
         public void HistoryListsTheRequestsShowsTheirDetailAndCancelsTheAwaitingOne()
         {
             using (var phone = new Phone(AddAwaitingRequestOnM0010))
@@ -206,6 +234,13 @@ namespace MITEVEX.Tests
         /// <summary>Logs in and opens the basket from its Home tile.</summary>
         static string OpenBasket(Phone phone)
         {
+            LogIn(phone);
+            return phone.Host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
+        }
+
+        /// <summary>Logs in and waits for Home.</summary>
+        static void LogIn(Phone phone)
+        {
             string screen = phone.LogIn();
             // The synchronisation popup may still be at work when the login returns.
             var waited = Stopwatch.StartNew();
@@ -214,7 +249,6 @@ namespace MITEVEX.Tests
                 Thread.Sleep(100);
                 screen = phone.Host.Screen();
             }
-            return phone.Host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
         }
 
         /// <summary>Connects the paired reader from the basket's scan buttons.</summary>
