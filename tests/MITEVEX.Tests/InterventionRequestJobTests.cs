@@ -183,7 +183,7 @@ namespace MITEVEX.Tests
         }
 
         [Fact]
-        public void DateFilterShowsThatDaysRequestsAndItsResetShowsEachRequestOnce()
+        public void DateFilterShowsThatDaysRequestsAndItsResetOrAReloadShowsEachRequestOnce()
         {
             using (var phone = new Phone())
             {
@@ -200,6 +200,16 @@ namespace MITEVEX.Tests
                 Assert.DoesNotContain(AppResources.LABEL_SELECTED_DATE, screen);
                 Assert.Single(Regex.Matches(screen, "DI-2024-0007"));
                 Assert.Single(Regex.Matches(screen, "DI-2024-0012"));
+
+                // Back from an instrument card the list is loaded again, without the filter.
+                host.Tap(AppResources.OPEN_DATEPICKER);
+                screen = host.Pick(Number(host.Screen(), "Date "), "06/05/2024");
+                Assert.DoesNotContain("DI-2024-0007", screen);
+                host.Tap("DI-2024-0012");
+                host.Tap("Thermomètre");
+                screen = host.Back();
+                Assert.DoesNotContain(AppResources.LABEL_SELECTED_DATE, screen);
+                Assert.Contains("DI-2024-0007", screen);
                 Assert.Empty(host.Crashes);
             }
         }

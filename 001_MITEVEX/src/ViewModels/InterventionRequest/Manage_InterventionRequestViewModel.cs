@@ -178,6 +178,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
             // Everything is cleared before the reload so the old cards and the old filtered subset
             // are not mixed with the new data.
             IsDateSelected = false;
+            DateFilter = DateTime.MinValue;
             RequestsViewElements.Clear();
             FilteredListRequests.Clear();
             List<HistoryInterventionRequest> requests = await this._interventionRequestService.GetAllInterventionRequests();
