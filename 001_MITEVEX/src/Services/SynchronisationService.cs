@@ -111,11 +111,6 @@ namespace MITEVEX.Services
                     await SynchronizeElement(async () => await this.SynchronizeErrorLogs());
                 }
 
-                if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_favorite))
-                {
-                    await SynchronizeElement(async () => await this.SynchronizeFavorites());
-                }
-
                 if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_notification))
                 {
                     await SynchronizeElement(async () => await this.SynchronizeNotifications(userLogin));
@@ -124,6 +119,12 @@ namespace MITEVEX.Services
                 if (stepConfiguration.HasFlag(SynchronizationStep.Step__instruments))
                 {
                     await SynchronizeElement(async () => await this.SynchronizeInstruments());
+                }
+
+                // After the instruments: the favourites pulled on a first run mark their links.
+                if (stepConfiguration.HasFlag(SynchronizationStep.Step__sync_favorite))
+                {
+                    await SynchronizeElement(async () => await this.SynchronizeFavorites());
                 }
 
                 this.OnSynchronizationEnd?.Invoke(SynchronisationStatus.Succeed);
@@ -289,6 +290,7 @@ namespace MITEVEX.Services
                 // The list is replaced with the marquages of the pushed interventions, so the
                 // fetch below refreshes those instruments when the server reports them as updated.
                 _allMarquagesInDatabase = interventions.Select(i => i.Marquage).ToList();
+                _missingInstruments = new List<string>();
                 await this._fetchInstruments();
             }
         }
