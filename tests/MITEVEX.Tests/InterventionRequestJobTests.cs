@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
@@ -124,24 +122,16 @@ namespace MITEVEX.Tests
             using (var phone = new Phone())
             {
                 var host = phone.Host;
-                LogIn(phone);
-                var network = (ConnectivityImplementation)CrossConnectivity.Current;
-                network.AirplaneMode = true;
-                try
-                {
-                    string screen = host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
+                phone.LogIn();
+                ((ConnectivityImplementation)CrossConnectivity.Current).AirplaneMode = true;
+                string screen = host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
 
-                    Assert.StartsWith("== " + AppResources.PAGE_NAME_INTERVENTION_BASKET + " ==", screen);
-                    Assert.Contains(AppResources.CONNECT_TO_NETWORK_INTERVENTION_REQUEST, screen);
-                    Assert.DoesNotContain(AppResources.MANAGE_INTERVENTION_REQUEST_TITLE, screen);
-                    Assert.Contains("Bouton md-add (inactif)", screen);
-                    Assert.Contains("Zone ButtonNextPage (inactif)", screen);
-                    Assert.Empty(host.Crashes);
-                }
-                finally
-                {
-                    network.AirplaneMode = false;
-                }
+                Assert.StartsWith("== " + AppResources.PAGE_NAME_INTERVENTION_BASKET + " ==", screen);
+                Assert.Contains(AppResources.CONNECT_TO_NETWORK_INTERVENTION_REQUEST, screen);
+                Assert.DoesNotContain(AppResources.MANAGE_INTERVENTION_REQUEST_TITLE, screen);
+                Assert.Contains("Bouton md-add (inactif)", screen);
+                Assert.Contains("Zone ButtonNextPage (inactif)", screen);
+                Assert.Empty(host.Crashes);
             }
         }
 
@@ -244,28 +234,13 @@ namespace MITEVEX.Tests
         /// <summary>Logs in and opens the basket from its Home tile.</summary>
         static string OpenBasket(Phone phone)
         {
-            LogIn(phone);
+            phone.LogIn();
             return phone.Host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
-        }
-
-        /// <summary>Logs in and waits for Home.</summary>
-        static void LogIn(Phone phone)
-        {
-            string screen = phone.LogIn();
-            // The synchronisation popup may still be at work when the login returns.
-            var waited = Stopwatch.StartNew();
-            while (!screen.StartsWith("== " + AppResources.PAGE_HOME + " ==") && waited.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                Thread.Sleep(100);
-                screen = phone.Host.Screen();
-            }
         }
 
         /// <summary>Connects the paired reader from the basket's scan buttons.</summary>
         static void ConnectReader(Host host)
         {
-            // A new process starts with no reader connected; Phone does not clear this static yet.
-            App.IsQuickscanConnected = false;
             host.Tap("md-add");
             host.Tap("douchette.png");
             host.Tap("Lecteur Bluetooth");
