@@ -56,8 +56,8 @@ namespace AndroidHost
         /// <summary>The open choice list (DisplayActionSheet), if any.</summary>
         internal ActionSheetArguments ActionSheet { get; private set; }
 
-        /// <summary>The date picker whose dialog is open (a date picker given the focus opens one), if any.</summary>
-        internal DatePicker DateDialog { get; set; }
+        /// <summary>The open date dialog of a DatePicker asked for the focus, if any.</summary>
+        internal DatePicker DateDialog { get; private set; }
 
         internal FormsAppCompatActivity Activity
         {
@@ -109,14 +109,6 @@ namespace AndroidHost
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => ActionSheet = args);
                 _activity = _createMainActivity();
                 _activity.PerformCreate(null);
-                Application.Current.DescendantAdded += (sender, e) =>
-                {
-                    if (e.Element is DatePicker picker)
-                    {
-                        picker.FocusChangeRequested -= OnDatePickerFocus;
-                        picker.FocusChangeRequested += OnDatePickerFocus;
-                    }
-                };
             });
             return Show();
         }
@@ -172,15 +164,6 @@ namespace AndroidHost
         void OnToast(Toast toast)
         {
             _messages.Enqueue(toast.Text);
-        }
-
-        void OnDatePickerFocus(object sender, VisualElement.FocusRequestArgs e)
-        {
-            if (e.Focus)
-            {
-                DateDialog = (DatePicker)sender;
-                e.Result = true;
-            }
         }
 
         /// <summary>The screen as the user sees it now, elements numbered.</summary>
@@ -253,7 +236,7 @@ namespace AndroidHost
                 }
                 else if (DateDialog != null)
                 {
-                    DateDialog = null;
+                    CloseDateDialog();
                 }
                 else if (!PopupNavigation.SendBackButtonPressed())
                 {
@@ -323,7 +306,7 @@ namespace AndroidHost
                 {
                     continue;
                 }
-                if (loop.OpenOperations == 0 || Alert != null || ActionSheet != null || DateDialog != null
+                if (loop.OpenOperations == 0 || Alert != null || ActionSheet != null
                     || (PopupNavigation.PopupStack.Count > 0 && quiet >= 1500) || quiet >= 5000)
                 {
                     return;
@@ -378,6 +361,20 @@ namespace AndroidHost
             {
                 _messages.Enqueue("(aucune question ouverte)");
             }
+        }
+
+        internal void OnDateFocusRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus)
+            {
+                DateDialog = (DatePicker)sender;
+                e.Result = true;
+            }
+        }
+
+        internal void CloseDateDialog()
+        {
+            DateDialog = null;
         }
 
         internal void Choose(string button)

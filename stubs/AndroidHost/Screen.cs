@@ -27,6 +27,8 @@ namespace AndroidHost
         readonly StringBuilder _text = new StringBuilder();
         /// <summary>The AutomationId of the element being read: "tap" finds an element by it too.</summary>
         string _automationId;
+        /// <summary>Whether the element being read or a view holding it is disabled: on Android it takes no touch, nor do the views inside it.</summary>
+        bool _disabled;
         /// <summary>The list rows shown: each appears on the phone's screen (ListView.ItemAppearing) once it is read.</summary>
         readonly List<Action> _appearing = new List<Action>();
 
@@ -73,7 +75,6 @@ namespace AndroidHost
                 _text.AppendLine("(chargement : " + dialogs.LoadingTitle + ")");
             }
             ReadQuestion();
-            ReadDateDialog();
             string messages = _host.TakeMessages();
             if (messages.Length > 0)
             {
@@ -148,7 +149,9 @@ namespace AndroidHost
         {
             // An element without an AutomationId answers to its holder's (a button inside a control).
             string holderId = _automationId;
+            bool holderDisabled = _disabled;
             _automationId = element.AutomationId ?? holderId;
+            _disabled = holderDisabled || (element is VisualElement view && !view.IsEnabled);
             try
             {
                 ReadElement(element, depth);
@@ -156,11 +159,18 @@ namespace AndroidHost
             finally
             {
                 _automationId = holderId;
+                _disabled = holderDisabled;
             }
         }
 
         void ReadElement(Element element, int depth)
         {
+            if (element is DatePicker shownOrNot)
+            {
+                // On Android a DatePicker asked for the focus opens its date dialog, shown or not.
+                shownOrNot.FocusChangeRequested -= _host.OnDateFocusRequested;
+                shownOrNot.FocusChangeRequested += _host.OnDateFocusRequested;
+            }
             if (element is VisualElement visual && !visual.IsVisible)
             {
                 return;
@@ -315,20 +325,16 @@ namespace AndroidHost
                     _text.AppendLine("[no] " + sheet.Cancel);
                 }
             }
-        }
-
-        /// <summary>The open date dialog: its date is chosen with pick, which closes it (back cancels it).</summary>
-        void ReadDateDialog()
-        {
-            DatePicker picker = _host.DateDialog;
-            if (picker != null)
+            if (_host.DateDialog != null)
             {
-                _text.AppendLine("-- Date --");
-                Add(picker.Date.ToString("d", CultureInfo.CurrentCulture), "Date", null, picked: item =>
-                {
-                    picker.Date = DateTime.Parse(item, CultureInfo.CurrentCulture);
-                    _host.DateDialog = null;
-                });
+                DatePicker date = _host.DateDialog;
+                _text.AppendLine("-- Calendrier --");
+                Add(date.Date.ToString("dd/MM/yyyy", CultureInfo.CurrentCulture), "Date", null, enabled: true,
+                    picked: item =>
+                    {
+                        _host.CloseDateDialog();
+                        date.Date = DateTime.Parse(item, CultureInfo.CurrentCulture);
+                    });
             }
         }
 
@@ -430,6 +436,7 @@ namespace AndroidHost
 
         void Add(string text, string kind, Action tap, int depth = 0, bool enabled = true, Action<string> typed = null, Action<string> picked = null, string automationId = null)
         {
+            enabled = enabled && !_disabled;
             var element = new Item(_elements.Count + 1, text ?? string.Empty, tap, enabled, typed, picked) { AutomationId = automationId ?? _automationId };
             _elements.Add(element);
             _text.AppendLine(new string(' ', depth * 2) + "[" + element.Number + "] " + (kind != null ? kind + " " : string.Empty) + element.Text + (enabled ? string.Empty : " (inactif)"));

@@ -95,7 +95,7 @@ namespace MITEVEX.Tests
             OpenHistory(phone);
 
             string screen = phone.Host.Tap(AppResources.OPEN_DATEPICKER);
-            int dialog = int.Parse(Regex.Match(screen, @"-- Date --\s*\[(\d+)\] Date").Groups[1].Value);
+            int dialog = int.Parse(Regex.Match(screen, @"-- Calendrier --\s*\[(\d+)\] Date").Groups[1].Value);
             screen = phone.Settled(phone.Host.Pick(dialog, Yesterday.ToString("d", new CultureInfo("fr-FR"))), AppResources.PAGE_NAME_ALL_SCANS);
 
             Assert.Contains(AppResources.LABEL_SELECTED_DATE, screen);

@@ -113,6 +113,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
                 DateFilter = DateTime.MinValue;
                 IsDateSelected = false;
                 FilteredListRequests.Clear();
+                RequestsViewElements.Clear();
                 RefreshViewElements();
             });
         }
@@ -177,6 +178,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
             // Everything is cleared before the reload so the old cards and the old filtered subset
             // are not mixed with the new data.
             IsDateSelected = false;
+            DateFilter = DateTime.MinValue;
             RequestsViewElements.Clear();
             FilteredListRequests.Clear();
             List<HistoryInterventionRequest> requests = await this._interventionRequestService.GetAllInterventionRequests();
@@ -320,6 +322,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
 
                 HistoryInterventionRequest model = viewElement.Model as HistoryInterventionRequest;
                 string pdfData = await _interventionRequestService.UpdateExpeditionDateToTodayAndGetPDF(model.Id);
+                await Initialize();
                 ConfirmationPopup popup = new ConfirmationPopup(AppResources.UPDATE_SUCCEED,
                     AppResources.INTERVENTION_REQUEST_UPDATE_EXPEDITION_SUCCEED_MESSAGE, "", "");
                 popup.OnValidate += async () => { await DownloadPdf(pdfData); };
