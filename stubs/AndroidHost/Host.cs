@@ -302,7 +302,7 @@ namespace AndroidHost
                 Thread.Sleep(20);
                 Looper loop = Looper.MainLooper;
                 long quiet = System.Environment.TickCount64 - loop.LastWork;
-                if (!loop.IsEmpty || quiet < QuietMilliseconds || PopupShowsProgress())
+                if (!loop.IsEmpty || quiet < QuietMilliseconds || PopupShowsProgress() || LoadingShown())
                 {
                     continue;
                 }
@@ -312,6 +312,16 @@ namespace AndroidHost
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// The loading indicator covers the screen while work runs on another thread (a list
+        /// loading, a scan being checked), unless the app asks the user something over it.
+        /// </summary>
+        bool LoadingShown()
+        {
+            return ((Acr.UserDialogs.UserDialogsImpl)Acr.UserDialogs.UserDialogs.Instance).IsLoading
+                && Alert == null && ActionSheet == null && PopupNavigation.PopupStack.Count == 0;
         }
 
         /// <summary>
