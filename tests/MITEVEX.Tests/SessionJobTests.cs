@@ -238,12 +238,16 @@ namespace MITEVEX.Tests
         [Fact]
         public void AnExpiredAccessTokenIsRefreshedWithoutTheUserNoticing()
         {
-            using (var phone = new Phone(seed => seed["settings"]["accessTokenSeconds"] = 1))
+            using (var phone = new Phone(seed => seed["settings"]["accessTokenSeconds"] = 2))
             {
                 phone.LogIn();
-                Thread.Sleep(1100);
+                // The page loads the feedbacks with a token of its own: the one sent expires while the user types.
+                phone.Host.Tap("☰ Menu");
+                phone.Host.Tap(AppResources.PAGE_NAME_FEEDBACK);
+                phone.Host.Type(3, "Le refroidisseur fuit.");
+                Thread.Sleep(2100);
 
-                string screen = SendFeedback(phone, "Le refroidisseur fuit.");
+                string screen = phone.Host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
 
                 // The one message is the feedback's: no error, no login asked.
                 Assert.EndsWith(Environment.NewLine + "> " + AppResources.FEEDBACK_SUCCESS + Environment.NewLine, screen);
@@ -311,14 +315,6 @@ namespace MITEVEX.Tests
         }
 
         /// <summary>Opens the feedback page from the menu, sends the message and returns the screen then shown.</summary>
-        static string SendFeedback(Phone phone, string message)
-        {
-            phone.Host.Tap("☰ Menu");
-            phone.Host.Tap(AppResources.PAGE_NAME_FEEDBACK);
-            phone.Host.Type(3, message);
-            return phone.Host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
-        }
-
         /// <summary>Types into the password field, whose number depends on the saved logins the list shows.</summary>
         static string TypePassword(Phone phone, string password)
         {
