@@ -92,11 +92,7 @@ namespace AndroidHost
                 _thread = new Thread(() =>
                 {
                     Looper.PrepareMainLooper();
-                    Looper.MainLooper.UncaughtException += e =>
-                    {
-                        lock (_crashes) _crashes.Add(e);
-                        _messages.Enqueue("(erreur non traitée) " + e.GetType().Name + ": " + e.Message);
-                    };
+                    Looper.MainLooper.UncaughtException += Crash;
                     ready.Set();
                     Looper.Loop();
                 }) { Name = "main", IsBackground = true };
@@ -348,9 +344,10 @@ namespace AndroidHost
                 : !(element is VisualElement visual && !visual.IsVisible) && ((IElementController)element).LogicalChildren.Any(Running);
         }
 
-        internal void Message(string text)
+        void Crash(Exception e)
         {
-            _messages.Enqueue(text);
+            lock (_crashes) _crashes.Add(e);
+            _messages.Enqueue("(erreur non traitée) " + e.GetType().Name + ": " + e.Message);
         }
 
         internal void Answer(bool? yes)
@@ -363,9 +360,7 @@ namespace AndroidHost
             }
             else if (ActionSheet != null)
             {
-                ActionSheetArguments sheet = ActionSheet;
-                ActionSheet = null;
-                sheet.SetResult(yes == true ? sheet.Destruction : sheet.Cancel);
+                Choose(yes == true ? ActionSheet.Destruction : ActionSheet.Cancel);
             }
             else
             {
@@ -423,11 +418,9 @@ namespace AndroidHost
                 }
                 catch (Exception e)
                 {
-                    lock (_crashes) _crashes.Add(e);
-                    _messages.Enqueue("(erreur non traitée) " + e.GetType().Name + ": " + e.Message);
+                    Crash(e);
                 }
             });
-            WaitIdle();
             return Show();
         }
 

@@ -175,11 +175,11 @@ namespace AndroidHost
             {
                 return;
             }
-            bool tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            bool tappable = Tappable(element);
             switch (element)
             {
                 case Label label:
-                    string text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                    string text = LabelText(label);
                     if (!string.IsNullOrEmpty(text) || tappable)
                     {
                         // Italics tell the user something (e.g. a change not yet sent): shown as a word.
@@ -291,7 +291,7 @@ namespace AndroidHost
                 return;
             }
             if (element is Button || element is Entry || element is Editor || element is Switch || element is Picker
-                || (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
+                || Tappable(element))
             {
                 ReadView(element, depth);
                 return;
@@ -383,6 +383,16 @@ namespace AndroidHost
             };
         }
 
+        static bool Tappable(Element element)
+        {
+            return element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        }
+
+        static string LabelText(Label label)
+        {
+            return label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+        }
+
         /// <summary>Every text shown inside an element, joined.</summary>
         static string Texts(object element)
         {
@@ -410,7 +420,7 @@ namespace AndroidHost
                     Collect(viewCell.View, texts);
                     return;
                 case Label label:
-                    string text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
+                    string text = LabelText(label);
                     if (!string.IsNullOrEmpty(text))
                     {
                         texts.Add(text);

@@ -82,17 +82,6 @@ namespace Rg.Plugins.Popup.Services
             return true;
         }
 
-        /// <summary>
-        /// A click outside the top popup: it closes when its CloseWhenBackgroundIsClicked is true.
-        /// </summary>
-        public static void SendBackgroundClicked()
-        {
-            if (_stack.Count > 0 && _stack[_stack.Count - 1].CloseWhenBackgroundIsClicked)
-            {
-                Close(_stack[_stack.Count - 1]);
-            }
-        }
-
         private static void Close(PopupPage page)
         {
             if (_stack.Remove(page))

@@ -59,6 +59,7 @@ namespace MITEVEX.Server
 
             JToken Seed(string key) => s.Seed[key].DeepClone();
             ApiError NotFound(string what) => new ApiError(404, "not_found", what + " introuvable");
+            JObject VisibleRequest(Req r) => s.Requests.FirstOrDefault(x => I(x, "interventionRequestID") == r.Id && s.Visible(r.Login, x)) ?? throw NotFound("Demande");
 
             // ---- Users and authentication
             On("POST", "/api/users/login", r =>
@@ -253,7 +254,7 @@ namespace MITEVEX.Server
             On("GET", "/api/intervention-requests", r => Outs(s.Requests.Where(x => s.Visible(r.Login, x))));
             On("DELETE", "/api/intervention-requests/{id:int}", r =>
             {
-                var request = s.Requests.FirstOrDefault(x => I(x, "interventionRequestID") == r.Id && s.Visible(r.Login, x)) ?? throw NotFound("Demande");
+                var request = VisibleRequest(r);
                 if (!Eq(S(request, "_login"), r.Login))
                     throw new ApiError(403, "not_applicant", "Seul le demandeur peut annuler cette demande");
                 if (S(request, "status") != "awaiting_dispatch")
@@ -269,7 +270,7 @@ namespace MITEVEX.Server
             });
             On("PUT", "/api/intervention-requests/{id:int}/expedition-date", r =>
             {
-                var request = s.Requests.FirstOrDefault(x => I(x, "interventionRequestID") == r.Id && s.Visible(r.Login, x)) ?? throw NotFound("Demande");
+                var request = VisibleRequest(r);
                 request["expectedDate"] = DateTime.Now.ToString("yyyy-MM-dd'T'00:00:00");
                 request["status"] = "in_progress";
                 foreach (var m in request["instruments"].Values<string>())
