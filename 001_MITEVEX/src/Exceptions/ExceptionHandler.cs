@@ -61,7 +61,6 @@ namespace MITEVEX.Exceptions
             log.Add("userMessage", userMessage);
             log.Add("stackTrace", exception.ToString());
 
-            await App.FileHelper.CreateDirectory(DirectoryLogFiles);
             await App.FileHelper.SaveTextFileInDirectory(DateTime.Now.ToString("yyyyMMdd_HHmmss_fffffff") + ".log", DirectoryLogFiles, log.ToString());
         }
     }

@@ -20,6 +20,11 @@ namespace MITEVEX.Droid.Helpers
             return Path.Combine(_folder, filename);
         }
 
+        private string GetLocalFilePath(string directory, string filename)
+        {
+            return Path.Combine(GetLocalFilePath(directory), filename);
+        }
+
         public Task SaveTextFile(string filename, string text)
         {
             return File.WriteAllTextAsync(GetLocalFilePath(filename), text);
@@ -27,8 +32,9 @@ namespace MITEVEX.Droid.Helpers
 
         public Task SaveTextFileInDirectory(string filename, string directory, string text)
         {
-            Directory.CreateDirectory(GetLocalFilePath(directory));
-            return File.WriteAllTextAsync(Path.Combine(GetLocalFilePath(directory), filename), text);
+            string path = GetLocalFilePath(directory, filename);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return File.WriteAllTextAsync(path, text);
         }
 
         // an absent file reads as null
@@ -48,12 +54,12 @@ namespace MITEVEX.Droid.Helpers
 
         public Task<string> GetFileContentFromDirectory(string filename, string directory)
         {
-            return File.ReadAllTextAsync(Path.Combine(GetLocalFilePath(directory), filename));
+            return File.ReadAllTextAsync(GetLocalFilePath(directory, filename));
         }
 
         public Task DeleteFileFromDirectory(string filename, string directory)
         {
-            File.Delete(Path.Combine(GetLocalFilePath(directory), filename));
+            File.Delete(GetLocalFilePath(directory, filename));
             return Task.CompletedTask;
         }
 

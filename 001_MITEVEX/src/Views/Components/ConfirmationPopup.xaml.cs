@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using MITEVEX.ViewModels;
 using Autofac;
 using Rg.Plugins.Popup.Pages;
@@ -37,6 +38,16 @@ namespace MITEVEX.Views.Components
 
         private async void Validate_Clicked(object sender, EventArgs e)
         {
+            await _closeThen(OnValidate);
+        }
+
+        private async void Cancel_Clicked(object sender, EventArgs e)
+        {
+            await _closeThen(OnCancel);
+        }
+
+        private async Task _closeThen(Action handler)
+        {
             // A second tap while the popup closes is ignored, so the handlers run once.
             if (IsBusy)
             {
@@ -44,18 +55,7 @@ namespace MITEVEX.Views.Components
             }
             IsBusy = true;
             await PopupNavigation.RemovePageAsync(this, false);
-            OnValidate?.Invoke();
-        }
-
-        private async void Cancel_Clicked(object sender, EventArgs e)
-        {
-            if (IsBusy)
-            {
-                return;
-            }
-            IsBusy = true;
-            await PopupNavigation.RemovePageAsync(this, false);
-            OnCancel?.Invoke();
+            handler?.Invoke();
         }
     }
 }

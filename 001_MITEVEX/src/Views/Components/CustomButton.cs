@@ -12,10 +12,6 @@ namespace MITEVEX.Views.Components
     {
         private readonly IconLabel _icon;
         private readonly Label _label;
-        private int _buttonHeight;
-        private int _buttonWidth;
-        private int _buttonIconSize;
-        private int _buttonMargin;
 
         public CustomButton()
         {
@@ -83,42 +79,26 @@ namespace MITEVEX.Views.Components
 
         public int ButtonHeight
         {
-            get { return _buttonHeight; }
-            set
-            {
-                _buttonHeight = value;
-                HeightRequest = value;
-            }
+            get { return (int)HeightRequest; }
+            set { HeightRequest = value; }
         }
 
         public int ButtonWidth
         {
-            get { return _buttonWidth; }
-            set
-            {
-                _buttonWidth = value;
-                WidthRequest = value;
-            }
+            get { return (int)WidthRequest; }
+            set { WidthRequest = value; }
         }
 
         public int ButtonIconSize
         {
-            get { return _buttonIconSize; }
-            set
-            {
-                _buttonIconSize = value;
-                _icon.FontSize = value;
-            }
+            get { return (int)_icon.FontSize; }
+            set { _icon.FontSize = value; }
         }
 
         public int ButtonMargin
         {
-            get { return _buttonMargin; }
-            set
-            {
-                _buttonMargin = value;
-                _icon.Margin = value;
-            }
+            get { return (int)_icon.Margin.Left; }
+            set { _icon.Margin = value; }
         }
     }
 }
