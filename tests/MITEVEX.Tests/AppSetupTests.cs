@@ -16,16 +16,12 @@ namespace MITEVEX.Tests
         public void The_start_builds_the_container_and_the_database_and_every_registered_type_resolves()
         {
             using var _app = new Phone();
-            string database = Path.Combine(_app.DataFolder, "MITEVEX.db");
             List<string> tables;
-            using (var connection = new SQLite.SQLiteConnection(database))
+            using (var connection = _app.Database())
             {
                 tables = connection.QueryScalars<string>("SELECT name FROM sqlite_master WHERE type = 'table'");
             }
-            foreach (string table in new[] { "Instrument", "User", "InstrumentUser", "Role", "Connection", "InstrumentInstrumentsUpdate",
-                "InstrumentAttr", "InstrumentsUpdate", "Utilization", "Scan", "ScanCounter", "Intervention", "InterventionRequestIntrument",
-                "InterventionRequestSupplierProperties", "InterventionRequestDispatchPropertiesCoordinates", "InterventionRequestDispatchProperties",
-                "InterventionRequestModel", "InstrumentsInventory", "PreferencesInterventionRequest", "InstrumentNotifications", "IneligibleMarquage" })
+            foreach (string table in Phone.Tables)
             {
                 Assert.Contains(table, tables);
             }

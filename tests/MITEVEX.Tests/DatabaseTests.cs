@@ -15,9 +15,8 @@ namespace MITEVEX.Tests
 {
     /// <summary>
     /// The local store on a temporary database file, through Database's own methods. App.FileHelper
-    /// is shared by the whole process: tests that set it share one collection.
+    /// is shared by the whole process: the tests run one after another (TestSetup.cs).
     /// </summary>
-    [Collection("App statics")]
     public class DatabaseTests : IDisposable
     {
         private readonly string _folder;
@@ -37,6 +36,7 @@ namespace MITEVEX.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("MITEVEX_DATA_DIR", null);
+            LoggedUser.user = null;
             Directory.Delete(_folder, true);
         }
 
@@ -50,14 +50,7 @@ namespace MITEVEX.Tests
             {
                 tables = connection.QueryScalars<string>("SELECT name FROM sqlite_master WHERE type = 'table'");
             }
-            Assert.Equal(new[]
-            {
-                "Connection", "IneligibleMarquage", "Instrument", "InstrumentAttr", "InstrumentInstrumentsUpdate",
-                "InstrumentNotifications", "InstrumentUser", "InstrumentsInventory", "InstrumentsUpdate", "Intervention",
-                "InterventionRequestDispatchProperties", "InterventionRequestDispatchPropertiesCoordinates",
-                "InterventionRequestIntrument", "InterventionRequestModel", "InterventionRequestSupplierProperties",
-                "PreferencesInterventionRequest", "Role", "Scan", "ScanCounter", "User", "Utilization"
-            }, tables.Where(t => !t.StartsWith("sqlite_")).OrderBy(t => t, StringComparer.Ordinal));
+            Assert.Equal(Phone.Tables, tables.Where(t => !t.StartsWith("sqlite_")).OrderBy(t => t, StringComparer.Ordinal));
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace MITEVEX.Tests
                 host.Tap("Menu");
 
                 string screen;
-                using (InventoryJobTests.Offline())
+                using (Phone.Offline())
                 {
                     host.Tap(AppResources.PAGE_NAME_FEEDBACK);
                     host.Type(3, "Le scan est lent le matin");

@@ -1,6 +1,6 @@
 using System.Linq;
 using Xunit;
-using static MITEVEX.Tests.InstrumentJobTests;
+using static MITEVEX.Tests.Screens;
 
 namespace MITEVEX.Tests
 {

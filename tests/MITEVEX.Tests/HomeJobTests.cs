@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using MITEVEX.Helpers;
-using Plugin.Connectivity;
 using Xunit;
 
 namespace MITEVEX.Tests
@@ -82,36 +79,23 @@ namespace MITEVEX.Tests
         public void The_menu_badge_shows_online_server_unreachable_and_offline()
         {
             using var phone = new Phone();
-            var connectivity = (ConnectivityImplementation)CrossConnectivity.Current;
-            try
+            phone.LogIn();
+            Assert.Contains(AppResources.NETWORK_STATUS_ONLINE_SHORT, phone.Host.Tap("Menu"));
+
+            phone.StopServer();
+            Phone.ForgetLastServerCheck();
+            // The status is checked when the app needs the server: here, a synchronisation.
+            string screen = phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
+            Assert.Contains(AppResources.NETWORK_STATUS_WEBSERVICE_OFFLINE_SHORT, screen);
+            Assert.Contains(AppResources.NETWORK_IS_NOT_AVAILABLE, screen);
+
+            using (Phone.Offline())
             {
-                phone.LogIn();
-                Assert.Contains(AppResources.NETWORK_STATUS_ONLINE_SHORT, phone.Host.Tap("Menu"));
-
-                phone.StopServer();
-                ForgetLastServerCheck();
-                // The status is checked when the app needs the server: here, a synchronisation.
-                string screen = phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
-                Assert.Contains(AppResources.NETWORK_STATUS_WEBSERVICE_OFFLINE_SHORT, screen);
-                Assert.Contains(AppResources.NETWORK_IS_NOT_AVAILABLE, screen);
-
-                connectivity.AirplaneMode = true;
                 screen = phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
                 Assert.Contains(AppResources.NETWORK_STATUS_OFFLINE_SHORT, screen);
                 Assert.DoesNotContain(AppResources.NETWORK_STATUS_WEBSERVICE_OFFLINE_SHORT, screen);
                 Assert.Empty(phone.Host.Crashes);
             }
-            finally
-            {
-                connectivity.AirplaneMode = false;
-            }
-        }
-
-        /// <summary>The checker keeps the server's status 5 s: as if they had passed.</summary>
-        internal static void ForgetLastServerCheck()
-        {
-            typeof(ConnectivityChecker).GetField("_lastCheckWebserviceOnline", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(ConnectivityChecker.Instance, DateTime.MinValue);
         }
 
         /// <summary>The texts shown, without their numbers.</summary>

@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using MITEVEX.ViewModels;
 using Newtonsoft.Json.Linq;
-using Plugin.Connectivity;
 using Xunit;
+using static MITEVEX.Tests.Screens;
 
 namespace MITEVEX.Tests
 {
@@ -15,7 +14,6 @@ namespace MITEVEX.Tests
     /// </summary>
     public class InstrumentJobTests
     {
-        internal static readonly string MyInstruments = AppResources.PAGE_NAME_INSTRUMENTS.ToUpper();
         const string Followed = FavoritableListViewModel.FavoriteIconKey;
         const string NotFollowed = FavoritableListViewModel.NotFavoriteIconKey;
 
@@ -82,7 +80,7 @@ namespace MITEVEX.Tests
                 Assert.Contains("] B12" + Environment.NewLine, screen);
                 Assert.Contains("] DUPONT Jean" + Environment.NewLine, screen);
 
-                using (new AirplaneMode())
+                using (Phone.Offline())
                 {
                     Modify(host, "DUPONT Jean", "B99");
                     host.Back();
@@ -134,12 +132,11 @@ namespace MITEVEX.Tests
                 host.Tap("M0001");
                 host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
 
-                using (var airplane = new AirplaneMode())
+                using (Phone.Offline())
                 {
                     string screen = Modify(host, "MARTIN Marie", "B99");
                     Assert.Contains("> " + AppResources.LOCAL_DATABASE_MODIFICATION, screen);
                     Assert.Contains("] B99 (italique)", screen);
-                    airplane.Off();
                 }
                 Assert.Equal("B12", (string)phone.Server.ByMarquage("M0001")["localisation"]);
                 using (var database = phone.Database())
@@ -208,11 +205,10 @@ namespace MITEVEX.Tests
                 phone.LogIn();
                 string screen = host.Tap(MyInstruments);
 
-                using (var airplane = new AirplaneMode())
+                using (Phone.Offline())
                 {
                     screen = host.Tap(Bell(screen, "M0003"));
                     screen = host.Tap(Bell(screen, "M0001"));
-                    airplane.Off();
                 }
                 Assert.EndsWith("| " + NotFollowed, Row(screen, "M0001"));
                 Assert.Equal(new[] { "M0001", "M0002" }, phone.Server.Favorites("jdupont").OrderBy(m => m));
@@ -264,20 +260,9 @@ namespace MITEVEX.Tests
             return host.Tap("Fermer le menu");
         }
 
-        /// <summary>The list rows shown (the instruments' lines).</summary>
-        internal static string[] Rows(string screen)
-        {
-            return Lines(screen).Where(l => Regex.IsMatch(l, @"^\[\d+\] Ligne .*\| M\d{4} \|")).ToArray();
-        }
-
-        internal static string Row(string screen, string marquage)
+        static string Row(string screen, string marquage)
         {
             return Rows(screen).Single(l => l.Contains("| " + marquage + " |"));
-        }
-
-        internal static string Marquage(string row)
-        {
-            return Regex.Match(row, @"\| (M\d{4}) \|").Groups[1].Value;
         }
 
         /// <summary>The number of the bell shown under the instrument's row.</summary>
@@ -286,51 +271,11 @@ namespace MITEVEX.Tests
             return Below(screen, "| " + marquage + " |", "] Lien md-notifications");
         }
 
-        /// <summary>The number of the first element whose line holds element, below the first line that holds anchor.</summary>
-        internal static string Below(string screen, string anchor, string element)
-        {
-            string[] lines = Lines(screen);
-            int row = Array.FindIndex(lines, l => l.Contains(anchor));
-            string found = lines.Skip(row + 1).First(l => l.Contains(element));
-            return Regex.Match(found, @"\[(\d+)\]").Groups[1].Value;
-        }
-
-        static string[] Lines(string screen)
-        {
-            return screen.Split(new[] { Environment.NewLine }, StringSplitOptions.None).Select(l => l.Trim()).ToArray();
-        }
-
         static string[] LocalFavourites(Phone phone)
         {
             using (var database = phone.Database())
             {
                 return database.QueryScalars<string>("SELECT InstrumentId FROM InstrumentUser WHERE Favorite = 1 ORDER BY InstrumentId").ToArray();
-            }
-        }
-
-        /// <summary>The phone's airplane mode, on for the block's time (Off ends it sooner).</summary>
-        sealed class AirplaneMode : IDisposable
-        {
-            public AirplaneMode()
-            {
-                Network.AirplaneMode = true;
-            }
-
-            static ConnectivityImplementation Network
-            {
-                get { return (ConnectivityImplementation)CrossConnectivity.Current; }
-            }
-
-            /// <summary>Back on the network, as long after the app's last look at its server as it keeps a status.</summary>
-            public void Off()
-            {
-                Network.AirplaneMode = false;
-                HomeJobTests.ForgetLastServerCheck();
-            }
-
-            public void Dispose()
-            {
-                Network.AirplaneMode = false;
             }
         }
     }

@@ -232,10 +232,10 @@ namespace MITEVEX.Tests
         }
 
         /// <summary>Logs in and opens the basket from its Home tile.</summary>
-        static string OpenBasket(Phone phone)
+        static void OpenBasket(Phone phone)
         {
             phone.LogIn();
-            return phone.Host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
+            phone.Host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE.ToUpper());
         }
 
         /// <summary>Connects the paired reader from the basket's scan buttons.</summary>

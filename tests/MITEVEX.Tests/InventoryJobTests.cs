@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Plugin.Connectivity;
 using Xunit;
+using static MITEVEX.Tests.Screens;
 
 namespace MITEVEX.Tests
 {
@@ -86,7 +86,7 @@ namespace MITEVEX.Tests
                 host.Tap("ConfirmInventoryPopup_SaveLocationSwitch");
 
                 string screen;
-                using (Offline())
+                using (Phone.Offline())
                 {
                     screen = host.Tap("ConfirmInventoryPopup_Validate");
                 }
@@ -159,58 +159,11 @@ namespace MITEVEX.Tests
             return host.Tap("Lecteur Bluetooth");
         }
 
-        /// <summary>
-        /// The number of the first element whose text starts with text, below the line showing label.
-        /// </summary>
-        internal static string After(string screen, string label, string text)
-        {
-            string[] lines = screen.Split('\n');
-            int start = Array.FindIndex(lines, l => l.Contains(label));
-            Assert.True(start >= 0, "no « " + label + " » on the screen:\n" + screen);
-            var element = new Regex(@"\[(\d+)\] (?:\w+ )?" + Regex.Escape(text));
-            foreach (string line in lines.Skip(start + 1))
-            {
-                Match match = element.Match(line);
-                if (match.Success)
-                {
-                    return match.Groups[1].Value;
-                }
-            }
-            throw new Xunit.Sdk.XunitException("no « " + text + " » below « " + label + " »:\n" + screen);
-        }
-
         /// <summary>The Bluetooth reader reads code, which makes found instruments found.</summary>
         static void Scan(AndroidHost.Host host, string code, int found)
         {
             string screen = host.Scan(code);
             Assert.True(Regex.IsMatch(screen, @"\] " + found + @"\s+\[\d+\] / "), code + " was not found:\n" + screen);
-        }
-
-        /// <summary>The phone in airplane mode until disposed; back online, the app checks the server again when it next needs it.</summary>
-        internal static IDisposable Offline()
-        {
-            var network = (ConnectivityImplementation)CrossConnectivity.Current;
-            network.AirplaneMode = true;
-            return new Back(() =>
-            {
-                network.AirplaneMode = false;
-                HomeJobTests.ForgetLastServerCheck();
-            });
-        }
-
-        sealed class Back : IDisposable
-        {
-            readonly Action _action;
-
-            public Back(Action action)
-            {
-                _action = action;
-            }
-
-            public void Dispose()
-            {
-                _action();
-            }
         }
     }
 }

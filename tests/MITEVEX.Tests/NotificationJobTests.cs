@@ -23,7 +23,7 @@ namespace MITEVEX.Tests
                 Assert.Contains("M0001 | Dormant -> Utilisable", screen);
                 Assert.Contains("M0002 | 31/08/2024 00:00 -> 2024-09-30", screen);
 
-                screen = host.Tap(InventoryJobTests.After(screen, "M0001", "md-clear"));
+                screen = host.Tap(Screens.After(screen, "M0001", "md-clear"));
                 Assert.Contains(string.Format(AppResources.NOTIFICATION_NUMBER, 1), screen);
                 Assert.DoesNotContain("M0001", screen);
                 Assert.Equal(new[] { 2 }, Mine(phone));
@@ -49,7 +49,7 @@ namespace MITEVEX.Tests
                 host.Tap(string.Format(AppResources.NOTIFICATION_NUMBER, 2));
 
                 string screen;
-                using (InventoryJobTests.Offline())
+                using (Phone.Offline())
                 {
                     host.Tap(AppResources.CLEAR_ALL);
                     screen = host.Tap("ConfirmationPopup_Validate");

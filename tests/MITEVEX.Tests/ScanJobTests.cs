@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using Acr.UserDialogs;
 using MITEVEX.Models;
 using Newtonsoft.Json.Linq;
 using Plugin.Connectivity;
@@ -9,28 +7,6 @@ using Xunit;
 
 namespace MITEVEX.Tests
 {
-    static class ScanSteps
-    {
-        /// <summary>
-        /// The page once the work it shows under the loading indicator is done (it runs off the main
-        /// loop, which the host may take as done on a busy machine), with the messages shown meanwhile.
-        /// The screen is not read while it loads: a list row read then would appear, and load more.
-        /// </summary>
-        internal static string Settled(this Phone phone, string screen, string page)
-        {
-            if (!screen.StartsWith("== " + page + " ==") || !screen.Contains("(chargement : "))
-            {
-                return screen;
-            }
-            var dialogs = (UserDialogsImpl)UserDialogs.Instance;
-            for (int i = 0; i < 300 && dialogs.IsLoading; i++)
-            {
-                Thread.Sleep(100);
-            }
-            return phone.Host.Screen() + string.Concat(screen.Split('\n').Where(line => line.StartsWith("> ")).Select(line => line + "\n"));
-        }
-    }
-
     /// <summary>
     /// Quick scan (job 16) and the Bluetooth reader (job 17), through the host: the Home scan buttons,
     /// the keyboard popup, the reader's "scan CODE", against the server's seed.

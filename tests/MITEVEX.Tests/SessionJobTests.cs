@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using MITEVEX.Helpers;
 using MITEVEX.Models;
@@ -93,7 +92,7 @@ namespace MITEVEX.Tests
                 phone.LogIn();
                 LogOut(phone);
                 phone.StopServer();
-                ForgetNetworkStatus();
+                Phone.ForgetLastServerCheck();
 
                 phone.Host.Type(1, "mmartin");
                 TypePassword(phone, "martin123");
@@ -314,18 +313,11 @@ namespace MITEVEX.Tests
             return screen;
         }
 
-        /// <summary>Opens the feedback page from the menu, sends the message and returns the screen then shown.</summary>
         /// <summary>Types into the password field, whose number depends on the saved logins the list shows.</summary>
         static string TypePassword(Phone phone, string password)
         {
             string field = phone.Host.Screen().Split(Environment.NewLine).First(line => line.Contains("] Champ " + AppResources.PASSWORD + " : "));
             return phone.Host.Type(int.Parse(field.Substring(field.IndexOf('[') + 1, field.IndexOf(']') - field.IndexOf('[') - 1)), password);
-        }
-
-        /// <summary>The network status the app keeps for 5 s runs out: the next check probes the server.</summary>
-        static void ForgetNetworkStatus()
-        {
-            typeof(ConnectivityChecker).GetField("_lastCheckWebserviceOnline", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ConnectivityChecker.Instance, DateTime.MinValue);
         }
     }
 }

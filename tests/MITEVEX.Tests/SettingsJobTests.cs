@@ -86,7 +86,7 @@ namespace MITEVEX.Tests
                 host.Tap(AppResources.PAGE_NAME_SETTINGS);
 
                 string screen;
-                using (InventoryJobTests.Offline())
+                using (Phone.Offline())
                 {
                     screen = host.Tap(AppResources.PREFERENCES_INTERVENTION_TITLE);
                 }

@@ -9,7 +9,6 @@ using MITEVEX.Helpers.Interfaces;
 using MITEVEX.Models;
 using MITEVEX.Models.InterventionRequest;
 using MITEVEX.Views.Menu;
-using Plugin.Connectivity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -72,17 +71,15 @@ namespace MITEVEX.Tests
         public async Task Offline_the_sync_keeps_the_local_work_and_the_error_it_logged_goes_out_with_the_next_one()
         {
             using var phone = new Phone();
-            var connectivity = (ConnectivityImplementation)CrossConnectivity.Current;
-            try
+            phone.LogIn();
+            await AppContainer.Container.Resolve<IDatabase>().InsertInterventionsAsync(new List<Intervention>
             {
-                phone.LogIn();
-                await AppContainer.Container.Resolve<IDatabase>().InsertInterventionsAsync(new List<Intervention>
-                {
-                    new Intervention { Inventaire = true, Marquage = "M0008", ResultingStatus = "Utilisable", Comment = "Inventaire" }
-                });
-                phone.Host.Tap("Menu");
+                new Intervention { Inventaire = true, Marquage = "M0008", ResultingStatus = "Utilisable", Comment = "Inventaire" }
+            });
+            phone.Host.Tap("Menu");
 
-                connectivity.AirplaneMode = true;
+            using (Phone.Offline())
+            {
                 string screen = phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
 
                 Assert.StartsWith("== " + AppResources.PAGE_NAME_MENU + " ==", screen);
@@ -92,20 +89,13 @@ namespace MITEVEX.Tests
                 {
                     Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM Intervention"));
                 }
-
-                connectivity.AirplaneMode = false;
-                HomeJobTests.ForgetLastServerCheck();
-                phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
-
-                Assert.Contains(phone.Server.Interventions, i => (string)i["marquage"] == "M0008");
-                Assert.Contains(phone.Server.Bugs, b => b["content"].ToString().Contains(typeof(NetworkUnavailableException).FullName));
-                Assert.Empty(await App.FileHelper.GetFilesFromDirectory(ExceptionHandler.DirectoryLogFiles));
-                Assert.Empty(phone.Host.Crashes);
             }
-            finally
-            {
-                connectivity.AirplaneMode = false;
-            }
+            phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
+
+            Assert.Contains(phone.Server.Interventions, i => (string)i["marquage"] == "M0008");
+            Assert.Contains(phone.Server.Bugs, b => b["content"].ToString().Contains(typeof(NetworkUnavailableException).FullName));
+            Assert.Empty(await App.FileHelper.GetFilesFromDirectory(ExceptionHandler.DirectoryLogFiles));
+            Assert.Empty(phone.Host.Crashes);
         }
 
         [Fact]
