@@ -421,6 +421,9 @@ namespace AndroidHost
                     Crash(e);
                 }
             });
+            // Twice with Show's: work the action starts off the main loop may put up its loading
+            // indicator only after the first wait has seen the loop idle.
+            WaitIdle();
             return Show();
         }
 
