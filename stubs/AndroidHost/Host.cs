@@ -288,7 +288,8 @@ namespace AndroidHost
         /// Waits until the main loop has had nothing to do for a moment and no async work is open, or
         /// the app waits for the user: an alert (at once) or a popup (after a longer quiet, as a popup
         /// may also show work in progress; one with a running activity indicator is waited for).
-        /// Work still open after 5 s of quiet is taken as waiting too.
+        /// Work still open after 5 s of quiet is taken as waiting too. Work queued to the thread pool
+        /// (a list loading more) is waited for until it has started.
         /// </summary>
         public void WaitIdle()
         {
@@ -298,7 +299,7 @@ namespace AndroidHost
                 Thread.Sleep(20);
                 Looper loop = Looper.MainLooper;
                 long quiet = System.Environment.TickCount64 - loop.LastWork;
-                if (!loop.IsEmpty || quiet < QuietMilliseconds || PopupShowsProgress() || LoadingShown())
+                if (!loop.IsEmpty || quiet < QuietMilliseconds || PopupShowsProgress() || LoadingShown() || ThreadPool.PendingWorkItemCount > 0)
                 {
                     continue;
                 }
