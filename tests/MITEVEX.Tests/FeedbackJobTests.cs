@@ -1,7 +1,6 @@
 using System.Linq;
-using MITEVEX.ViewModels;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
-using Xamarin.Forms;
 using Xunit;
 
 namespace MITEVEX.Tests
@@ -19,15 +18,16 @@ namespace MITEVEX.Tests
                 lock (phone.Server.Gate)
                 {
                     phone.Server.Feedbacks.Add(new JObject { ["id"] = 1, ["message"] = "Le filtre par site est pratique", ["date"] = "2024-04-02T10:00:00.000Z", ["_login"] = "jdupont" });
+                    phone.Server.Feedbacks.Add(new JObject { ["id"] = 2, ["message"] = "Les favoris manquent", ["date"] = "2024-05-10T09:30:00.000Z", ["_login"] = "jdupont" });
                 }
                 host.Tap("Menu");
                 string screen = host.Tap(AppResources.PAGE_NAME_FEEDBACK);
                 Assert.Contains(AppResources.FEEDBACK_FORM_HEADER, screen);
-                Assert.Equal(new[] { "Le filtre par site est pratique" }, Messages());
+                Assert.Equal(new[] { "Les favoris manquent", "Le filtre par site est pratique" }, Messages(screen));
 
                 screen = host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
                 Assert.Contains(AppResources.EMPTY_FEEDBACK, screen);
-                Assert.Single(phone.Server.Feedbacks);
+                Assert.Equal(2, phone.Server.Feedbacks.Count);
 
                 host.Type(3, "  Le scan est lent le matin ");
                 screen = host.Tap(AppResources.FEEDBACK_FORM_BUTTON);
@@ -35,7 +35,7 @@ namespace MITEVEX.Tests
                 Assert.Contains(AppResources.FEEDBACK_SUCCESS, screen);
                 Assert.Contains("Champ " + AppResources.FEEDBACK_PLACEHOLDER + " : \n", screen.Replace("\r", ""));
                 Assert.Equal("Le scan est lent le matin", (string)phone.Server.Feedbacks.Last()["message"]);
-                Assert.Equal(new[] { "Le scan est lent le matin", "Le filtre par site est pratique" }, Messages());
+                Assert.Equal(new[] { "Le scan est lent le matin", "Les favoris manquent", "Le filtre par site est pratique" }, Messages(screen));
                 Assert.Empty(host.Crashes);
             }
         }
@@ -60,16 +60,15 @@ namespace MITEVEX.Tests
                 Assert.Contains(AppResources.CONNECT_TO_NETWORK, screen);
                 Assert.Contains("Le scan est lent le matin", screen);
                 Assert.Empty(phone.Server.Feedbacks);
-                Assert.Empty(Messages());
+                Assert.Empty(Messages(screen));
                 Assert.Empty(host.Crashes);
             }
         }
 
-        /// <summary>The messages of the feedbacks the page holds, newest first.</summary>
-        static string[] Messages()
+        /// <summary>The messages of the feedbacks listed on the screen, in the list's order (a row: date | message).</summary>
+        static string[] Messages(string screen)
         {
-            var page = ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
-            return ((FeedbackViewModel)page.BindingContext).Feedbacks.Select(f => f.Message).ToArray();
+            return Regex.Matches(screen, @"\] Ligne \d\d/\d\d/\d{4} \d\d:\d\d \| (.*?)\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
         }
     }
 }
