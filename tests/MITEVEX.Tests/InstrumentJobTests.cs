@@ -229,6 +229,9 @@ namespace MITEVEX.Tests
                 var host = phone.Host;
                 phone.LogIn();
                 host.Tap(MyInstruments);
+                // a card opened and closed unchanged first: the next card's change is not its row's
+                host.Tap("M0002");
+                host.Back();
                 string screen = host.Tap("M0001");
                 Assert.Contains("Lien " + Followed + Environment.NewLine, screen);
 
@@ -237,6 +240,7 @@ namespace MITEVEX.Tests
                 screen = host.Back();
 
                 Assert.EndsWith("| " + NotFollowed, Row(screen, "M0001"));
+                Assert.EndsWith("| " + Followed, Row(screen, "M0002"));
                 Assert.Equal(new[] { "M0002" }, phone.Server.Favorites("jdupont"));
                 Assert.Equal(new[] { "M0002" }, LocalFavourites(phone));
                 Assert.Empty(host.Crashes);

@@ -150,8 +150,9 @@ namespace MITEVEX.ViewModels
             var instrumentDetail = await _instrumentService.GetInstrumentByMarquage(cartItem.TertiaryField, ScanService.BarcodeTypeToSearch.Marquage, true);
             await _openInstrumentHelper.OpenInstrumentPage(instrumentDetail);
             // Subscribes after the detail page is pushed; the handler unsubscribes itself after
-            // the first favourite change, so a page closed without a change leaves the
-            // subscription in place until the next one arrives.
+            // the first favourite change, and a subscription left by a page closed without a
+            // change is dropped first, so only the last opened card's row takes the change.
+            MessagingCenter.Unsubscribe<InstrumentCardViewModel, bool>(this, "ChangedFavoriteStatus");
             MessagingCenter.Subscribe<InstrumentCardViewModel, bool>(this, "ChangedFavoriteStatus",  async (obj, args) => {
                 try
                 {
