@@ -29,13 +29,15 @@ namespace MITEVEX.Tests
                 screen = host.Tap("Vérification");
                 Assert.Contains(AppResources.LABEL_PREFERENCES_EMPTY_LIST, screen);
 
-                host.Tap("md-add");
+                screen = host.Tap("md-add");
+                Assert.Contains("Nom de l'expéditeur * : DUPONT Jean", screen);
                 host.Type(4, "Atelier Lyon");
                 host.Pick(6, "En atelier");
                 host.Pick(7, "Prestataire externe");
                 host.Tap("8");
                 host.Tap("ACME Étalonnage");
                 host.Tap("Valider");
+                host.Pick(15, "MARTIN Marie");
                 host.Pick(21, "Par le prestataire");
                 screen = host.Tap(AppResources.SAVE);
 
@@ -46,7 +48,18 @@ namespace MITEVEX.Tests
                 Assert.Equal("contact@acme-etalonnage.fr", (string)preset["supplierEmail"]);
                 Assert.Equal("provider", (string)preset["carrierMode"]);
 
-                screen = host.Tap("Atelier Lyon");
+                // the logged-in user is selected first, then the preset's sender: its coordinates are the ones shown
+                for (int open = 0; open < 5; open++)
+                {
+                    if (open > 0)
+                    {
+                        host.Back();
+                    }
+                    screen = host.Tap("Atelier Lyon");
+                    Assert.Contains("Nom de l'expéditeur * : MARTIN Marie", screen);
+                    Assert.Contains("Téléphone : 04 72 00 10 02", screen);
+                    Assert.Contains("E-mail : marie.martin@mitevex.fr", screen);
+                }
                 Assert.StartsWith("== Atelier Lyon ==", screen);
                 Assert.Contains("Champ " + AppResources.PREFERENCES_SAVE_NAME + " : Atelier Lyon", screen);
                 Assert.Contains("Prestataire * : ACME Étalonnage", screen);
@@ -59,6 +72,7 @@ namespace MITEVEX.Tests
                 preset = Presets(phone).Single();
                 Assert.Equal("Sur site Lyon", (string)preset["saveName"]);
                 Assert.Equal(1, (int)preset["locationTypeID"]);
+                Assert.Equal(new[] { "2", "04 72 00 10 02", "marie.martin@mitevex.fr" }, new[] { (string)preset["senderID"], (string)preset["senderPhone"], (string)preset["senderEmail"] });
 
                 host.Tap("Sur site Lyon");
                 screen = host.Tap(AppResources.TOOLTIP_DELETE_PREFERENCE);

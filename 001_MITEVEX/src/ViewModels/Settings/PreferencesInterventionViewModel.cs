@@ -297,11 +297,16 @@ namespace MITEVEX.ViewModels.Settings
 
         /// <summary>
         /// Copies the sender's coordinates into the sender fields of the form; an unknown sender
-        /// comes back as an empty user and clears them.
+        /// comes back as an empty user and clears them. An answer for a sender that is no longer
+        /// the selected one is dropped, so the last selection's coordinates are the ones kept.
         /// </summary>
         public async Task UpdateSenderAttributes(string lastName, string firstName)
         {
             User sender = await _interventionRequestService.GetSenderInfos(lastName, firstName);
+            if (SelectedSender?.LastName != lastName || SelectedSender?.FirstName != firstName)
+            {
+                return;
+            }
             PreferencesInterventionRequest.SenderAddress = sender.Address;
             PreferencesInterventionRequest.SenderPhone = sender.WorkPhone;
             PreferencesInterventionRequest.SenderEmail = sender.EmailAddress;
