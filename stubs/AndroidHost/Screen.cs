@@ -359,7 +359,20 @@ namespace AndroidHost
                 ((IVisualElementController)_focused).SetValueFromRenderer(IsFocusedKey, false);
             }
             _focused = field;
+            // As on Android, a view the app unfocuses (Unfocus()) loses the focus: a tap focuses it again.
+            field.FocusChangeRequested -= OnUnfocusRequested;
+            field.FocusChangeRequested += OnUnfocusRequested;
             ((IVisualElementController)field).SetValueFromRenderer(IsFocusedKey, true);
+        }
+
+        static void OnUnfocusRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (!e.Focus && _focused == sender)
+            {
+                _focused = null;
+                ((IVisualElementController)sender).SetValueFromRenderer(IsFocusedKey, false);
+                e.Result = true;
+            }
         }
 
         static void Choose(Picker picker, string item)
