@@ -196,10 +196,9 @@ namespace MITEVEX.Server
             });
 
             // ---- Scans
-            On("POST", "/api/scans", r =>
+            On("POST", "/api/scans", r => Out(s.AddScan(r.Login, r.Body, single: true)));
+            On("POST", "/api/scans/counter", r =>
             {
-                if (G(r.Body, "scanId") == null)
-                    return Out(s.AddScan(r.Login, r.Body, single: true));
                 var scan = s.Scans.FirstOrDefault(x => I(x, "id") == I(r.Body, "scanId") && Eq(S(x, "userLogin"), r.Login)) ?? throw NotFound("Scan");
                 scan["_counter"] = G(r.Body, "scanCounterData");
                 return null;

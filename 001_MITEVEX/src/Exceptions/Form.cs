@@ -10,4 +10,4 @@ using System.Text.RegularExpressions;
  /// Any error kind without its own case falls back to the generic localized text.
  /// </summary>
  private static string _getErrorMessage (FormErrorType type) { switch (type) { case FormErrorType.Empty: return AppResources.FORM_INPUT_ERROR_EMPTY; case FormErrorType.InvalidDate: return AppResources.FORM_INPUT_ERROR_INVALID_DATE; case FormErrorType.InvalidEmail: return AppResources.FORM_INPUT_ERROR_INVALID_EMAIL; case FormErrorType.AlreadyUsed: return AppResources.FORM_INPUT_ERROR_ALREADY_USED; default: return AppResources.FORM_INPUT_ERROR_GENERIC; } }
- public static bool CheckEmailValid (string email) { return Regex.Match (email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$").Success; } } }
+ public static bool CheckEmailValid (string email) { return Regex.Match (email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$").Success; } } }

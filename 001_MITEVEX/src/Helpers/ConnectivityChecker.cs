@@ -40,8 +40,7 @@ namespace MITEVEX.Helpers
 			{
 				status = ConnectivityCheckerStatus.ONLINE;
 			}
-
-			if (!CrossConnectivity.Current.IsConnected)
+			else if (!CrossConnectivity.Current.IsConnected)
 			{
 				status = ConnectivityCheckerStatus.OFFLINE;
 			}

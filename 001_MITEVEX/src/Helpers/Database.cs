@@ -271,10 +271,10 @@ namespace MITEVEX.Helpers
             try
             {
                 var instrumentServerId = instrument.ServerId;
-                // First matching update by descending Date, so the most recent one. FirstAsync
-                // throws when there is none.
-                return await database.Table<InstrumentsUpdate>().Where(i => i.InstrumentIsIn(instrumentServerId))
-                    .OrderByDescending(i => i.Date).FirstAsync();
+                // Read with their instruments, as InstrumentIsIn needs them, and matched here: the
+                // first by descending Date is the most recent one. First throws when there is none.
+                return (await database.GetAllWithChildrenAsync<InstrumentsUpdate>(null, true)).Where(i => i.InstrumentIsIn(instrumentServerId))
+                    .OrderByDescending(i => i.Date).First();
 
             }
             catch (Exception ex)
@@ -288,7 +288,7 @@ namespace MITEVEX.Helpers
         {
             var SQL = new SqlQueryBuilder("SELECT * FROM InstrumentsUpdate iu LEFT JOIN InstrumentAttr ia ON ia.InstrumentsUpdateId = iu.LocalId");
             SQL.AddWhere(SqlExpressionCompiler.Equal("ia.Marquage"), marquage);
-            SQL.AddOrderBy("iu.LocalId");
+            SQL.AddOrderBy("iu.LocalId DESC");
             var lastInstrumentsUpdates = await ExecuteQuery<InstrumentsUpdate>(SQL.Build());
             return lastInstrumentsUpdates.FirstOrDefault();
         }
@@ -385,15 +385,15 @@ namespace MITEVEX.Helpers
         }
 
         /// <summary>
-        /// One page of the logged user's instruments. Marquage is the main sort key, so
-        /// ProchaineOperationTimestamp only breaks ties between equal marquages.
+        /// One page of the logged user's instruments, by marquage, or by ProchaineOperationTimestamp
+        /// first when ordered by verification date.
         /// </summary>
         public async Task<Collection<Instrument>> GetInstrumentsByUserAsync(int offset, int limit, User user, List<IFilteringCriteria> filteringCriterias, bool isInventoryOrderedByVerificationDate)
         {
             var SQL = await _createQueryForUsersInstruments(filteringCriterias);
-            SQL.AddOrderBy("i.Marquage");
             if (isInventoryOrderedByVerificationDate)
                 SQL.AddOrderBy("i.ProchaineOperationTimestamp");
+            SQL.AddOrderBy("i.Marquage");
             SQL.SetLimit(limit);
             SQL.SetOffset(offset);
             var query = SQL.Build();

@@ -41,11 +41,17 @@ namespace MITEVEX.Helpers
 						Device.BeginInvokeOnMainThread(async () =>
 						{
 							var popup		= new VersionPopupPage(reponseNewVersion);
-							popup.OnPageDismiss		+= () =>
+							popup.OnPageDismiss		+= async () =>
 							{
-								// The returned task is not awaited, so its exceptions bypass the
-								// catch below.
-								onPopupDismiss.Invoke();
+								// Awaited here, as the catch below no longer runs by then.
+								try
+								{
+									await onPopupDismiss.Invoke();
+								}
+								catch (Exception ex)
+								{
+									ExceptionHandler.HandleException(ex);
+								}
 							};
 							await Application.Current.MainPage.Navigation.PushPopupAsync(popup, false);
 						});

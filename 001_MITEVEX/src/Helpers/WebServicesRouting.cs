@@ -176,10 +176,9 @@ namespace MITEVEX.Helpers
 
         public static HttpRequest GetUserInfosFromNameHttpRequest(string lastName, string firstName)
         {
-            // The names go into the path without escaping. A name containing "/", "?", "#" or a
-            // space changes the address instead of being matched as text.
+            // The names are escaped, so a "/", "?", "#" or a space is matched as text.
             return new HttpRequest(
-                UserInfosFromNameURI + "/" + lastName + "/" + firstName,
+                UserInfosFromNameURI + "/" + Uri.EscapeDataString(lastName) + "/" + Uri.EscapeDataString(firstName),
                 HttpMethod.Get.Method);
         }
 
@@ -807,11 +806,9 @@ namespace MITEVEX.Helpers
 
         public static HttpRequest UpdateScanCounterHttpRequest(int scanId, ScanCounter newScanCounter)
         {
-            // This posts to the plain scans address, the same one CreateScanHttpRequest uses. What
-            // separates a counter update from a new scan is only the body's shape, "scanId" plus
-            // "scanCounterData".
+            // Posts "scanId" plus "scanCounterData" to the scans' counter address.
             var request = new HttpRequest(
-                ApiScanURI,
+                ScanCounterUpdateURI,
                 HttpMethod.Post.Method);
             
             var content = new JObject();

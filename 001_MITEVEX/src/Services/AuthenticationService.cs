@@ -89,7 +89,7 @@ namespace MITEVEX.Services
             int connectionServerId, int utilizationServerId, string deviceId)
         {
             DateTime currentTime = DateTime.Now;
-            bool createdOffline = !_connectivityChecker.IsConnected();
+            bool createdOffline = !LoggedUser.IsLoggedOnline;
             Connection connection = new Connection
             {
                 ServerId = connectionServerId,

@@ -82,9 +82,9 @@ namespace MITEVEX.Services
             }
             catch (Exception e)
             {
-                // Any failure, including a null criteria list, yields an empty list. Callers
-                // cannot tell an error from a page with no results.
-                return new List<string>(); 
+                // Any failure, including a null criteria list, goes to the caller, so an error is
+                // not taken for a page with no results.
+                throw e;
             }
         }
 

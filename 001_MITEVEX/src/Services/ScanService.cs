@@ -75,6 +75,7 @@ namespace MITEVEX.Services
             string cleanBarcode = barcode.Trim();
             LastScanLogMessage = null;
             LastScanStatus = ScanResultStatus.None;
+            LastScanInstruments = new List<Instrument>();
             lastScanMethod = scanType;
             bool hasInternetAccess = _connectivityChecker.IsConnected();
 
@@ -108,7 +109,8 @@ namespace MITEVEX.Services
                 {
                     Instrument instrument = LastScanInstruments[i];
                     Scan scan = await this.MakeScan(cleanBarcode, scanType, instrument);
-                    if (!scan.IsInPerimeter)
+                    // Offline nothing tells more; online the out-of-bound branch below reports it.
+                    if (!scan.IsInPerimeter && !hasInternetAccess)
                     {
                         this.UnknownOrOOB(cleanBarcode, scanType, hasInternetAccess);
                     }
@@ -311,6 +313,10 @@ namespace MITEVEX.Services
                 {
                     App.BluetoothBarcodeScanner.SetBluetoothDevice(res);
                     await App.BluetoothBarcodeScanner.Connect();
+                }
+                else
+                {
+                    return;
                 }
             }else
             {

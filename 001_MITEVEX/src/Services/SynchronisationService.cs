@@ -321,7 +321,7 @@ namespace MITEVEX.Services
                 // Each batch is deleted locally only after the server accepted it. If a later
                 // batch fails, the batches not yet sent stay in the database for the next run.
                 await this._database.DeleteInterventions(SectionOfInterventions);
-                this.OnSynchronizationProgress?.Invoke(currentCountInterventions, totalCountInterventions);
+                this.OnSynchronizationProgress?.Invoke(offsetIntervention + currentCountInterventions, totalCountInterventions);
             }
         }
 
@@ -449,12 +449,11 @@ namespace MITEVEX.Services
                 int[] result = await this._database.InsertOrUpdateInstrument(fetchedListInstruments);
                 numberOfSyncedInstruments += result[0];
 
-                // Instruments the database did not accept are counted and taken off the total.
-                // This lowers both the end condition and the progress total reported below.
+                // Instruments the database did not accept are counted and taken off the progress
+                // total reported below; every marquage of the list is still fetched.
                 if (fetchedListInstruments.Count != result[1])
                 {
                     numberOfInstrumentsNotSyncBecauseOfFailure += (fetchedListInstruments.Count - result[1]);
-                    numberOfInstrumentsToSync -= numberOfInstrumentsNotSyncBecauseOfFailure;
                 }
 
                 // The end test uses the offset before it is advanced, so it checks whether this
@@ -469,7 +468,7 @@ namespace MITEVEX.Services
                     await _database.AssociateInstrumentsToUser(_user.LocalId, linkNeededToAdd);
                 }
 
-                this.OnSynchronizationProgress?.Invoke(numberOfSyncedInstruments, numberOfInstrumentsToSync);
+                this.OnSynchronizationProgress?.Invoke(numberOfSyncedInstruments, numberOfInstrumentsToSync - numberOfInstrumentsNotSyncBecauseOfFailure);
             } while (!syncIsFinished);
         }
 

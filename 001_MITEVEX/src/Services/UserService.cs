@@ -79,7 +79,7 @@ namespace MITEVEX.Services
                     ServerId = utilizationServerId,
                     Beginning = DateTime.Now,
                     ConnectionId = currentConnection.Id,
-                    CreatedOffline = !ConnectivityChecker.Instance.IsConnected()
+                    CreatedOffline = !ConnectivityChecker.Instance.IsConnected() || !userLoggedOnline
                 });
             }
             catch (Exception ex)

@@ -234,7 +234,7 @@ namespace MITEVEX.ViewModels
         {
             try
             {
-                _userDialogs.Loading(AppResources.LOADING_MESSAGE_DOWNLOADING);
+                _userDialogs.ShowLoading(AppResources.LOADING_MESSAGE_DOWNLOADING);
                 // The offset of -1 and the limit of 250 are passed as they are; the scan service
                 // decides what they mean for the export.
                 Collection<Scan> dateScans = await _scanService.GetAllScansLimit(-1, 250, DateFilter, IsOoB);
@@ -257,14 +257,17 @@ namespace MITEVEX.ViewModels
                 string dateString = DateTime.MinValue == DateFilter ? DateTime.Now.ToString() : DateFilter.ToString();
                 dateString = dateString.Replace("/", "").Replace(":", "").Replace(".", "");
                 await fileservice.CreateFile(data, "scans_" + dateString + ".csv");
+                // Reached only once the file is written; a failed export is reported instead.
+                var informationPopup = new InformativePopup(AppResources.DOWNLOAD_FINISHED, AppResources.MESSAGE_SCANS_EXTRACTED);
+                await Navigation.PushPopupAsync(informationPopup, true);
+            }
+            catch (Exception ex)
+            {
+                Exceptions.ExceptionHandler.HandleException(ex);
             }
             finally
             {
-                _userDialogs.Loading().Hide();
-                // This popup sits in finally, so it says the download finished even when the
-                // export threw.
-                var informationPopup = new InformativePopup(AppResources.DOWNLOAD_FINISHED, AppResources.MESSAGE_SCANS_EXTRACTED);
-                await Navigation.PushPopupAsync(informationPopup, true);
+                _userDialogs.HideLoading();
             }
         }
     }

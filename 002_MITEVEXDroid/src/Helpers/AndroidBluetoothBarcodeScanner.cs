@@ -179,6 +179,7 @@ namespace MITEVEX.Droid.Helpers
                     }
                     catch (Exception e)
                     {
+                        btSocket.Close();
                         MITEVEX.Exceptions.ExceptionHandler.SetUserMessage(e, AppResources.BLUETOOTH_CONNECTION_ERROR);
                         throw e;
                     }
@@ -227,7 +228,13 @@ namespace MITEVEX.Droid.Helpers
             }
             catch (Exception e)
             {
-                throw e;
+                // A read error (the reader switched off) ends the listening: the reader is marked
+                // disconnected, so it can be connected again, and the user is told.
+                listeningToBluetoothDevice = false;
+                App.IsQuickscanConnected = false;
+                ChangeBluetoothConnectionState(BluetoothConnectionState.Closed);
+                MITEVEX.Exceptions.ExceptionHandler.SetUserMessage(e, AppResources.BLUETOOTH_CONNECTION_ERROR);
+                Device.BeginInvokeOnMainThread(() => MITEVEX.Exceptions.ExceptionHandler.HandleException(e));
             }
         }
 

@@ -74,7 +74,7 @@ namespace MITEVEX.Droid.Helpers
                         throw new UnsuccessfulHttpStatusCodeException(response.StatusCode);
                     }
             }
-            catch (WebException httpWebException)
+            catch (WebException httpWebException) when (httpWebException.Status != WebExceptionStatus.Timeout)
             {
                 WebResponse errorResponse = httpWebException.Response;
                 WebserverError webserverError;
@@ -105,7 +105,8 @@ namespace MITEVEX.Droid.Helpers
 
                 throw new WebserverErrorException(webserverError);
             }
-            catch (System.Threading.Tasks.TaskCanceledException e)
+            // The response call's timeout comes as a WebException with the Timeout status.
+            catch (Exception e) when (e is System.Threading.Tasks.TaskCanceledException || e is WebException)
             {
                 TimeoutException timeoutException = new TimeoutException("HTTP request timeout", e);
                 ExceptionHandler.SetUserMessage(timeoutException, AppResources.SERVER_RESPONSE_TIMEOUT_ERROR);

@@ -51,8 +51,10 @@ namespace MITEVEX.Droid.Helpers
                     break;
                 case ".jpg":
                 case ".jpeg":
-                case ".png":
                     typebis = "image/jpeg";
+                    break;
+                case ".png":
+                    typebis = "image/png";
                     break;
                 default:
                     typebis = "*/*";

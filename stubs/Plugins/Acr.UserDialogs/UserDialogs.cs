@@ -15,6 +15,12 @@ namespace Acr.UserDialogs
         /// handle that hides it.
         /// </summary>
         IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
+
+        /// <summary>Shows the one shared loading indicator with the given title.</summary>
+        void ShowLoading(string title = null, MaskType? maskType = null);
+
+        /// <summary>Hides the shared loading indicator.</summary>
+        void HideLoading();
     }
 
     public interface IProgressDialog
@@ -57,7 +63,12 @@ namespace Acr.UserDialogs
             return new ProgressDialog(this);
         }
 
-        private void HideLoading()
+        public void ShowLoading(string title = null, MaskType? maskType = null)
+        {
+            Loading(title, null, null, true, maskType);
+        }
+
+        public void HideLoading()
         {
             lock (_lock)
             {

@@ -178,8 +178,9 @@ namespace MITEVEX.ViewModels.Components
 
             AddInstrumentToScannedBarcodes(instrument);
 
-            // Out-of-bound instruments are shown greyed but never sent in the update.
-            if (!_scanService.LastScanStatus.Equals(ScanResultStatus.OutOfBound))
+            // Out-of-bound instruments are shown greyed but never sent in the update; an
+            // instrument already held is not held twice.
+            if (!_scanService.LastScanStatus.Equals(ScanResultStatus.OutOfBound) && GetSelectedInstrumentIndexInstruments(instrument.Marquage) < 0)
             {
                 Instruments.Add(instrument);
             }
@@ -193,8 +194,7 @@ namespace MITEVEX.ViewModels.Components
         {
             var cardInstrumentIndex = GetSelectedInstrumentIndexScannedInstruments(instrument.Marquage);
 
-            // A marquage already shown is not added twice. Instruments has no such check, so
-            // rescanning adds the same instrument again.
+            // A marquage already shown is not added twice.
             if (cardInstrumentIndex < 0)
             {
                 CardItem cardInstrument = CreateNewCardInstrument(instrument);
@@ -209,8 +209,8 @@ namespace MITEVEX.ViewModels.Components
         /// <param name="instrument">The instrument to add</param>
         public CardItem CreateNewCardInstrument(Instrument instrument)
         {
-            // Any missing key field gives an empty card, which has no isOutOfBound entry.
-            if (instrument == null || instrument.Marquage == null || instrument.ReferenceConstructeur == null || instrument.Constructeur == null)
+            // A missing instrument or marquage gives an empty card, which has no isOutOfBound entry.
+            if (instrument == null || instrument.Marquage == null)
             {
                return new CardItem();
             }

@@ -193,6 +193,11 @@ namespace MITEVEX.ViewModels.Components
             catch(Exception e)
             {
                 ExceptionHandler.HandleException(e);
+                // A failed check or handling releases the locks ConcludeScan would have released,
+                // so the next scans are still taken.
+                if (scanMethod.Equals(ScanMethod.MANUAL))
+                    Device.BeginInvokeOnMainThread(() => App.ManualScanLocker.Release());
+                App.QuickscanLocker.unlock();
             }
         }
 
@@ -236,8 +241,8 @@ namespace MITEVEX.ViewModels.Components
             if (scanMethod.Equals(ScanMethod.MANUAL))
                 Device.BeginInvokeOnMainThread(() => App.ManualScanLocker.Release());
 
-            // Always reached, so the Bluetooth scanner is unlocked after each concluded scan; an
-            // exception earlier leaves it locked.
+            // Always reached, so the Bluetooth scanner is unlocked after each concluded scan; after
+            // an exception earlier CheckAndHandleBarcode unlocks it.
             App.QuickscanLocker.unlock();
         }
 

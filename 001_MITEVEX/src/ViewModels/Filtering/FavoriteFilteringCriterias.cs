@@ -40,8 +40,8 @@ namespace MITEVEX.ViewModels.Filtering
 
         public override string GetQueryString()
         {
-            // Returns the same text whether the box is checked or not.
-            return "Favorite";
+            // Like the SQL filter, only a checked box gives a condition.
+            return FavoriteChecked ? "Favorite" : string.Empty;
         }
 
         public override void ResetCriteria()

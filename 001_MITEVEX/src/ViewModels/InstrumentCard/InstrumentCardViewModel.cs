@@ -198,14 +198,14 @@ namespace MITEVEX.ViewModels.InstrumentCard
             // A null result means no pending update, so the values from sync are left as they are.
             if (instrumentsUpdate != null)
             {
-                // Equals is called on the instrument's value, so a null Localisation throws here;
-                // a null stored value only counts as a difference.
-                if (!Instrument.Localisation.Equals(instrumentsUpdate.Localisation))
+                // Either value may be null (an instrument with no location or user); a null on one
+                // side only counts as a difference.
+                if (!string.Equals(Instrument.Localisation, instrumentsUpdate.Localisation))
                 {
                     Instrument.Localisation = instrumentsUpdate.Localisation;
                     LocalisationHasUpdate = true;
                 }
-                if (!Instrument.Utilisateur.Equals(instrumentsUpdate.Utilisateur))
+                if (!string.Equals(Instrument.Utilisateur, instrumentsUpdate.Utilisateur))
                 {
                     Instrument.Utilisateur = instrumentsUpdate.Utilisateur;
                     UtilisateurHasUpdate = true;

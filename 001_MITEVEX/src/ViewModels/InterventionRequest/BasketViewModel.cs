@@ -167,8 +167,8 @@ namespace MITEVEX.ViewModels.InterventionRequest
 
         public CardItemWithTwoActions CreateNewCardInstrument(Instrument instrument)
         {
-            // An instrument missing any of these fields yields an empty card with no commands.
-            if (instrument == null || instrument.Marquage == null || instrument.ReferenceConstructeur == null || instrument.Constructeur == null)
+            // Only a missing instrument or marquage yields an empty card with no commands.
+            if (instrument == null || instrument.Marquage == null)
             {
                 return new CardItemWithTwoActions();
             }
@@ -289,10 +289,10 @@ namespace MITEVEX.ViewModels.InterventionRequest
             {
                 if (locker.doLock())
                 {
-                    // An empty barcode returns without unlocking, so the locker stays held after
-                    // this return.
+                    // An empty barcode releases the locker and returns.
                     if (string.Empty == barcode)
                     {
+                        locker.unlock();
                         return;
                     }
                     var requestRemoveInstrumentPopUp = new ConfirmationPopup(AppResources.WARNING, AppResources.POPUP_MESSAGE_DELETE_INSTRUMENT_INVENTORY, "", "");

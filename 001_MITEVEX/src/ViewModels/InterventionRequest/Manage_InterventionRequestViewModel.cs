@@ -258,18 +258,18 @@ namespace MITEVEX.ViewModels.InterventionRequest
         }
 
         /// <summary>
-        /// The request is removed from the full list and from the cards only after the server
-        /// delete succeeds. The instruments are then updated locally. The filtered list is left as
-        /// it is.
+        /// The request is removed from the full list, the filtered list and the cards only after
+        /// the server delete succeeds. The instruments are then updated locally.
         /// </summary>
         public async Task DeleteInterventionRequest(FourLinesWithActionsCardItemModel viewElement)
         {
             try
             {
                 HistoryInterventionRequest model = viewElement.Model as HistoryInterventionRequest;
-                _userDialogs.Loading(AppResources.LOADING_MESSAGE_LOADING);
+                _userDialogs.ShowLoading(AppResources.LOADING_MESSAGE_LOADING);
                 await _interventionRequestService.DeleteInterventionRequest(model.Id);
                 CompleteListRequests.Remove(model);
+                FilteredListRequests.Remove(model);
                 RequestsViewElements.Remove(viewElement);
                 await _instrumentService.UpdateInstrumentsToPelratoVersion(model.Instruments);
                 
@@ -281,7 +281,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
             finally
             {
                 // The loading dialog is hidden whether or not the delete fails.
-                _userDialogs.Loading()?.Hide();
+                _userDialogs.HideLoading();
             }
         }
 
@@ -318,7 +318,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
         {
             try
             {
-                _userDialogs.Loading(AppResources.LOADING_MESSAGE_LOADING);
+                _userDialogs.ShowLoading(AppResources.LOADING_MESSAGE_LOADING);
 
                 HistoryInterventionRequest model = viewElement.Model as HistoryInterventionRequest;
                 string pdfData = await _interventionRequestService.UpdateExpeditionDateToTodayAndGetPDF(model.Id);
@@ -334,7 +334,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
             }
             finally
             {
-                _userDialogs.Loading().Hide();
+                _userDialogs.HideLoading();
             }
         }
 

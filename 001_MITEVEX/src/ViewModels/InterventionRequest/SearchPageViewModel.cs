@@ -89,8 +89,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
         }
 
         /// <summary>
-        /// Same list instance the caller passed in, kept by reference; only read here, to mark
-        /// cards already in the basket.
+        /// Same list instance the caller passed in, kept by reference.
         /// </summary>
         private List<Instrument> _selectedInstrumentsBasketList;
 
@@ -137,8 +136,8 @@ namespace MITEVEX.ViewModels.InterventionRequest
 
         /// <summary>
         /// Appends one card per non-null instrument; a null list is ignored. Selection state comes
-        /// from the basket or from a matching marquage already listed, and an active
-        /// select/deselect-all overrides both.
+        /// from the current selection or from a matching marquage already listed, and an active
+        /// select/deselect-all overrides both and updates the selection.
         /// </summary>
         public void AddSearchedInstruments(List<Instrument> newInstruments)
         {
@@ -155,16 +154,23 @@ namespace MITEVEX.ViewModels.InterventionRequest
                 }
                 var isSelected = IsInstrumentSelectedSearched(instrument.Marquage);
                 if (!isSelected)
-                    isSelected = _selectedInstrumentsBasketList.Contains(instrument);
+                    isSelected = SelectedInstruments.Contains(instrument);
 
                 var card = new CheckableCardItem(instrument.Designation, instrument.Marquage, instrument.Constructeur, instrument.ReferenceConstructeur, isSelected, instrument);
                 // Select-all and deselect-all override the state derived above, so pages loaded
                 // after those commands match them.
                 if (_allSelectedEnable)
+                {
                     card.IsSelected = true;
+                    if (!SelectedInstruments.Contains(instrument))
+                        SelectedInstruments.Add(instrument);
+                }
 
                 if (_allDeselectedEnable)
+                {
                     card.IsSelected = false;
+                    SelectedInstruments.Remove(instrument);
+                }
 
                 SearchedInstrumentsViewElements.Add(card);
             }
@@ -229,7 +235,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
 
 
                     if (this._allSelectedEnable)
-                        SelectedInstruments.AddRange(allInstruments);
+                        SelectedInstruments.AddRange(allInstruments.Where(x => !SelectedInstruments.Contains(x)).ToList());
                     else if (this._allDeselectedEnable)
                         SelectedInstruments.RemoveAll(x => allInstruments.Contains(x));
 
@@ -276,9 +282,9 @@ namespace MITEVEX.ViewModels.InterventionRequest
             foreach (CheckableCardItem itemViewModel in SearchedInstrumentsViewElements)
             {
                 itemViewModel.IsSelected = true;
-                // Adds without a duplicate check, so an instrument that was already selected can
-                // appear twice in the list.
-                SelectedInstruments.Add((Instrument)(itemViewModel.Model));
+                // An instrument already selected is not added twice.
+                if (!SelectedInstruments.Contains((Instrument)(itemViewModel.Model)))
+                    SelectedInstruments.Add((Instrument)(itemViewModel.Model));
             }
         }
 

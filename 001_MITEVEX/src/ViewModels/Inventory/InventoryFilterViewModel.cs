@@ -112,16 +112,16 @@ namespace MITEVEX.ViewModels.Inventory
             if (FirstAppearing)
             {
                 IsRefreshing = true;
+                // Clearing before loading matters because paging uses ViewElementsList.Count
+                // as the offset. A stale list would skip the first instruments of the new
+                // filter, or of the inventory in progress.
+                ViewElementsList.Clear();
                 if (InventoryInProgress)
                 {
                     await _setItemsListFromlLocaleDatabase();
                 }
                 else
                 {
-                    // Clearing before loading matters because paging uses ViewElementsList.Count
-                    // as the offset. A stale list would skip the first instruments of the new
-                    // filter.
-                    ViewElementsList.Clear();
                     InstrumentsCount = await _instrumentService.GetInstrumentsCountAsync(LoggedUser.user, FilterCriterias, true);
                     await _refreshInstrumentList();
                 }
@@ -221,7 +221,7 @@ namespace MITEVEX.ViewModels.Inventory
         {
             try
             {
-                _userDialogs.Loading(AppResources.LOADING_MESSAGE_LOADING, null, null, true);
+                _userDialogs.ShowLoading(AppResources.LOADING_MESSAGE_LOADING);
                 InventoryTab vp;
                 if (InventoryInProgress)
                 {
@@ -287,7 +287,7 @@ namespace MITEVEX.ViewModels.Inventory
             finally
             {
                 // Runs on failure too, so the loading dialog opened above is always closed.
-                _userDialogs.Loading().Hide();
+                _userDialogs.HideLoading();
             }
         }
 

@@ -152,8 +152,8 @@ namespace MITEVEX.ViewModels.Inventory
             Instrument instrument = await _instrumentService.GetInstrumentByMarquage(marquage, ScanService.BarcodeTypeToSearch.All,true);
             if (HasErrorForInventory.HasFlag(_scanService.LastScanStatus))
                 return;
-            // The marking match ignores case. The removal in _moveInstrumentToVerified compares
-            // exactly.
+            // The marking match ignores case; the card's own marking is then used to remove and
+            // store it.
             var cardToMove =
                 InitialListInstruments.FirstOrDefault(i => i.TertiaryField.ToLower().Equals(instrument.Marquage.ToLower()));
                     
@@ -180,9 +180,9 @@ namespace MITEVEX.ViewModels.Inventory
                     InventoryStatus = "unexpected_and_in_bound";
                 }
             }
-            // The marking from the last scan is used, not the marking that was passed in, so the
-            // card is removed and stored under the instrument's own marking.
-            await _moveInstrumentToVerified(cardToMove, InventoryStatus, _scanService.LastScanInstruments[0].Marquage);
+            // The card's marking is used, not the marking that was passed in: the card found in the
+            // to-check list, or the new one holding the last scan's marking.
+            await _moveInstrumentToVerified(cardToMove, InventoryStatus, cardToMove.TertiaryField);
             
         }
 

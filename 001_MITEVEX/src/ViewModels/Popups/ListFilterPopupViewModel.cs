@@ -86,11 +86,12 @@ namespace MITEVEX.ViewModels.Popups
             
             try
             {
-                // Clear the list of proposed elements each time that we launch the request.
-                SearchedInstrumentsViewElements.Clear();
-
                 // The list is capped at 20 values per search.
                 List<string> náme = await _instrumentService.GetDistinctValuesForField(_affectedField, TextFilter, 20);
+
+                // Clear the list of proposed elements once the request answers, so a search that
+                // overlaps another replaces its rows instead of adding to them.
+                SearchedInstrumentsViewElements.Clear();
 
                 // Design of 1 card.
                 foreach (var nom in náme)

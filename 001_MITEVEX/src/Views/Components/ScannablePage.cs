@@ -300,13 +300,13 @@ namespace MITEVEX.Views.Components
             {
                 foreach (var barcode in marquages)
                 {
-                    UserDialogs.Instance.Loading(AppResources.LOADING_MESSAGE_LOADING);
+                    UserDialogs.Instance.ShowLoading(AppResources.LOADING_MESSAGE_LOADING);
                     await ViewModel.CheckAndHandleBarcode(barcode, ScanMethod.MANUAL, ScanService.BarcodeTypeToSearch.All);
                     App.ManualScanLocker.WaitOne();
                 }
-                // The loading dialog is shown again for every barcode but hidden only once, after
-                // the whole list. An empty list only hides it.
-                UserDialogs.Instance.Loading()?.Hide();
+                // The one loading dialog is shown for every barcode and hidden once, after the
+                // whole list. An empty list only hides it.
+                UserDialogs.Instance.HideLoading();
             });
         }
 

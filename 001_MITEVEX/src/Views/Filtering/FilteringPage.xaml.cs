@@ -364,10 +364,11 @@ namespace MITEVEX.Views.Filtering
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                // The same flag drives both the validate button and the "no active filter" banner,
-                // so the banner shows whenever the current set differs from the validated one,
+                // The validate button shows whenever the current set differs from the validated one;
+                // the "no active filter" banner shows while no criterion gives a query condition,
                 // overriding the hide at the end of the appearing step.
-                SearchIcon.IsVisible = NoActiveFilterMessage.IsVisible = validateListExcept.Any() || filterListExcept.Any();
+                SearchIcon.IsVisible = validateListExcept.Any() || filterListExcept.Any();
+                NoActiveFilterMessage.IsVisible = _filterCriterias.All(c => string.IsNullOrEmpty(c.GetQueryString()));
             });
 
         }

@@ -141,12 +141,9 @@ namespace MITEVEX.Views.Home
             // The theme is reapplied on every appearance, so the blue home colours come back after
             // pages that change them.
             AppSetup.SetTheme(AppColorService.Get("blueThemeColor"), AppColorService.Get("blueDarkColor"));
-            // Notifications reload on every appearance, so the banner reflects changes made on
-            // other pages.
-            await ViewModel.InitializeNotifications();
-
-            // The subscription is added on each appearance and removed in OnDisappearing. The pair
-            // keeps at most one handler per page, so one sync end triggers one refresh.
+            // The subscription is added on each appearance, before the first await, and removed in
+            // OnDisappearing. The pair keeps at most one handler per page, so one sync end triggers
+            // one refresh.
             MessagingCenter.Subscribe<SynchronizationPopupPage>(this, "EndSync", async (obj) =>
             {
                 // Errors are caught inside the handler and passed to ExceptionHandler instead of
@@ -160,6 +157,17 @@ namespace MITEVEX.Views.Home
                     ExceptionHandler.HandleException(e);
                 }
             });
+
+            // Notifications reload on every appearance, so the banner reflects changes made on
+            // other pages.
+            try
+            {
+                await ViewModel.InitializeNotifications();
+            }
+            catch (Exception e)
+            {
+                ExceptionHandler.HandleException(e);
+            }
 
             {
                 // Derived from the measured tile width. For a 160-wide tile: height 160 - 30 =

@@ -97,10 +97,9 @@ namespace MITEVEX.Views.InstrumentInfo
             base.OnAppearing();
 
             AppSetup.SetTheme(AppColorService.Get("blueThemeColor"), AppColorService.Get("blueDarkColor"));
-            await ViewModel.InitializeInstrumentCard();
 
-            // The subscription is made on every appearance and removed in OnDisappearing, so at
-            // most one EndSync handler is active while the page is shown.
+            // The subscription is made on every appearance, before the card loads, and removed in
+            // OnDisappearing, so at most one EndSync handler is active while the page is shown.
             MessagingCenter.Subscribe<SynchronizationPopupPage>(this, "EndSync", async (obj) =>
             {
                 try
@@ -117,6 +116,7 @@ namespace MITEVEX.Views.InstrumentInfo
                     ExceptionHandler.HandleException(e);
                 }
             });
+            await ViewModel.InitializeInstrumentCard();
 
             // Read after InitializeInstrumentCard, so the access level set in the constructor
             // applies even if the card has to be reloaded.

@@ -25,9 +25,9 @@ namespace MITEVEX.Views.InterventionRequest
 
         protected override void OnAppearing()
         {
-            // Triples the editor's first laid-out height, so it shows about three times its
-            // default size.
-            CommentEditor.HeightRequest = (CommentEditor.Height * 3);
+            // Triples the editor's measured height (it is not laid out yet on the first
+            // appearance), so it shows about three times its default size.
+            CommentEditor.HeightRequest = (CommentEditor.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Height * 3);
         }
 
 

@@ -51,9 +51,10 @@ namespace MITEVEX.Views.Profile
         {
             base.OnAppearing();
 
-            // Runs on every appearance without clearing UserRolesStackLayout, so each return to
-            // this page appends another copy of every role. The heading label from the XAML stays
-            // first because rows are only added after it.
+            // Runs on every appearance: the rows of an earlier appearance are removed first. The
+            // heading label from the XAML stays first because rows are only added after it.
+            while (UserRolesStackLayout.Children.Count > 1)
+                UserRolesStackLayout.Children.RemoveAt(1);
             for (int index = 0; index < this.ViewModel.User.Roles.Count; index++)
             {
                 // Passes a one-based position (first role is 1), though the bullet label shows a

@@ -56,8 +56,8 @@ namespace MITEVEX.Views.Scan
         {
             var str = (string)e.Item;
             // Completes the task returned by the latest WaitResponse call with the tapped device
-            // name.
-            TCSBarcodeScanner.SetResult(str);
+            // name; a tap with no waiter, or after the first, is ignored.
+            TCSBarcodeScanner?.TrySetResult(str);
         }
 
         public async Task<string> WaitResponse() {

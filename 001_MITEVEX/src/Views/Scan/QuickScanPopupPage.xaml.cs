@@ -80,6 +80,7 @@ namespace MITEVEX.Views.Scan
                 // popup is open and is released by validate, cancel or an exception.
                 if (locker.doLock()) {
                     if (string.Empty == barcode) {
+                        locker.unlock();
                         return;
                     }
 

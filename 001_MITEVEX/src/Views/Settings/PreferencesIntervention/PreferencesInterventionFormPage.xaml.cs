@@ -89,8 +89,8 @@ namespace MITEVEX.Views.Settings.PreferencesIntervention
                 return;
             }
             var deleteConfirmationPopup = new ConfirmationPopup(AppResources.WARNING, AppResources.POPUP_MESSAGE_DELETE_INSTRUMENT_INVENTORY, "", "");
-            // The delete call runs only once the user confirms, and its exceptions are not passed
-            // to ExceptionHandler.
+            // The delete call runs only once the user confirms; it passes its own exceptions to
+            // ExceptionHandler.
             deleteConfirmationPopup.OnValidate += async () =>
             {
                 await ViewModel.DeletePreferencesInterventionRequest();

@@ -41,7 +41,7 @@ namespace MITEVEX.Views.Settings.PreferencesIntervention {
             UserDialogs.Instance.Loading().Hide();
         }
 
-        private void TypesListView_ItemTapped(object sender, ItemTappedEventArgs e) {
+        private async void TypesListView_ItemTapped(object sender, ItemTappedEventArgs e) {
 
             try {
 
@@ -51,7 +51,7 @@ namespace MITEVEX.Views.Settings.PreferencesIntervention {
                 if (!ViewModel.locker.doLock()) return;
 
                 Models.InterventionRequest.Type type = (Models.InterventionRequest.Type)e.Item;
-                ViewModel.OpenNextPage(new PreferencesInterventionSavesPage(type));
+                await ViewModel.OpenNextPage(new PreferencesInterventionSavesPage(type));
             }
             catch (Exception ex) {
                 // A failure before navigation must release the lock, or the list stays
