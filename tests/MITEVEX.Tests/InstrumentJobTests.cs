@@ -86,9 +86,16 @@ namespace MITEVEX.Tests
                     host.Back();
                     host.Tap("M0001");
                     screen = host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
+                    Assert.Contains("] B99 (italique)", screen);
+                    Assert.Contains("] DUPONT Jean" + Environment.NewLine, screen);
+
+                    // Of two changes not yet sent, the last one shows.
+                    Modify(host, "DUPONT Jean", "B77");
+                    host.Back();
+                    host.Tap("M0001");
+                    screen = host.Tap(AppResources.LABEL_INSTRUMENT_ADMINISTRATION);
                 }
-                Assert.Contains("] B99 (italique)", screen);
-                Assert.Contains("] DUPONT Jean" + Environment.NewLine, screen);
+                Assert.Contains("] B77 (italique)", screen);
                 Assert.Empty(host.Crashes);
             }
         }

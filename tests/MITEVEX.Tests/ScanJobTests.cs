@@ -97,6 +97,12 @@ namespace MITEVEX.Tests
             Assert.Equal(new[] { "M0001:OK", "XYZ-404:NOT_FOUND", "m0001:OK" },
                 ServerScans(phone).Select(s => (string)s["scannedBarcode"] + ":" + (string)s["analysis"]));
             Assert.Equal(new[] { Scan.ScanAnalysis.OK, Scan.ScanAnalysis.NOT_FOUND, Scan.ScanAnalysis.OK }, LocalScans(phone).Select(s => s.Analysis));
+
+            // The instrument scanned twice is held once: its card removed, none is left to change.
+            phone.Host.Tap("md-clear");
+            phone.Host.Tap(AppResources.VALIDATE);
+            screen = phone.Host.Tap(AppResources.LABEL_INSTRUMENT_MODIFY);
+            Assert.Contains("> " + AppResources.NO_INSTRUMENT_SELECTED, screen);
             Assert.Empty(phone.Host.Crashes);
         }
 
@@ -195,6 +201,8 @@ namespace MITEVEX.Tests
             screen = phone.Host.Tap("Lecteur Bluetooth");
             Assert.Contains("> " + AppResources.BLUETOOTH_DEVICE_CONNECTED, screen);
 
+            // An empty line from the reader is reported and leaves the reader taking the next code.
+            Assert.Contains("> " + AppResources.SCANNED_BARCODE_FAILURE_EMPTY, phone.Host.Scan(""));
             screen = phone.Host.Scan("M0001");
             Assert.Contains("Ligne Multimètre numérique | 87V | M0001 | FLUKE", screen);
             Assert.Equal("QUICKSCAN", (string)Assert.Single(ServerScans(phone))["method"]);

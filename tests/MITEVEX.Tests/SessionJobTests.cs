@@ -115,6 +115,18 @@ namespace MITEVEX.Tests
                     // The offline connection waits for a sync: no server id, marked as made offline.
                     Assert.Equal(1, database.ExecuteScalar<int>("SELECT count(*) FROM Connection WHERE DeconnectionHour IS NULL AND CreatedOffline = 1 AND ServerId = 0"));
                 }
+
+                // Back in the foreground with the server up again, still logged in offline: each
+                // period of use is kept, ended, for the next sync.
+                phone.StartServer();
+                Phone.ForgetLastServerCheck();
+                phone.Host.Sleep();
+                phone.Host.Resume();
+                phone.Host.Sleep();
+                using (var database = phone.Database())
+                {
+                    Assert.Equal(2, database.ExecuteScalar<int>("SELECT count(*) FROM Utilization WHERE End IS NOT NULL AND CreatedOffline = 1 AND ServerId = 0"));
+                }
                 Assert.Empty(phone.Host.Crashes);
             }
         }
