@@ -18,14 +18,16 @@ namespace MITEVEX.Tests
                 var host = phone.Host;
                 phone.LogIn();
                 host.Tap(MyInstruments);
-                host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
+                // No criterion has a value yet: the page says no filter is active.
+                Assert.Contains(AppResources.MESSAGE_FILTER_NO_ACTIVE, host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE));
                 host.Tap("md-add");
                 host.Tap("Section");
                 string screen = host.Tap("AJOUTER");
                 host.Tap(Below(screen, "] Section", "] Zone"));
                 host.Type(2, "Ch");
                 host.Tap("Chimie");
-                host.Tap(AppResources.VALIDATE);
+                screen = host.Tap(AppResources.VALIDATE);
+                Assert.DoesNotContain(AppResources.MESSAGE_FILTER_NO_ACTIVE, screen);
 
                 screen = host.Tap("Valider les filtres");
                 Assert.Contains(string.Format(AppResources.INSTRUMENTS, 3), screen);

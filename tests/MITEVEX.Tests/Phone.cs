@@ -99,6 +99,15 @@ namespace MITEVEX.Tests
                 .SetValue(ConnectivityChecker.Instance, DateTime.MinValue);
         }
 
+        /// <summary>The app found the server a moment ago: for 5 s it takes it as reachable, even once stopped.</summary>
+        internal static void ServerJustFound()
+        {
+            typeof(ConnectivityChecker).GetField("_lastCheckWebserviceOnline", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(ConnectivityChecker.Instance, DateTime.UtcNow);
+            typeof(ConnectivityChecker).GetField("_previousStatus", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(ConnectivityChecker.Instance, ConnectivityCheckerStatus.ONLINE);
+        }
+
         /// <summary>The phone in airplane mode until disposed; back online, the app checks the server again when it next needs it.</summary>
         internal static IDisposable Offline()
         {

@@ -42,8 +42,11 @@ namespace MITEVEX.Tests
                         form.PreferencesInterventionRequest.SupplierEmail = "contact@acme.fr";
                         form.SelectedCarrierMode = form.CarrierModes.First(m => m.Id != "other");
 
-                        var results = new string[3];
+                        var results = new string[4];
                         results[0] = form.CheckRequiredPrestationFields() ? "accepted" : "refused";
+                        // A domain ending in a label of four letters or more is valid too.
+                        form.PreferencesInterventionRequest.SupplierEmail = "contact@labo.acme.info";
+                        results[3] = form.CheckRequiredPrestationFields() ? "accepted" : "refused";
 
                         var type = form.SelectedType;
                         form.SelectedType = null;
@@ -63,6 +66,7 @@ namespace MITEVEX.Tests
 
                 Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "the form was not checked");
                 Assert.Equal("accepted", done.Task.Result[0]);
+                Assert.Equal("accepted", done.Task.Result[3]);
                 Assert.Equal(string.Format(AppResources.FORM_INPUT_ERROR_EMPTY, "Type d'intervention"), done.Task.Result[1]);
                 Assert.Equal(string.Format(AppResources.FORM_INPUT_ERROR_EMPTY, "Prestataire"), done.Task.Result[2]);
                 Assert.Empty(host.Crashes);

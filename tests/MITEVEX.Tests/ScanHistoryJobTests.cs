@@ -85,6 +85,14 @@ namespace MITEVEX.Tests
             Assert.StartsWith("== " + outOfPerimeter + " ==", screen);
             Assert.Equal(new[] { "M0007 " + outOfPerimeter }, Rows(screen));
             Assert.Equal(new[] { "M0007" }, Export(phone).Lines.Skip(1).Select(l => l.Split(';')[0]));
+
+            // The server gone as the export asks it for the instruments: the failure is reported,
+            // not a finished download.
+            phone.StopServer();
+            Phone.ServerJustFound();
+            screen = phone.Host.Tap(AppResources.DOWNLOAD_SCANS);
+            Assert.Contains("> " + AppResources.WEBSERVER_NOT_REACHABLE, screen);
+            Assert.DoesNotContain(AppResources.DOWNLOAD_FINISHED, screen);
             Assert.Empty(phone.Host.Crashes);
         }
 
