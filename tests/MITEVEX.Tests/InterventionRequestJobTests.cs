@@ -65,8 +65,12 @@ namespace MITEVEX.Tests
         public void BasketTakesAnEligibleInstrumentOnceAndRefusesUnknownAndIneligibleOnes()
         {
             // M0008 is in an open request the phone has not heard of: only the server's list of
-            // ineligible instruments tells.
-            using (var phone = new Phone(seed => ((JArray)seed["interventionRequests"]).Add(Request(903, "DI-2024-0020", "M0008", "awaiting_dispatch", DateTime.Today.AddDays(3)))))
+            // ineligible instruments tells. M0005's maker is not known.
+            using (var phone = new Phone(seed =>
+            {
+                ((JArray)seed["interventionRequests"]).Add(Request(903, "DI-2024-0020", "M0008", "awaiting_dispatch", DateTime.Today.AddDays(3)));
+                seed["instruments"].Single(i => (string)i["marquage"] == "M0005")["constructeur"] = JValue.CreateNull();
+            }))
             {
                 var host = phone.Host;
                 OpenBasket(phone);
@@ -82,6 +86,56 @@ namespace MITEVEX.Tests
                 Assert.Contains(string.Format(AppResources.SCANNED_BARCODE_FAILURE_NOT_ELIGIBLE, "M0008"), ineligible);
                 Assert.Contains(string.Format(AppResources.INSTRUMENT_UNKNOWN, "ZZZ"), unknown);
                 Assert.Contains(string.Format(AppResources.INSTRUMENTS, 1), unknown);
+
+                host.Scan("M0005");
+                string noMaker = host.Scan("M0005");
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 2), noMaker);
+                Assert.Single(Regex.Matches(noMaker, "Ligne md-comment .*M0005"));
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void SearchKeepsTheSelectionThroughAFilterAndSelectAllTakesThePagesLoadedAfterIt()
+        {
+            // 25 more FLUKE multimeters: the brand filter lists 26, in three pages.
+            using (var phone = new Phone(seed =>
+            {
+                JToken model = seed["instruments"].Single(i => (string)i["marquage"] == "M0001");
+                for (int i = 11; i <= 35; i++)
+                {
+                    var copy = (JObject)model.DeepClone();
+                    copy["marquage"] = "M00" + i;
+                    copy["id"] = 0;
+                    ((JArray)seed["instruments"]).Add(copy);
+                }
+            }))
+            {
+                var host = phone.Host;
+                OpenBasket(phone);
+                host.Tap("md-add");
+                host.Tap("md-search");
+                host.Tap("M0001");
+                string screen = host.Tap(AppResources.PAGE_NAME_SEARCH_ENGINE);
+                host.Tap(Screens.Below(screen, "] Marque", "] Zone"));
+                host.Type(2, "FL");
+                host.Tap("FLUKE");
+                host.Tap(AppResources.VALIDATE);
+                screen = host.Tap("Valider les filtres");
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 26), screen);
+                Assert.Matches(@"M0001 \| FLUKE \| 87V\s*\[\d+\] Image ic_checkbox_on.png", screen);
+
+                // All selected, then scrolled down to the last before confirming.
+                screen = host.Tap("md-select-all");
+                for (int i = 0; i < 50 && !screen.Contains("| M0035 |"); i++)
+                {
+                    host.WaitIdle();
+                    screen = host.Screen();
+                }
+                screen = host.Tap("md-check");
+
+                Assert.StartsWith("== " + AppResources.PAGE_NAME_INTERVENTION_BASKET + " ==", screen);
+                Assert.Contains(string.Format(AppResources.INSTRUMENTS, 26), screen);
                 Assert.Empty(host.Crashes);
             }
         }
@@ -168,6 +222,35 @@ namespace MITEVEX.Tests
                 Assert.DoesNotContain(phone.Server.Requests, r => (int)r["interventionRequestID"] == 903);
                 Assert.False((bool)Instrument(phone, "M0010")["encoursBool"]);
                 Assert.Equal(0, LocalEncours(phone, "M0010"));
+                Assert.Empty(host.Crashes);
+            }
+        }
+
+        [Fact]
+        public void AfterACancelTheNextPageShowsEachRemainingRequestOnce()
+        {
+            // Twenty requests of two days ago follow the awaiting one, then the two of 2024: three
+            // pages of ten, the next one loaded as the last row shown is read.
+            using (var phone = new Phone(seed =>
+            {
+                AddAwaitingRequestOnM0010(seed);
+                for (int i = 0; i < 20; i++)
+                {
+                    JObject request = Request(910 + i, "DI-2025-01" + i.ToString("00"), "M0003", "closed", DateTime.Today.AddDays(-1));
+                    request["creationDate"] = DateTime.UtcNow.AddDays(-2).AddMinutes(-i).ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
+                    ((JArray)seed["interventionRequests"]).Add(request);
+                }
+            }))
+            {
+                var host = phone.Host;
+                OpenHistory(phone);
+                host.Tap("md-close");
+                host.Tap(AppResources.VALIDATE);
+
+                string screen = host.Screen();
+                string[] shown = Regex.Matches(screen, @"DI-\d{4}-\d{4}").Select(m => m.Value).ToArray();
+                Assert.Equal(22, shown.Length);
+                Assert.Equal(shown.Distinct(), shown);
                 Assert.Empty(host.Crashes);
             }
         }
