@@ -54,7 +54,7 @@ namespace MITEVEX.Tests
         [Fact]
         public void The_profile_shows_the_users_details_and_roles()
         {
-            using var phone = new Phone();
+            using var phone = new Phone(seed => seed["settings"]["accessTokenSeconds"] = 1);
             phone.LogIn();
             phone.Host.Tap("Menu");
 
@@ -72,6 +72,18 @@ namespace MITEVEX.Tests
             int roles = Array.IndexOf(lines, AppResources.LABEL_USER_COMPLEMENTARY_ROLES);
             Assert.Equal(new[] { "‣", (string)role["value"], (string)role["organizationalUnit"], (string)role["geographicalUnit"], (string)role["financialUnit"] },
                 lines.Skip(roles + 1).Take(5));
+
+            // Shown again once the login asked by a session the server no longer knows is done:
+            // each role once.
+            phone.StartServer();
+            System.Threading.Thread.Sleep(1100);
+            phone.Host.Tap("Menu");
+            phone.Host.Tap(AppResources.MENU_ITEM_SYNC);
+            phone.Host.Type(2, "dupont123");
+            phone.Host.Tap("md-done");
+            screen = phone.Host.Tap("Fermer le menu");
+            Assert.StartsWith(Title(AppResources.PAGE_NAME_PROFILE), screen);
+            Assert.Single(Lines(screen), (string)role["value"]);
             Assert.Empty(phone.Host.Crashes);
         }
 

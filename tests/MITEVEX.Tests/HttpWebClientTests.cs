@@ -1,7 +1,10 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Autofac;
 using MITEVEX.Exceptions;
+using MITEVEX.Helpers;
 using MITEVEX.Helpers.Interfaces;
 using MITEVEX.Models;
 using MITEVEX.Services;
@@ -85,6 +88,25 @@ namespace MITEVEX.Tests
             await _logIn();
 
             Assert.Null(await _webServices.GetInstrumentByBarcode("INCONNU-0000", ScanService.BarcodeTypeToSearch.All));
+        }
+
+        [Fact]
+        public async Task A_server_that_takes_the_request_and_never_answers_gives_the_response_timeout_message()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var request = new HttpRequest("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/api/users/my-info", "GET");
+
+                var timeout = await Assert.ThrowsAsync<TimeoutException>(() => DependencyService.Get<IHttpWebRequest>().RunHttpRequest(request));
+
+                Assert.Equal(AppResources.SERVER_RESPONSE_TIMEOUT_ERROR, timeout.Data[CustomException.UserMessageKey]);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         /// <summary>The session the app keeps after an online login: the user with its tokens, the refresh token stored apart.</summary>
