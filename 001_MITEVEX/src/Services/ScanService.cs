@@ -109,7 +109,8 @@ namespace MITEVEX.Services
                 {
                     Instrument instrument = LastScanInstruments[i];
                     Scan scan = await this.MakeScan(cleanBarcode, scanType, instrument);
-                    // Offline nothing tells more; online the out-of-bound branch below reports it.
+                    // Offline it is reported as out of bound offline; online the out-of-bound branch
+                    // below reports it with the instrument's details.
                     if (!scan.IsInPerimeter && !hasInternetAccess)
                     {
                         this.UnknownOrOOB(cleanBarcode, scanType, hasInternetAccess);
