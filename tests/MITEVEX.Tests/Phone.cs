@@ -95,17 +95,19 @@ namespace MITEVEX.Tests
         /// <summary>The network status the app keeps for 5 s runs out: the next check probes the server.</summary>
         internal static void ForgetLastServerCheck()
         {
-            typeof(ConnectivityChecker).GetField("_lastCheckWebserviceOnline", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(ConnectivityChecker.Instance, DateTime.MinValue);
+            SetChecker("_lastCheckWebserviceOnline", DateTime.MinValue);
         }
 
         /// <summary>The app found the server a moment ago: for 5 s it takes it as reachable, even once stopped.</summary>
         internal static void ServerJustFound()
         {
-            typeof(ConnectivityChecker).GetField("_lastCheckWebserviceOnline", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(ConnectivityChecker.Instance, DateTime.UtcNow);
-            typeof(ConnectivityChecker).GetField("_previousStatus", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(ConnectivityChecker.Instance, ConnectivityCheckerStatus.ONLINE);
+            SetChecker("_lastCheckWebserviceOnline", DateTime.UtcNow);
+            SetChecker("_previousStatus", ConnectivityCheckerStatus.ONLINE);
+        }
+
+        static void SetChecker(string field, object value)
+        {
+            typeof(ConnectivityChecker).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ConnectivityChecker.Instance, value);
         }
 
         /// <summary>The phone in airplane mode until disposed; back online, the app checks the server again when it next needs it.</summary>
