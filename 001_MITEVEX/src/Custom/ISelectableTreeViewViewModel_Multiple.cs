@@ -6,6 +6,6 @@ namespace MITEVEX.Custom
 		/// <summary>
 		/// Holds the selected nodes themselves, not their ids.
 		/// </summary>
-		List<ISelectedTreeView_Model> ElementsIdSelected {get;set;}
+		List<ISelectedTreeView_Model> ElementsSelected {get;set;}
 	}
 }

@@ -10,7 +10,7 @@ namespace MITEVEX.Custom
     /// Tree of ISelectedTreeView_Model nodes, read from the BindingContext property named by the
     /// items path, each with a check box. The choice is written back to the BindingContext: one
     /// node in ElementSelected (ISelectableTreeViewViewModel_Single) or the checked nodes in
-    /// ElementsIdSelected (ISelectableTreeViewViewModel_Multiple).
+    /// ElementsSelected (ISelectableTreeViewViewModel_Multiple).
     /// </summary>
     public class SelectableTreeView : ContentView
     {
@@ -115,14 +115,14 @@ namespace MITEVEX.Custom
                 node.CheckBox.IsToggled = selected;
                 if (BindingContext is ISelectableTreeViewViewModel_Multiple multipleViewModel)
                 {
-                    if (multipleViewModel.ElementsIdSelected == null)
+                    if (multipleViewModel.ElementsSelected == null)
                     {
-                        multipleViewModel.ElementsIdSelected = new List<ISelectedTreeView_Model>();
+                        multipleViewModel.ElementsSelected = new List<ISelectedTreeView_Model>();
                     }
-                    multipleViewModel.ElementsIdSelected.RemoveAll(m => m.Id == node.Model.Id);
+                    multipleViewModel.ElementsSelected.RemoveAll(m => m.Id == node.Model.Id);
                     if (selected)
                     {
-                        multipleViewModel.ElementsIdSelected.Add(node.Model);
+                        multipleViewModel.ElementsSelected.Add(node.Model);
                     }
                 }
             }

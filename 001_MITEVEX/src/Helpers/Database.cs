@@ -409,8 +409,7 @@ namespace MITEVEX.Helpers
             var SQL2 = new SqlQueryBuilder("SELECT * FROM InstrumentUser");
             SQL2.AddWhere(SqlExpressionCompiler.In("InstrumentId", marquagesList.Count()), marquagesList.ToArray());
             SQL2.AddWhere(SqlExpressionCompiler.Equal("UserId"), user.LocalId);
-            var instrumentUsersList = await ExecuteQuery<InstrumentUser>(SQL2.Build());
-            var instrumentUsers = instrumentUsersList;
+            var instrumentUsers = await ExecuteQuery<InstrumentUser>(SQL2.Build());
 
             return new Collection<Instrument>(instruments.Select(i =>
             {
@@ -627,9 +626,8 @@ namespace MITEVEX.Helpers
         {
             try
             {
-                var connection = await database.Table<Connection>().Where(c => c.DeconnectionHour == null)
+                return await database.Table<Connection>().Where(c => c.DeconnectionHour == null)
                                          .FirstOrDefaultAsync();
-                return connection;
 
             }
             catch (Exception ex)
@@ -1083,8 +1081,7 @@ namespace MITEVEX.Helpers
             var marquagesList = scansList.Select(i => i.Marquage);
             var SQL2 = new SqlQueryBuilder("SELECT * FROM Instrument");
             SQL2.AddWhere(SqlExpressionCompiler.In("Marquage", marquagesList.Count()), marquagesList.ToArray());
-            var instrumentsList = await ExecuteQuery<Instrument>(SQL2.Build());
-            var instruments = instrumentsList;
+            var instruments = await ExecuteQuery<Instrument>(SQL2.Build());
 
             return new Collection<Scan>(scansList.Select(s =>
             {
@@ -1123,11 +1120,11 @@ namespace MITEVEX.Helpers
             // 800, 800 and 400.
             for (int i = 0; i < needRemoveLinkInstrument.Count; i += limit)
             {
-                var query = needRemoveLinkInstrument.Skip(i).Take(limit).ToList();
+                var marquagesChunk = needRemoveLinkInstrument.Skip(i).Take(limit).ToList();
 
                 var SQL = new SqlQueryBuilder("DELETE FROM InstrumentUser");
                 SQL.AddWhere(SqlExpressionCompiler.Equal("UserId"), userId);
-                SQL.AddWhere(SqlExpressionCompiler.In("InstrumentId", query.Count()), query.ToArray());
+                SQL.AddWhere(SqlExpressionCompiler.In("InstrumentId", marquagesChunk.Count()), marquagesChunk.ToArray());
                 await ExecuteQuery(SQL.Build());
             }
         }
@@ -1263,7 +1260,7 @@ namespace MITEVEX.Helpers
 
         public async Task DropTable<T>() where T : class
         {
-            await DatabaseMigrationHelper.DropDatabase<T>(database);
+            await DatabaseMigrationHelper.DropTable<T>(database);
         }
 
         #region Intervention requests queries

@@ -8,7 +8,7 @@ namespace MITEVEX.Helpers
         /// <summary>
         /// Drops T's table and creates it again empty, with T's current columns.
         /// </summary>
-        public static async Task DropDatabase<T>(SQLiteAsyncConnection database) where T : class
+        public static async Task DropTable<T>(SQLiteAsyncConnection database) where T : class
         {
             var mapping = await database.GetMappingAsync(typeof(T));
             await database.DropTableAsync(mapping);

@@ -20,12 +20,12 @@ namespace MITEVEX.Helpers
         {
             try
             {
-                JArray a = JArray.Parse(jsonString);
+                JArray array = JArray.Parse(jsonString);
                 Collection<Instrument> instruments = new Collection<Instrument>();
 
                 // Each element is cast to JObject, so an array holding plain values such as
                 // strings or numbers throws InvalidCastException here.
-                foreach (JObject arrayElement in a)
+                foreach (JObject arrayElement in array)
                 {
                     Instrument instrumentToAdd = JsonConvert.DeserializeObject<Instrument>(arrayElement.ToString());
                     instruments.Add(instrumentToAdd);
@@ -46,10 +46,7 @@ namespace MITEVEX.Helpers
                 // Parsing into a JObject first rejects any body that is not a JSON object before
                 // it is deserialized.
                 string jsonContent = JObject.Parse(jsonString).ToString();
-                Instrument result = JsonConvert.DeserializeObject<Instrument>(jsonContent);
-                
-
-                return result;
+                return JsonConvert.DeserializeObject<Instrument>(jsonContent);
             }
             catch (Exception ex)
             {
@@ -107,9 +104,9 @@ namespace MITEVEX.Helpers
         {
             try
             {
-                JArray a = JArray.Parse(jsonString);
+                JArray array = JArray.Parse(jsonString);
                 Collection<T> collection = new Collection<T>();
-                foreach (JObject arrayElement in a)
+                foreach (JObject arrayElement in array)
                 {
                     var instance = JsonConvert.DeserializeObject<T>(arrayElement.ToString());
                     collection.Add(instance);

@@ -9,67 +9,67 @@ namespace MITEVEX.Helpers
 	/// </summary>
 	public static class SqlExpressionCompiler
 	{
-		public static string Contains(string value)
+		public static string Contains(string column)
 		{
-			return " ( instr(" + value + ",?) > 0 )";
+			return " ( instr(" + column + ",?) > 0 )";
 		}
 
-		public static string Equal(string value)
+		public static string Equal(string column)
 		{
-			return " ( " + value + " = ? )";
+			return " ( " + column + " = ? )";
 		}
 
-		public static string NotEqual(string value)
+		public static string NotEqual(string column)
 		{
-			return " ( " + value + " != ? )";
+			return " ( " + column + " != ? )";
 		}
 
-		public static string LowerThan(string value1)
+		public static string LowerThan(string column)
 		{
-			return " ( " + value1 + " < ? )";
+			return " ( " + column + " < ? )";
 		}
 
-		public static string LowerOrEqualsThan(string value1)
+		public static string LowerOrEqualsThan(string column)
 		{
-			return " ( " + value1 + " <= ? )";
+			return " ( " + column + " <= ? )";
 		}
 
-		public static string GreaterThan(string value1)
+		public static string GreaterThan(string column)
 		{
-			return " ( " + value1 + " > ? )";
+			return " ( " + column + " > ? )";
 		}
 
-		public static string GreaterOrEqualsThan(string value1)
+		public static string GreaterOrEqualsThan(string column)
 		{
-			return " ( " + value1 + " >= ? )";
+			return " ( " + column + " >= ? )";
 		}
 
 		/// <summary>
 		/// numberOfParams placeholders, e.g. 3 gives "NOT IN (?,?,?)". Zero yields "NOT IN ()".
 		/// </summary>
-		public static string NotIn(string value, int numberOfParams)
+		public static string NotIn(string column, int numberOfParams)
 		{
-			return " ( " + value + " NOT IN (" + _createBindableParams(numberOfParams) + ") )";
+			return " ( " + column + " NOT IN (" + _createBindableParams(numberOfParams) + ") )";
 		}
 
-		public static string In(string value, int numberOfParams)
+		public static string In(string column, int numberOfParams)
 		{
-			return " ( " + value + " IN (" + _createBindableParams(numberOfParams) + ") )";
+			return " ( " + column + " IN (" + _createBindableParams(numberOfParams) + ") )";
 		}
 
-		public static string IsNull(string value)
+		public static string IsNull(string column)
 		{
-			return " ( " + value + " IS NULL )";
+			return " ( " + column + " IS NULL )";
 		}
 
-		public static string IsNotNull(string value)
+		public static string IsNotNull(string column)
 		{
-			return " ( " + value + " IS NOT NULL )";
+			return " ( " + column + " IS NOT NULL )";
 		}
 
-		public static string ToLower(string value)
+		public static string ToLower(string column)
 		{
-			return " (lower(" + value + "))";
+			return " (lower(" + column + "))";
 		}
 
 		/// <summary>

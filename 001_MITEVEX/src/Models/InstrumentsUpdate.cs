@@ -68,9 +68,9 @@ namespace MITEVEX.Models
         /// <summary>
         /// The pushed payload differs from the attribute mapping: instruments go as bare marking
         /// strings, and the user comes from the given user's Login. Null localisation or
-        /// utilisateur is omitted. leggedUser must not be null.
+        /// utilisateur is omitted. loggedUser must not be null.
         /// </summary>
-        public override JObject GetJsonToPush(User leggedUser)
+        public override JObject GetJsonToPush(User loggedUser)
         {
             var result = new JObject();
             result.Add("status", new JValue(this.Status));
@@ -79,7 +79,7 @@ namespace MITEVEX.Models
             if (this.Utilisateur != null)
                 result.Add("utilisateur", new JValue(this.Utilisateur));
 
-            var userLogin = leggedUser.Login;
+            var userLogin = loggedUser.Login;
             var user = new JObject();
             user.Add("login", new JValue(userLogin));
 

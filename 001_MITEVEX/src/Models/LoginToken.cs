@@ -33,8 +33,7 @@ namespace MITEVEX.Models
         /// </summary>
         public static string GetRefreshTokenKey(string suffix)
         {
-            var baseKey = "refresh_token";
-            return baseKey + "_" + suffix;
+            return RefreshTokenKey + "_" + suffix;
         }
     }
 }

@@ -47,10 +47,7 @@ namespace MITEVEX.Renderers
             // A new on-image is shown only while toggled on, else it waits for the next toggle.
             if (btn.IsToggled)
             {
-                ImageSource src = null;
-                if (n != null)
-                    src = (ImageSource)n;
-                btn.Source = src;
+                btn.Source = (ImageSource)n;
             }
         });
 
@@ -66,11 +63,7 @@ namespace MITEVEX.Renderers
             // A new off-image is shown only while toggled off.
             if (!btn.IsToggled)
             {
-                ImageSource src = null;
-                if (n != null)
-                    src = (ImageSource)n;
-
-                btn.Source = src;
+                btn.Source = (ImageSource)n;
             }
         });
 

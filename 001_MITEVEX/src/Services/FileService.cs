@@ -1,6 +1,5 @@
 using MITEVEX.Helpers.Interfaces;
 using System;
-using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -12,10 +11,10 @@ namespace MITEVEX.Services
         {
             // The name carries local time to the minute, so two requests in the same minute get
             // the same file name.
-            string segmentFileName = new StringBuilder("Demande_intervention_"
+            string fileName = "Demande_intervention_"
                 + DateTime.Now.ToString("dd-MM-yyyy_HH:mm")
-                + ".pdf").ToString();
-            return await CreateFileFromBase64String(base64string, segmentFileName);
+                + ".pdf";
+            return await CreateFileFromBase64String(base64string, fileName);
         }
 
         public async Task<string> CreateFileFromBase64String(string base64string, string filename)

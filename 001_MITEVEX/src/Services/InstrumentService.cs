@@ -142,9 +142,7 @@ namespace MITEVEX.Services
 
         public async Task<List<Instrument>> GetInstrumentsByMarquageIdCrisOld(string marquage, bool displayMessage = true)
         {
-            List<Instrument> instruments = await _database.GetInstrumentsByMarquageAncienMarquageIdCris(marquage);
-
-            return instruments;
+            return await _database.GetInstrumentsByMarquageAncienMarquageIdCris(marquage);
         }
 
         /// <summary>
@@ -243,9 +241,7 @@ namespace MITEVEX.Services
 
         public async Task<InstrumentsUpdate> GetInstrumentUpdateByMarquage(string marquage)
         {
-            var instrumentsUpdate = await _database.FindLastInstrumentUpdateByMarquage(marquage);
-
-            return instrumentsUpdate;
+            return await _database.FindLastInstrumentUpdateByMarquage(marquage);
         }
 
         /// <summary>
@@ -278,9 +274,7 @@ namespace MITEVEX.Services
 
         public async Task<InstrumentUser> GetInstrumentUserByMarquage(string marquage)
         {
-            var instrumentUser = await _database.GetUserInstrumentByMarquage(LoggedUser.user.LocalId, marquage);
-
-            return instrumentUser;
+            return await _database.GetUserInstrumentByMarquage(LoggedUser.user.LocalId, marquage);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace MITEVEX.Services
 
             List<InstrumentsInventory> inventories = await _database.ExecuteQuery<InstrumentsInventory>(query);
 
-            return _constructCarItemList(inventories);
+            return _constructCardItemList(inventories);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace MITEVEX.Services
 
             List<InstrumentsInventory> inventories = await _database.ExecuteQuery<InstrumentsInventory>(query);
 
-            return _constructCarItemList(inventories);
+            return _constructCardItemList(inventories);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace MITEVEX.Services
             await _database.TruncateInventory();
         }
 
-        private static List<CardItem> _constructCarItemList(List<InstrumentsInventory> inventories)
+        private static List<CardItem> _constructCardItemList(List<InstrumentsInventory> inventories)
         {
             List<CardItem> items = new List<CardItem>();
 

@@ -57,7 +57,7 @@ namespace MITEVEX.Services
                 Method = scanType,
                 Page = _getPageNameFromViewModel(CallerName),
                 UserLogin = LoggedUser.user.Login,
-                ScannedBarcodeType = (InstrumentBarcodeType)(instrumentToScan != null ? instrumentToScan.GetBarcodeType(barcode) : 0),
+                ScannedBarcodeType = instrumentToScan != null ? instrumentToScan.GetBarcodeType(barcode) : InstrumentBarcodeType.NONE,
                 ScannedBarcodeValue = barcode
             };
 
@@ -308,11 +308,11 @@ namespace MITEVEX.Services
                 List<string> devices = App.BluetoothBarcodeScanner.FindBluetoothDevices();
                 BarcodeScannerPopupPage popup = new BarcodeScannerPopupPage(devices);
                 popup.Show();
-                string res = await popup.WaitResponse();
+                string selectedDevice = await popup.WaitResponse();
                 popup.Close();
-                if (res != null)
+                if (selectedDevice != null)
                 {
-                    App.BluetoothBarcodeScanner.SetBluetoothDevice(res);
+                    App.BluetoothBarcodeScanner.SetBluetoothDevice(selectedDevice);
                     await App.BluetoothBarcodeScanner.Connect();
                 }
                 else

@@ -366,14 +366,14 @@ namespace MITEVEX.Services
         {
             // The three loads run concurrently. The results come back in argument order, so the
             // index assignments below must follow that order.
-            var tasks = await Task.WhenAll(
+            var results = await Task.WhenAll(
                             _webService.GetAllMarquageForUser(),
                             _database.GetUserMarquages(this._user.LocalId),
                             Task.Run(async () => (await _database.GetAllInstruments()).Select(i => i.Marquage).ToList())
                         );
-            _usersMarquagesFromServer = tasks[0];
-            _usersMarquages = tasks[1];
-            _allMarquagesInDatabase = tasks[2];
+            _usersMarquagesFromServer = results[0];
+            _usersMarquages = results[1];
+            _allMarquagesInDatabase = results[2];
         }
 
         private async Task _createAssociateNewInstrumentToUser()

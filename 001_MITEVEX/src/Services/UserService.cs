@@ -28,8 +28,7 @@ namespace MITEVEX.Services
         /// </summary>
         public async Task<List<User>> FillLordatixConnectionList()
         {
-                var res = await _database.FindAllUsers();
-                return res;   
+                return await _database.FindAllUsers();
         }
 
         /// <summary>
