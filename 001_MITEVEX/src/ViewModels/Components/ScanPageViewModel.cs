@@ -5,6 +5,7 @@ using MITEVEX.ViewModels.Components;
 using MITEVEX.Services;
 using MITEVEX.Models;
 using static MITEVEX.Models.Scan;
+using MITEVEX.Constants;
 using MITEVEX.Exceptions;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
@@ -50,7 +51,7 @@ namespace MITEVEX.ViewModels.Components
             Instruments = new List<Instrument>();
             // Level 1 here means the scan path that accepts role 2 and above and rejects
             // consultation-only users; see CheckInstrument.
-            AccessLevelRequired = 1;
+            AccessLevelRequired = BusinessConstants.InstrumentAccess.U_LEVEL;
             EditSelectedBarcodesCommand = new Command(async () => await HandleValidateCases());
             // Tags the scan service with this class name so scan results are routed to this
             // screen.
@@ -83,8 +84,8 @@ namespace MITEVEX.ViewModels.Components
                         var instrumentsCopy = new List<Instrument>();
                         foreach (var instru in Instruments)
                         {
-                            var currentUserRole = await _instrumentService.CanUserAccessInstrument(instru, LoggedUser.user);
-                            if (currentUserRole >= 2)
+                            var instrumentAccessLevel = await _instrumentService.CanUserAccessInstrument(instru, LoggedUser.user);
+                            if (instrumentAccessLevel >= BusinessConstants.InstrumentAccess.C_LEVEL)
                             {
                                 instrumentsCopy.Add(instru);
                             }
@@ -121,27 +122,27 @@ namespace MITEVEX.ViewModels.Components
         {
             string barcode = _scanService.LastBarcodeScanned;
             currentScanType = scanMethod;
-            var currentUserRole = await _instrumentService.CanUserAccessInstrument(instrument, LoggedUser.user);
+            var instrumentAccessLevel = await _instrumentService.CanUserAccessInstrument(instrument, LoggedUser.user);
             var scannedInstrument = new ScannedInstrument(instrument, barcode);
 
-            if (currentUserRole < 1)
+            if (instrumentAccessLevel < BusinessConstants.InstrumentAccess.U_LEVEL)
             {
                 _scanService.LastScanStatus = ScanResultStatus.ReadUnauthorized;
                 return scanResultsService.handleResultConsultationUnauthorized(barcode, currentScanType);
             }
 
-            if (AccessLevelRequired == 3 && currentUserRole < 3)
+            if (AccessLevelRequired == BusinessConstants.InstrumentAccess.T_LEVEL && instrumentAccessLevel < BusinessConstants.InstrumentAccess.T_LEVEL)
             {
                 _scanService.LastScanStatus = ScanResultStatus.WriteUnauthorized;
                 return scanResultsService.handleResultInterventionActionUnauthorized(barcode, currentScanType);
             }
 
-            if (AccessLevelRequired == 1)
+            if (AccessLevelRequired == BusinessConstants.InstrumentAccess.U_LEVEL)
             {
 
                 // With level 1 a role of exactly 1 is read-only and cannot be selected; roles 2
                 // and above succeed.
-                if (currentUserRole == 1)
+                if (instrumentAccessLevel == BusinessConstants.InstrumentAccess.U_LEVEL)
                 {
                     _scanService.LastScanStatus = ScanResultStatus.WriteUnauthorized;
                     return scanResultsService.handleResultModificationUnauthorized(barcode, currentScanType);
@@ -151,7 +152,7 @@ namespace MITEVEX.ViewModels.Components
                 return DisplayAppropriateScanSuccessMessage(scannedInstrument, barcode);
             }
 
-            if (AccessLevelRequired == 2)
+            if (AccessLevelRequired == BusinessConstants.InstrumentAccess.C_LEVEL)
             {
                 _scanService.LastScanStatus = ScanResultStatus.Success;
                 // Level 2 succeeds without any message.
@@ -313,15 +314,15 @@ namespace MITEVEX.ViewModels.Components
         {
             switch (instrumentAccessRequested)
             {
-                case 1:
+                case BusinessConstants.InstrumentAccess.U_LEVEL:
                     _scanService.LastScanStatus = ScanResultStatus.ReadUnauthorized;
                     return scanResultsService.handleResultConsultationUnauthorized(barcode, currentScanType);
 
-                case 2:
+                case BusinessConstants.InstrumentAccess.C_LEVEL:
                     _scanService.LastScanStatus = ScanResultStatus.WriteUnauthorized;
                     return scanResultsService.handleResultModificationUnauthorized(barcode, currentScanType);
 
-                case 3:
+                case BusinessConstants.InstrumentAccess.T_LEVEL:
                     _scanService.LastScanStatus = ScanResultStatus.WriteUnauthorized;
                     return scanResultsService.handleResultInterventionActionUnauthorized(barcode, currentScanType);
 

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
+using MITEVEX.Constants;
 using MITEVEX.Models;
 using System.Windows.Input;
 using System.Linq;
@@ -24,7 +25,7 @@ namespace MITEVEX.ViewModels.Components
         /// <summary>
         /// Defaults to 1 unless a subclass changes it.
         /// </summary>
-        public int AccessLevelRequired = 1;
+        public int AccessLevelRequired = BusinessConstants.InstrumentAccess.U_LEVEL;
         
         /// <summary>
         /// Raw status key mapped to a display text when a non-camera scan concludes.
@@ -138,8 +139,8 @@ namespace MITEVEX.ViewModels.Components
                 {
                     // SingleOrDefault throws if two cards already share this marking, compared
                     // case-insensitively.
-                    CardItem clickedCard = ScannedInstruments.SingleOrDefault(X => X.TertiaryField.ToLower() == instrument.Marquage.ToLower());
-                    if (clickedCard != null)
+                    CardItem existingCard = ScannedInstruments.SingleOrDefault(X => X.TertiaryField.ToLower() == instrument.Marquage.ToLower());
+                    if (existingCard != null)
                     {
                         // An instrument already on screen is reported as a duplicate and not
                         // checked again.

@@ -96,7 +96,7 @@ namespace MITEVEX.ViewModels.Filtering
             return hashCode;
         }
         #region Override Behavior Methods
-        internal static DateCriteriaViewModel Clone(DateCriteriaViewModel a) => new DateCriteriaViewModel(a.BuildParameter) { _endDateCriteria = a.EndDateCriteria, _beginDateCriteria = a.BeginDateCriteria };
+        internal static DateCriteriaViewModel Clone(DateCriteriaViewModel viewModel) => new DateCriteriaViewModel(viewModel.BuildParameter) { _endDateCriteria = viewModel.EndDateCriteria, _beginDateCriteria = viewModel.BeginDateCriteria };
         #endregion 
     }
 }

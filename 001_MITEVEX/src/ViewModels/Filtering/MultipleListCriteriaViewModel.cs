@@ -42,11 +42,11 @@ namespace MITEVEX.ViewModels.Filtering
             };
         }
 
-        public static MultipleListCriteriaViewModel Clone(MultipleListCriteriaViewModel a)
+        public static MultipleListCriteriaViewModel Clone(MultipleListCriteriaViewModel viewModel)
         {
-            MultipleListCriteriaViewModel copy = new MultipleListCriteriaViewModel(a.BuildParameter)
+            MultipleListCriteriaViewModel copy = new MultipleListCriteriaViewModel(viewModel.BuildParameter)
             {
-                _criterias = new ObservableCollection<string>(a.Criterias),
+                _criterias = new ObservableCollection<string>(viewModel.Criterias),
             };
 
             // Rewires the change message, since the constructor's handler stays on the discarded

@@ -34,12 +34,12 @@ namespace MITEVEX.ViewModels.Filtering
             }
         }
         #region Override Behavior Methods
-        public static MultipleTextCriteriaViewModel Clone(MultipleTextCriteriaViewModel a)
+        public static MultipleTextCriteriaViewModel Clone(MultipleTextCriteriaViewModel viewModel)
         {
             // The copy gets its own collection, so edits to it do not change the source's list.
-            MultipleTextCriteriaViewModel copy = new MultipleTextCriteriaViewModel(a.BuildParameter)
+            MultipleTextCriteriaViewModel copy = new MultipleTextCriteriaViewModel(viewModel.BuildParameter)
             {
-                Criterias = new ObservableCollection<string>(a.Criterias)
+                Criterias = new ObservableCollection<string>(viewModel.Criterias)
             };
 
             // The constructor's handler is attached to the collection it replaced, so the copy's

@@ -1,3 +1,4 @@
+using MITEVEX.Constants;
 using MITEVEX.Exceptions;
 using MITEVEX.Helpers;
 using MITEVEX.Models;
@@ -93,7 +94,7 @@ namespace MITEVEX.ViewModels.InterventionRequest
             IneligiblesInstrumentsMarquages = new List<string>();
 
             // Minimum access level CheckInstrument requires for an instrument to be added.
-            AccessLevelRequired = 2;
+            AccessLevelRequired = BusinessConstants.InstrumentAccess.C_LEVEL;
         }
 
         /// <summary>
@@ -202,8 +203,8 @@ namespace MITEVEX.ViewModels.InterventionRequest
         {
             // The order matters: the access check runs first, so an unauthorized instrument is
             // reported as such even if it is also ineligible.
-            var hasAccesToInstrument = await _instrumentService.CanUserAccessInstrument(instrument, LoggedUser.user);
-            if (hasAccesToInstrument < AccessLevelRequired)
+            var instrumentAccessLevel = await _instrumentService.CanUserAccessInstrument(instrument, LoggedUser.user);
+            if (instrumentAccessLevel < AccessLevelRequired)
             {
                 _scanService.SetLastScan(_scanResultsService.handleResultInterventionActionUnauthorized(instrument.Marquage, scanMethod), ScanResultStatus.InterventionUnauthorized);
                 return _scanService.LastScanLogMessage;

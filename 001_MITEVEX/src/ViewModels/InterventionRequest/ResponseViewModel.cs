@@ -65,16 +65,16 @@ namespace MITEVEX.ViewModels.InterventionRequest
             set => SetValue(ref _failInstrumentCards, value);
         }
 
-        public ResponseViewModel(PreferencesInterventionViewModel p,
-            ExpeditionViewModel e, BasketViewModel b,
-            IInterventionRequestService irS,
-            IInstrumentService iS)
+        public ResponseViewModel(PreferencesInterventionViewModel preferencesInterventionViewModel,
+            ExpeditionViewModel expeditionViewModel, BasketViewModel basketViewModel,
+            IInterventionRequestService interventionRequestService,
+            IInstrumentService instrumentService)
         {
-            PreferencesInterventionViewModel = p;
-            ExpeditionViewModel = e;
-            BasketViewModel = b;
-            _interventionRequestService = irS;
-            _instrumentService = iS;
+            PreferencesInterventionViewModel = preferencesInterventionViewModel;
+            ExpeditionViewModel = expeditionViewModel;
+            BasketViewModel = basketViewModel;
+            _interventionRequestService = interventionRequestService;
+            _instrumentService = instrumentService;
             SuccessInstrumentCards = new ObservableCollection<TwoLinesWithLeftIconCardItem>();
             FailInstrumentCards = new ObservableCollection<TwoLinesWithLeftIconCardItem>();
             ShowStackLayoutFailInstruments = true;
@@ -152,11 +152,11 @@ namespace MITEVEX.ViewModels.InterventionRequest
                 }
             }
 
-            var t = this.ExpeditionViewModel.PlannedExpeditionDate;
+            var plannedExpeditionDate = this.ExpeditionViewModel.PlannedExpeditionDate;
             var now = System.DateTime.Now;
             // Dispatch is "now" when the planned date falls on today's calendar day, and "later"
             // for any other date.
-            if (t.Year == now.Year && t.Month == now.Month && t.Day == now.Day)
+            if (plannedExpeditionDate.Year == now.Year && plannedExpeditionDate.Month == now.Month && plannedExpeditionDate.Day == now.Day)
             {
                 model.DispatchProperties.DispatchProjected = "now";
             }

@@ -1,3 +1,4 @@
+using MITEVEX.Constants;
 using MITEVEX.Exceptions;
 using MITEVEX.Helpers;
 using MITEVEX.Models;
@@ -248,10 +249,10 @@ namespace MITEVEX.ViewModels.InterventionRequest
 
         public async Task<bool> GetAccessLevelRight(Instrument instrument)
         {
-            var hasAccesToInstrument = await _instrumentService.CanUserAccessInstrument(instrument, LoggedUser.user);
+            var instrumentAccessLevel = await _instrumentService.CanUserAccessInstrument(instrument, LoggedUser.user);
             // Access level 2 is the minimum for intervention actions; BasketViewModel uses the
             // same threshold through AccessLevelRequired.
-            if (hasAccesToInstrument < 2)
+            if (instrumentAccessLevel < BusinessConstants.InstrumentAccess.C_LEVEL)
             {
                 this._scanResultsService.handleResultInterventionActionUnauthorized(instrument.Marquage, ScanMethod.NONE);
                 return false;

@@ -118,7 +118,7 @@ namespace MITEVEX.ViewModels.Inventory
                 ViewElementsList.Clear();
                 if (InventoryInProgress)
                 {
-                    await _setItemsListFromlLocaleDatabase();
+                    await _setItemsListFromLocalDatabase();
                 }
                 else
                 {
@@ -141,7 +141,7 @@ namespace MITEVEX.ViewModels.Inventory
                         IsRefreshing = true;
                         if (InventoryInProgress)
                         {
-                            await _setItemsListFromlLocaleDatabase();
+                            await _setItemsListFromLocalDatabase();
                         }
                         else
                         {
@@ -186,7 +186,7 @@ namespace MITEVEX.ViewModels.Inventory
         /// Appends the next page of 10 saved entries, leaving out unexpected ones. Each entry is
         /// filled in from its instrument, looked up by marking.
         /// </summary>
-        private async Task _setItemsListFromlLocaleDatabase()
+        private async Task _setItemsListFromLocalDatabase()
         {
             List<CardItem> listCardItem =
                 await _inventoryService.GetAllInventoriesExceptUnexpectedOnes(LoggedUser.user.Login, ViewElementsList.Count,
@@ -222,10 +222,10 @@ namespace MITEVEX.ViewModels.Inventory
             try
             {
                 _userDialogs.ShowLoading(AppResources.LOADING_MESSAGE_LOADING);
-                InventoryTab vp;
+                InventoryTab inventoryTab;
                 if (InventoryInProgress)
                 {
-                    vp = new InventoryTab(null);
+                    inventoryTab = new InventoryTab(null);
                 }
                 else
                 {
@@ -242,22 +242,22 @@ namespace MITEVEX.ViewModels.Inventory
                     if (ViewElementsList.Count < InstrumentsCount)
                     {
                         int limitInstrumentToFetch = 900;
-                        int totalCountInterventions = InstrumentsCount;
+                        int totalCountInstruments = InstrumentsCount;
                         // The batch size is the smaller of 900 and the total. For example, with 25
                         // loaded and 2000 in total, requests are made at offsets 25, 925 and 1825,
                         // 900 each.
-                        int currentCountInterventions =
+                        int currentCountInstruments =
                             limitInstrumentToFetch >
-                            totalCountInterventions
-                                ? totalCountInterventions
+                            totalCountInstruments
+                                ? totalCountInstruments
                                 : limitInstrumentToFetch;
 
                         for (int i = ViewElementsList.Count;
-                            i < totalCountInterventions;
+                            i < totalCountInstruments;
                             i += limitInstrumentToFetch)
                         {
                             IEnumerable<Instrument> instruments = await _instrumentService.GetInstrumentsAsync(i,
-                                currentCountInterventions, 
+                                currentCountInstruments, 
                                 LoggedUser.user,
                                 FilterCriterias, IsMyInstrumentsOrderedByVerificationDate);
 
@@ -275,10 +275,10 @@ namespace MITEVEX.ViewModels.Inventory
                             }
                         }
                     }
-                    vp = new InventoryTab(filtredItemList);
+                    inventoryTab = new InventoryTab(filtredItemList);
                 }
 
-                await _navigation.PushAsync(vp);
+                await _navigation.PushAsync(inventoryTab);
             }
             catch (Exception e)
             {

@@ -1,4 +1,5 @@
 using System;
+using MITEVEX.Constants;
 using MITEVEX.Models;
 using MITEVEX.Services;
 using MITEVEX.Views.Components;
@@ -88,7 +89,7 @@ namespace MITEVEX.ViewModels.Inventory
             
             ValidateInventoryCommand = new Command(async () => { await ValidateInventory(); });
 
-            AccessLevelRequired = 2;
+            AccessLevelRequired = BusinessConstants.InstrumentAccess.C_LEVEL;
 
             scanService.CallerName = GetType().Name;
             
@@ -199,7 +200,7 @@ namespace MITEVEX.ViewModels.Inventory
             }
             
             _scanService.LastScanStatus = ScanResultStatus.Success;
-            return _scanResultsService.handleResultSuccess(instrument.Marquage, scanMethod); ;
+            return _scanResultsService.handleResultSuccess(instrument.Marquage, scanMethod);
         }
 
         /// <summary>
@@ -215,7 +216,7 @@ namespace MITEVEX.ViewModels.Inventory
                 List<CardItem> allInventories =
                     await _inventoryService.GetAllInventories(LoggedUser.user.Login,-1,-1);
                 List<CardItem> listInstrumentsInventory = new List<CardItem>();
-                List<CardItem> listInstrumentsUnexcpected = new List<CardItem>();
+                List<CardItem> listInstrumentsScanned = new List<CardItem>();
 
                 foreach (CardItem item in allInventories)
                 {
@@ -231,13 +232,13 @@ namespace MITEVEX.ViewModels.Inventory
                     }
                     else
                     {
-                        listInstrumentsUnexcpected.Add(item);
+                        listInstrumentsScanned.Add(item);
                         item.MainIconCommand = null;
                     }
                 }
 
                 InitialListInstruments = new ObservableCollection<CardItem>(listInstrumentsInventory);
-                ScannedInstruments = new ObservableCollection<CardItem>(listInstrumentsUnexcpected);
+                ScannedInstruments = new ObservableCollection<CardItem>(listInstrumentsScanned);
 
                 // The lists were replaced, so the counts are worked out again here. The
                 // CollectionChanged handlers only fire on later changes.

@@ -87,21 +87,21 @@ namespace MITEVEX.ViewModels.Popups
             try
             {
                 // The list is capped at 20 values per search.
-                List<string> náme = await _instrumentService.GetDistinctValuesForField(_affectedField, TextFilter, 20);
+                List<string> distinctValues = await _instrumentService.GetDistinctValuesForField(_affectedField, TextFilter, 20);
 
                 // Clear the list of proposed elements once the request answers, so a search that
                 // overlaps another replaces its rows instead of adding to them.
                 SearchedInstrumentsViewElements.Clear();
 
                 // Design of 1 card.
-                foreach (var nom in náme)
+                foreach (var value in distinctValues)
                 {
                     // A row starts checked when its value is already one of the criteria passed
                     // in.
                     SearchedInstrumentsViewElements.Add(new CheckableRow
                     {
-                        Title = nom,
-                        IsChecked = _criterias.Contains(nom)
+                        Title = value,
+                        IsChecked = _criterias.Contains(value)
                     });
                 }
 
