@@ -59,7 +59,7 @@ namespace MITEVEX.Views.Components
             {
                 if (e.PropertyName == MainContentProperty.PropertyName)
                 {
-                    (Content as RelativeLayout).Children.Add(MainContent, null, null, Constraint.RelativeToParent((parent) => { return parent.Width * 1; }), Constraint.RelativeToParent((parent) => { return parent.Height * 1; }));
+                    (Content as RelativeLayout).Children.Add(MainContent, null, null, Constraint.RelativeToParent((parent) => { return parent.Width; }), Constraint.RelativeToParent((parent) => { return parent.Height; }));
                     (Content as RelativeLayout).Children.Add(_floatingButton, () => new Rectangle(Content.Width - _widthFloatingElements - _paddingToBorderFloatingElements,
                                                              Content.Height - _height - _paddingToBorderFloatingElements,
                                                              _widthFloatingElements, _height));

@@ -43,7 +43,7 @@ namespace MITEVEX.Views.Components
         {
             try
             {
-                GoToSearchPage(); ;
+                GoToSearchPage();
             }
             catch (Exception e)
             {

@@ -15,10 +15,10 @@ namespace MITEVEX.Views.Filtering
     public partial class FilteringCriteriasPopup : PopupPage
     {
         public delegate void FilteringBuildParameterHandler(IEnumerable<FilteringCriteriaBuildParameter> criteriaBuildParameters);
-        public delegate void ValidateHandler();
+        public delegate void CancelHandler();
 
         public event FilteringBuildParameterHandler OnValidate;
-        public event ValidateHandler OnCancel;
+        public event CancelHandler OnCancel;
 
         public FilteringCriteriasPopupViewModel ViewModel
         {

@@ -176,19 +176,19 @@ namespace MITEVEX.Views.Home
                 if (Device.RuntimePlatform == "Android") instrumentsButton.ButtonIconSize = (int)(instrumentsButton.Width * .175);
                 // Uses the Android size just set, or on other platforms whatever icon size the
                 // button already has.
-                instrumentsButton.ButtonMargin = (int)((double)instrumentsButton.ButtonIconSize * .1786);
+                instrumentsButton.ButtonMargin = (int)(instrumentsButton.ButtonIconSize * .1786);
 
                 inventoryButton.ButtonHeight = (int)(inventoryButton.Width - inventoryButton.Width * .1875);
                 if (Device.RuntimePlatform == "Android") inventoryButton.ButtonIconSize = (int)(inventoryButton.Width * .175);
-                inventoryButton.ButtonMargin = (int)((double)inventoryButton.ButtonIconSize * .1786);
+                inventoryButton.ButtonMargin = (int)(inventoryButton.ButtonIconSize * .1786);
 
                 interventionButton.ButtonHeight = (int)(interventionButton.Width - interventionButton.Width * .1875);
                 if (Device.RuntimePlatform == "Android") interventionButton.ButtonIconSize = (int)(interventionButton.Width * .175);
-                interventionButton.ButtonMargin = (int)((double)interventionButton.ButtonIconSize * .1786);
+                interventionButton.ButtonMargin = (int)(interventionButton.ButtonIconSize * .1786);
 
                 historyButton.ButtonHeight = (int)(historyButton.Width - historyButton.Width * .1875);
                 if (Device.RuntimePlatform == "Android") historyButton.ButtonIconSize = (int)(historyButton.Width * .175);
-                historyButton.ButtonMargin = (int)((double)historyButton.ButtonIconSize * .1786);
+                historyButton.ButtonMargin = (int)(historyButton.ButtonIconSize * .1786);
             }
 
         }

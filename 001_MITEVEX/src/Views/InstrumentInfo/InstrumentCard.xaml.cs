@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using MITEVEX.Constants;
 using MITEVEX.ViewModels.InstrumentCard;
 using MITEVEX.Models;
 using Xamarin.Forms;
@@ -38,7 +39,7 @@ namespace MITEVEX.Views.InstrumentInfo
 
             // Access levels of 2 or above permit editing. Lower levels leave IsUserAuthorized at
             // its default.
-            if (instrumentAccessLevel >= 2)
+            if (instrumentAccessLevel >= BusinessConstants.InstrumentAccess.C_LEVEL)
             {
                 ViewModel.IsUserAuthorized = true;
             }

@@ -47,9 +47,9 @@ namespace MITEVEX.Views.InterventionRequest
                     // Throws when a required shipping field is missing, which skips building the
                     // summary page.
                     _viewModel.CheckRequiredExpeditionFields();
-                    InterventionRequest_Summary vm = new InterventionRequest_Summary(_interventionRequestViewModel);
+                    InterventionRequest_Summary summaryPage = new InterventionRequest_Summary(_interventionRequestViewModel);
                     // Not awaited, so failures during the push itself do not reach this catch.
-                    Navigation.PushAsync(vm);
+                    Navigation.PushAsync(summaryPage);
                 }
             } catch (Exception e)
             {

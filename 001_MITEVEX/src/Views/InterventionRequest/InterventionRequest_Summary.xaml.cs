@@ -29,10 +29,10 @@ namespace MITEVEX.Views.InterventionRequest {
         /// <summary>
         /// The view model becomes the BindingContext, so every XAML binding reads from it.
         /// </summary>
-        public InterventionRequest_Summary(InterventionRequestViewModel requestViewModelInterventionRequest) {
+        public InterventionRequest_Summary(InterventionRequestViewModel interventionRequestViewModel) {
             InitializeComponent();
             locker = new Locker();
-            ViewModel = requestViewModelInterventionRequest;
+            ViewModel = interventionRequestViewModel;
             BottomNavbar.Children.Add(new BottomNavigationBar(4, 4, false, true,
                 new Command(async () => {
                     await this.ValidateInterventionRequest();
@@ -94,13 +94,13 @@ namespace MITEVEX.Views.InterventionRequest {
         private async void OpenInstrumentPopup(object sender, ItemTappedEventArgs e) {
             try {
                 if (locker.doLock()) {
-                    CardItemWithTwoActions temp = (CardItemWithTwoActions) e.Item;
+                    CardItemWithTwoActions item = (CardItemWithTwoActions) e.Item;
                     ((ListView) sender).SelectedItem = null;
                     using (ILifetimeScope scope = AppContainer.Container.BeginLifetimeScope()) {
                         IInstrumentService srvInstrument = scope.Resolve<IInstrumentService>();
-                        Instrument instrument = await srvInstrument.GetInstrumentByMarquage(temp.TertiaryField, ScanService.BarcodeTypeToSearch.Marquage, true);
-                        int canMove = await srvInstrument.CanUserAccessInstrument(instrument, LoggedUser.user);
-                        InstrumentCard page = new InstrumentCard(instrument, canMove);
+                        Instrument instrument = await srvInstrument.GetInstrumentByMarquage(item.TertiaryField, ScanService.BarcodeTypeToSearch.Marquage, true);
+                        int instrumentAccessLevel = await srvInstrument.CanUserAccessInstrument(instrument, LoggedUser.user);
+                        InstrumentCard page = new InstrumentCard(instrument, instrumentAccessLevel);
                         await Navigation.PushAsync(page);
                     }
 

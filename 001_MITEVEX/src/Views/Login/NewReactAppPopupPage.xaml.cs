@@ -24,7 +24,7 @@ namespace MITEVEX.Views.Login
             CloseButton.Text = AppResources.COMMON_CLOSE;
 
             var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += _emailLabelTapped;
+            tapGestureRecognizer.Tapped += _linkLabelTapped;
             LINK.GestureRecognizers.Add(tapGestureRecognizer);
         }
 
@@ -39,7 +39,7 @@ namespace MITEVEX.Views.Login
             await Application.Current.MainPage.Navigation.PopAllPopupAsync(false);
         }
 
-        void _emailLabelTapped(object sender, System.EventArgs e)
+        void _linkLabelTapped(object sender, System.EventArgs e)
         {
             // The link label's text and the opened address are the same resource string, so it
             // must be a well-formed absolute URI; otherwise the Uri constructor throws here,

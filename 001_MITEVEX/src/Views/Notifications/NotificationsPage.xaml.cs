@@ -60,7 +60,7 @@ namespace MITEVEX.Views.Notifications
             this.ViewModel.ClearAllNotifications();
         }
 
-        async void OnMyInstrumentsItemSelected(object sender, SelectedItemChangedEventArgs e)
+        async void OnNotificationsItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             try
             {

@@ -80,7 +80,7 @@ namespace MITEVEX.Views.Profile
                 Padding = new Thickness(0, 10)
             };
 
-            Label index_label = new Label
+            Label bulletLabel = new Label
             {
                 Text = "‣",
                 VerticalOptions = LayoutOptions.Start,
@@ -100,7 +100,7 @@ namespace MITEVEX.Views.Profile
             roleLayout.Children.Add(this._createRoleLabel(role.GeographicalUnit));
             roleLayout.Children.Add(this._createRoleLabel(role.FinancialUnit));
 
-            roleStackLayout.Children.Add(index_label);
+            roleStackLayout.Children.Add(bulletLabel);
 
             roleStackLayout.Children.Add(roleLayout);
 
@@ -109,14 +109,12 @@ namespace MITEVEX.Views.Profile
 
         private Label _createRoleLabel(string text)
         {
-            Label roleLabel = new Label
+            return new Label
             {
                 Text = text,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 FontSize = 16
             };
-
-            return roleLabel;
         }
 
         #endregion

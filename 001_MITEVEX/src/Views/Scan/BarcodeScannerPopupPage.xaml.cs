@@ -54,10 +54,10 @@ namespace MITEVEX.Views.Scan
 
         void NamesListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var str = (string)e.Item;
+            var deviceName = (string)e.Item;
             // Completes the task returned by the latest WaitResponse call with the tapped device
             // name; a tap with no waiter, or after the first, is ignored.
-            TCSBarcodeScanner?.TrySetResult(str);
+            TCSBarcodeScanner?.TrySetResult(deviceName);
         }
 
         public async Task<string> WaitResponse() {

@@ -1,4 +1,5 @@
 using System;
+using MITEVEX.Constants;
 using MITEVEX.Models;
 using static MITEVEX.Models.Scan;
 using MITEVEX.Services;
@@ -112,7 +113,7 @@ namespace MITEVEX.Views.Scan
 
                 // Clearing SelectedItem raises this event again with a null item. Items with any
                 // true ExtraData flag, or an access level below 1, open nothing.
-                if (item == null || item.ExtraData.ContainsValue(true) || ViewModel.AccessLevelRequired < 1)
+                if (item == null || item.ExtraData.ContainsValue(true) || ViewModel.AccessLevelRequired < BusinessConstants.InstrumentAccess.U_LEVEL)
                 {
                     return;
                 }

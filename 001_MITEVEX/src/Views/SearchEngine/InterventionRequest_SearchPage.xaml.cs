@@ -52,7 +52,7 @@ namespace MITEVEX.Views.SearchEngine {
                 if (ViewModel.IsRefreshing) return; 
 
                 // We reached the bottom of the list
-                if (e.Item == (object)ViewModel.SearchedInstrumentsViewElements[(ViewModel.SearchedInstrumentsViewElements.Count - 1)]) {
+                if (e.Item == ViewModel.SearchedInstrumentsViewElements[(ViewModel.SearchedInstrumentsViewElements.Count - 1)]) {
                     // Goes through the list's refresh so the same refresh path and IsRefreshing
                     // flag guard the load.
                     this.SearchListView.BeginRefresh(); // We do a refresh to load more elements

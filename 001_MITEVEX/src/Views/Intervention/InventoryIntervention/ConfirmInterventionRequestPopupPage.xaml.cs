@@ -13,15 +13,15 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
         private ResponseViewModel _responseViewModel;
         private ConfirmInterventionRequestViewModel confirmInterventionRequestViewModel;
 
-        public ConfirmInterventionRequestPopupPage(InterventionRequestViewModel requestViewModelInterventionRequest)
+        public ConfirmInterventionRequestPopupPage(InterventionRequestViewModel interventionRequestViewModel)
         {
             InitializeComponent();
 
             // The count and type name are read once here, so later basket changes do not update
             // this popup.
-            confirmInterventionRequestViewModel = new ConfirmInterventionRequestViewModel(requestViewModelInterventionRequest.BasketViewModel.SelectedInstruments.Count, requestViewModelInterventionRequest.PreferencesInterventionViewModel.SelectedType.Name); 
+            confirmInterventionRequestViewModel = new ConfirmInterventionRequestViewModel(interventionRequestViewModel.BasketViewModel.SelectedInstruments.Count, interventionRequestViewModel.PreferencesInterventionViewModel.SelectedType.Name); 
             this.BindingContext = confirmInterventionRequestViewModel;
-            _responseViewModel = requestViewModelInterventionRequest.ResponseViewModel;
+            _responseViewModel = interventionRequestViewModel.ResponseViewModel;
         }
 
         public async void OnClickedValidate(object sender, EventArgs e)
@@ -42,14 +42,14 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
                     IsBusy = false;
                     // This runs in finally, so the popup closes after both success and failure,
                     // once the loader is hidden.
-                    await PopupNavigation.RemovePageAsync((PopupPage)this, false);
+                    await PopupNavigation.RemovePageAsync(this, false);
                 }
             }
         }
 
         public async void OnClickedCancel(object sender, EventArgs e)
         {
-             await PopupNavigation.RemovePageAsync((PopupPage)this, false);
+             await PopupNavigation.RemovePageAsync(this, false);
         }
     }
 }

@@ -132,14 +132,14 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
         {
             try
             {
-                var viewModel = (CardItem)e.SelectedItem;
+                var item = (CardItem)e.SelectedItem;
                 ((ListView)sender).SelectedItem = null;
-                if (viewModel == null)
+                if (item == null)
                     return;
                 using (var scope = AppContainer.Container.BeginLifetimeScope())
                 {
                     var instrService = scope.Resolve<IInstrumentService>();
-                    Instrument instru = await instrService.GetInstrumentByMarquage(viewModel.TertiaryField, ScanService.BarcodeTypeToSearch.Marquage, true);
+                    Instrument instru = await instrService.GetInstrumentByMarquage(item.TertiaryField, ScanService.BarcodeTypeToSearch.Marquage, true);
                     // The lock lets only one instrument page open at a time, so a quick second tap
                     // does not push it twice.
                     if (locker.doLock() == true)

@@ -31,7 +31,7 @@ namespace MITEVEX.Views.Intervention.InventoryIntervention
             BarBackgroundColor = AppColorService.Get("greenThemeColor");
             // With exactly two tabs, each page change flips ToCheck, keeping it in step with the
             // selected tab as long as it starts matched to the first tab.
-            CurrentPageChanged += (a, z) => { 
+            CurrentPageChanged += (sender, e) => { 
                 ViewModel.ToCheck = !ViewModel.ToCheck;
             };
         }
