@@ -43,8 +43,8 @@ namespace MITEVEX.Droid.Helpers
 
                             // start listening for barcode scan
                             listeningToBluetoothDevice = true;
-                            Task clearDataTask = new Task(() => _readData());
-                            clearDataTask.Start();
+                            Task readDataTask = new Task(() => _readData());
+                            readDataTask.Start();
                             Device.BeginInvokeOnMainThread(() => App.UserMessages.ShowInfoMessage(AppResources.BLUETOOTH_DEVICE_CONNECTED));
                         }
                         else

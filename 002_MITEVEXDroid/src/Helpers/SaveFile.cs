@@ -35,29 +35,29 @@ namespace MITEVEX.Droid.Helpers
         public void OpenFile(string filePath, string filename)
         {
             Byte[] bytes = System.IO.File.ReadAllBytes(filePath);
-            String typebis = "";
+            String mimeType = "";
             switch (System.IO.Path.GetExtension(filePath).ToLower())
             {
                 case ".doc":
                 case ".docx":
-                    typebis = "application/msword";
+                    mimeType = "application/msword";
                     break;
                 case ".pdf":
-                    typebis = "application/pdf";
+                    mimeType = "application/pdf";
                     break;
                 case ".xls":
                 case ".xlsx":
-                    typebis = "application/vnd.ms-excel";
+                    mimeType = "application/vnd.ms-excel";
                     break;
                 case ".jpg":
                 case ".jpeg":
-                    typebis = "image/jpeg";
+                    mimeType = "image/jpeg";
                     break;
                 case ".png":
-                    typebis = "image/png";
+                    mimeType = "image/png";
                     break;
                 default:
-                    typebis = "*/*";
+                    mimeType = "*/*";
                     break;
             }
             string path = Android.OS.Environment.ExternalStorageDirectory.Path + "/" + filename;
@@ -67,7 +67,7 @@ namespace MITEVEX.Droid.Helpers
             file.SetReadable(true);
             var uri = Android.Net.Uri.FromFile(file);
             Intent intent = new Intent(Intent.ActionView);
-            intent.SetDataAndType(uri, typebis);
+            intent.SetDataAndType(uri, mimeType);
             intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearWhenTaskReset);
             try
             {
